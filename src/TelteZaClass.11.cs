@@ -11,13 +11,10 @@ using System.Security.Cryptography;
 
 using System.Diagnostics;
 using System.IO;
-using FTApiCall;
 using System.Reflection;
 using System.Globalization;
-using LdCDSL.DAL;
 using System.Web;
 using Ionic.Zip;
-using CCMMobile;
 using Ionic.Zlib;
 using clientlevel;
 using System.Web.Configuration;
@@ -58,7 +55,7 @@ namespace TelteZa
                 Cliole newLoAccountInfo = new Cliole();
                 Cliole newLoConn = new Cliole();
 
-                Thinclientlevel.Clientlogin loClientinformation = new Thinclientlevel.Clientlogin();
+                clientlevel.Thinclientlevel.Clientlogin loClientinformation = new clientlevel.Thinclientlevel.Clientlogin();
 
                 string lcClientCode = lcClientcode + "," + lcBranchId;
 

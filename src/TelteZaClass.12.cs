@@ -209,14 +209,6 @@ namespace TelteZa
         }
         #endregion
 
-        #region "Quote a value for use inside an SQL string literal"
-        private static string EscapeSqlValue(string lcValue)
-        {
-            // Doubles every single quote so the value stays inside a quoted SQL literal, e.g.
-            // O'Neil becomes O''Neil. Null stays null and concatenates as an empty literal.
-            return lcValue == null ? null : lcValue.Replace("'", "''");
-        }
-        #endregion
 
         #region "Build the full path of a file inside the given folder"
         private static string GetFilePathInFolder(string lcFolder, string lcFileName)

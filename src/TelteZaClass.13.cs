@@ -19,9 +19,7 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Data.SqlClient;
 using Model;
-using LdCDSL.DAL;
 using clientlevel.Thinclientlevel;
-using CCMMobile;
 
 namespace TelteZa
 {

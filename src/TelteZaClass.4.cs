@@ -1,11 +1,9 @@
-using Model.Common;
 using System;
 using System.Data;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
-using LdNSDLDLL;
 using clientlevel;
 
 namespace TelteZa

@@ -21,21 +21,12 @@ using System.Globalization;
 using Model;
 
 using ldNSDLDLL;
-using ldNsdlTables;
-using ldNSDLTables;
-using FTApiCall;
-using ClientInfoMonthlyDLL;
-using LightTablets;
-using LDMobileApi;
-using LdMobileAPIHandler;
 
 using Ionic.Zip;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using iTextSharp.text.xml;
 
-using CCMMobile;
-using CCMMobile.Model;
 using Newtonsoft.Json;
 
 namespace TelteZa

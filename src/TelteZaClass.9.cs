@@ -12,7 +12,6 @@ using System.Data.SqlClient;
 using System.Data.Common;
 using System.Security.Cryptography;
 
-using LdNsdlDLL;
 using Model;
 using Ionic.Zip;
 using System.Text;
@@ -233,18 +232,6 @@ namespace TelteZa
                 WriteMessageLog(lcError);
                 throw new Exception(lcError);
             }
-        }
-
-        /// <summary>
-        /// Doubles single quotes so a value can sit inside an SQL string literal
-        /// </summary>
-        /// <param name="lcValue"></param>
-        /// <returns></returns>
-        private static string EscapeSqlValue(string lcValue)
-        {
-            // This doubles each single quote. For example, O'Neil becomes O''Neil, so the value
-            // stays inside one quoted SQL literal. Null passes through unchanged.
-            return lcValue == null ? null : lcValue.Replace("'", "''");
         }
 
         /// <summary>

@@ -603,10 +603,5 @@ namespace TelteZa
             Kill(oConn);
             return "99";
         }
-
-        private static string EscapeSqlValue(string lcValue)
-        {
-            return lcValue == null ? null : lcValue.Replace("'", "''");
-        }
     }
 }

@@ -6,11 +6,9 @@ using System.Reflection;
 using System.IO;
 using clientlevel;
 using System.Data;
-using Model.Common;
 using System.Globalization;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using LdNSDLDLL;
 using System.Net.Mail;
 using System.Web;
 using System.Net.NetworkInformation;
@@ -22,11 +20,6 @@ namespace TelteZa
 {
     public partial class TelteZaClass
     {
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         public string getClientBankDetails(string lcFirmNumber, string lcFinancialYear, string lcBranchId, string lcClientcode, string lcLoginDate, string lcStartdate, string lcEnddate, string lcDataString)
         {
             string lcTokenNo, lcErrormsg;

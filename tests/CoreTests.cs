@@ -1,0 +1,18 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Xunit;
+
+namespace TelteZa.Tests
+{
+    public class CoreTests
+    {
+        [Fact]
+        public void CompressStringGzipsTheText()
+        {
+            string lcCompressed = TelteZaClass.CompressString("hello LD");
+            var loStream = new GZipStream(new MemoryStream(lcCompressed.Select(c => (byte)c).ToArray()), CompressionMode.Decompress);
+            Assert.Equal("hello LD", new StreamReader(loStream).ReadToEnd());
+        }
+    }
+}
