@@ -121,8 +121,10 @@ namespace Oracle.ManagedDataAccess.Client
                 ? "CALL " + CommandText + "(" + string.Join(",", loParams.Select(p => ":" + p.ParameterName)) + ")"
                 : CommandText;
             int lnPosition = 0;
-            // Oracle reads "= 1and" as "= 1 and"; MariaDB needs the space.
+            // Oracle reads "= 1and" as "= 1 and", to_date('') as null and sysdate-1 as a day earlier; MariaDB needs them spelled out.
             lcSql = Regex.Replace(OuterJoins(lcSql), @"(?<=[=<>(,\s]\d+)(and|or)\b", " $1", RegexOptions.IgnoreCase);
+            lcSql = Regex.Replace(lcSql, @"\bto_date\(('[^']*')\)", "to_date($1, null)", RegexOptions.IgnoreCase);
+            lcSql = Regex.Replace(lcSql, @"\bsysdate\s*([-+])\s*(\d+)\b", "(sysdate $1 interval $2 day)", RegexOptions.IgnoreCase);
             lcSql = ReplaceBinds(lcSql, lcName =>
             {
                 var loParam = BindByName || CommandType == CommandType.StoredProcedure
