@@ -184,7 +184,8 @@ namespace clientlevel.Thinclientlevel
                         loCmd.Parameters.Add(new OracleParameter { ParameterName = (string)laBinds[i], Value = laBinds[i + 1] });
                     using (var loReader = loCmd.ExecuteReader()) loTable.Load(loReader);
                 }
-                foreach (DataColumn loColumn in loTable.Columns) loColumn.ColumnName = loColumn.ColumnName.ToUpperInvariant();
+                // In two steps: Mono keeps a name that changes only in case registered as it was (DataTable.Merge then doubles the column).
+                foreach (DataColumn loColumn in loTable.Columns) { string lcName = loColumn.ColumnName.ToUpperInvariant(); loColumn.ColumnName = lcName + "~"; loColumn.ColumnName = lcName; }
                 loConn.gcErrormessage = "99~";
                 return loTable;
             }

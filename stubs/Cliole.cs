@@ -22,7 +22,8 @@ namespace clientlevel
                 {
                     loTable.Load(loReader);
                 }
-                foreach (DataColumn loColumn in loTable.Columns) loColumn.ColumnName = loColumn.ColumnName.ToUpperInvariant();
+                // In two steps: Mono keeps a name that changes only in case registered as it was (DataTable.Merge then doubles the column).
+                foreach (DataColumn loColumn in loTable.Columns) { string lcName = loColumn.ColumnName.ToUpperInvariant(); loColumn.ColumnName = lcName + "~"; loColumn.ColumnName = lcName; }
                 gcErrormessage = "99~";
                 return loTable;
             }
