@@ -346,7 +346,8 @@ CREATE TABLE IF NOT EXISTS contract (
     nproductcode number(5)
 );
 
--- cash/bank voucher header and lines: 13.cs
+-- cash/bank voucher header and lines: 13.cs (ncashbanktype and njournaltype are read as short, which ODP.NET
+-- gives for a NUMBER of up to 4 digits: smallint here)
 CREATE TABLE IF NOT EXISTS cashrpmain (
     firmnumber varchar2(20),
     cbnumber varchar2(20),
@@ -356,7 +357,7 @@ CREATE TABLE IF NOT EXISTS cashrpmain (
     cboowncode varchar2(20),
     cheque varchar2(20),
     cacceptedmode varchar2(20),
-    ncashbanktype number(2),
+    ncashbanktype smallint,
     nproductcode number(5),
     npurpose number(5)
 );
@@ -402,7 +403,7 @@ CREATE TABLE IF NOT EXISTS journal (
     vallan number(10),
     nincomeflag number(1),
     chsnsaccode varchar2(20),
-    njournaltype number(2),
+    njournaltype smallint,
     nentrytype number(2),
     nproductcode number(5)
 );
