@@ -219,6 +219,7 @@ namespace TelteZa
                 {
                     return "";
                 }
+                Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
                 selectstmt = "select Cashrpmain.Cbnumber,to_char(Cashrpmain.Cbdate,'dd/mm/yyyy') as VoucherDate,Cashrpmain.Branchcode,Cashrpmain.Exchange,' ' as Booktype,' ' as Settlement,tblproduct.cproductdescription, Cashrpmain.Cboowncode as CashBank,Cashrpmain.Cheque as Cheque,Cashrpmain.Cacceptedmode as PayMode,tblfinentrypurpose.cpurpose as cpurpose, Cashrpmain.Ncashbanktype as Ncashbanktype from Cashrpmain Cashrpmain,tblproduct tblproduct,tblfinentrypurpose tblfinentrypurpose where Cashrpmain.Firmnumber='" + SqlQuote(lcFirmNumber) + "' and Cashrpmain.cbnumber='" + SqlQuote(VoucherNumber) + "' and tblproduct.cfirmnumber = Cashrpmain.Firmnumber and tblproduct.nproductcode=Cashrpmain.Nproductcode" +
                     " and tblfinentrypurpose.ncode = Cashrpmain.Npurpose";
                 if (VoucherNumber.Substring(0, 2) == "JV")
@@ -273,6 +274,7 @@ namespace TelteZa
                         drw.AcceptChanges();
                     }
                 }
+                dtVoucher = vDataTable;
                 return "99~" + spData + "~" + DataTableToJSONWithJSONNet(vDataTable) + "~";
             }
             catch (Exception Ex)
