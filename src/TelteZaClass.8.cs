@@ -352,7 +352,7 @@ namespace TelteZa
                         dtFinancialstatement.Columns.Add("CVALLAN");
                         foreach (DataRow ldr_dtFinancialstatement in dtFinancialstatement.Rows)
                         {
-                            ldr_dtFinancialstatement["CVALLAN"] = Convert.ToString(ldr_dtFinancialstatement["CVALLAN"]);
+                            ldr_dtFinancialstatement["CVALLAN"] = Convert.ToString(ldr_dtFinancialstatement["NVALLAN"]);
                         }
                         dtFinancialstatement.Columns.Remove("NVALLAN");
                         // AcceptChanges clears the row states left by the column swap before the
