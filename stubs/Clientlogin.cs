@@ -169,7 +169,7 @@ namespace clientlevel.Thinclientlevel
 
         public bool setOfferforbuyupdate(string lcXmlFileName, Cliole loConn, DateTime ldPOADate)
         {
-            return LoadXml(loConn, "setofferforbuyupdate", lcXmlFileName, "DPOADATE", ldPOADate);
+            return LoadXml(loConn, "offerforbuymarketinstruction", lcXmlFileName, "DPOADATE", ldPOADate);
         }
 
         // Runs one SELECT with ":NAME" binds (name, value pairs) into a DataTable with UPPERCASE column names.

@@ -25,12 +25,6 @@ CREATE TABLE IF NOT EXISTS offerforbuymarketinstruction (
   cisincode varchar2(20), cscripname varchar2(100), cbranchcode varchar2(20),
   nstkavailable number(15,3), nrequestedqty number(15,3), nstkpickup number(15,3), cstatus varchar2(10));
 
--- Written by setOfferforbuyupdate: the columns of the caller's XML (table tblCstdTrdRq) plus the POA date.
-CREATE TABLE IF NOT EXISTS setofferforbuyupdate (
-  cclientcode varchar2(20), cscripcode varchar2(20), cdpcode varchar2(20), cdpid varchar2(20), cisincode varchar2(20),
-  cscripname varchar2(100), cbranchcode varchar2(20), nstkavailable number(15,3), nrequestedqty number(15,3),
-  nstkpickup number(15,3), cstatus varchar2(10), dpoadate date);
-
 -- Written by PaymentReq_Save: the columns of the caller's XML (table dtPymtReq) plus the branch id.
 CREATE TABLE IF NOT EXISTS paymentreq_save (
   token number(10), bankcode varchar2(20), clientcode varchar2(20), receivedamt number(15,2), firmbank varchar2(20),
