@@ -24,12 +24,12 @@ namespace TelteZa.Tests
         }
 
         /// <summary>
-        /// Runs SQL statements (separated by ';' at line ends) as root on one database, in Oracle mode.
+        /// Runs SQL statements on one database as the ldbo login (granted every database), in Oracle mode.
         /// </summary>
         public static void Exec(string lcDatabase, string lcSql)
         {
             Setup();
-            using (var loConn = new MySqlConnection("Server=127.0.0.1;User ID=root;Database=" + lcDatabase + ";SslMode=None;AllowUserVariables=true"))
+            using (var loConn = new MySqlConnection("Server=127.0.0.1;User ID=ldbo;Password=ldbo;Database=" + lcDatabase + ";SslMode=None;AllowUserVariables=true"))
             {
                 loConn.Open();
                 new MySqlCommand("SET sql_mode=ORACLE;" + lcSql, loConn).ExecuteNonQuery();
@@ -39,7 +39,7 @@ namespace TelteZa.Tests
         public static object Scalar(string lcDatabase, string lcSql)
         {
             Setup();
-            using (var loConn = new MySqlConnection("Server=127.0.0.1;User ID=root;Database=" + lcDatabase + ";SslMode=None"))
+            using (var loConn = new MySqlConnection("Server=127.0.0.1;User ID=ldbo;Password=ldbo;Database=" + lcDatabase + ";SslMode=None"))
             {
                 loConn.Open();
                 new MySqlCommand("SET sql_mode=ORACLE", loConn).ExecuteNonQuery();
