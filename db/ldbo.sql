@@ -493,11 +493,19 @@ CREATE TABLE IF NOT EXISTS tblbankbranchreq (
     cbankcode varchar2(20)
 );
 
--- client payment requests: Validation
+-- client payment requests: Validation (written by Clientlogin.PaymentReq_Save)
 CREATE TABLE IF NOT EXISTS tblpayrequest (
     cclientcode varchar2(20),
     drequestdate date,
-    crequestprocessed varchar2(1)
+    crequestprocessed varchar2(1),
+    ntoken number(10),
+    cbankcode varchar2(20),
+    namount number(15,2),
+    cfirmbank varchar2(20),
+    cpaymentmode varchar2(20),
+    cbankaccnumber varchar2(30),
+    cifsccode varchar2(20),
+    cbranchid varchar2(20)
 );
 
 -- tables of the class's own new code (TelteZaClass.Main.cs)

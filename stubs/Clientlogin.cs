@@ -1,7 +1,8 @@
 // Plain stand-in for the back office's report engine (clientlevel.Thinclientlevel.Clientlogin), which is
 // not rebuilt. Each report method runs one SELECT, through the Cliole it is given, on a stand-in table
 // named after it (stubs/db/ldbo.clientlogin.sql), filtered by the client code, dates and where-fragment
-// it is given; the two save methods load the XML file they are given into their table. Each sets
+// it is given; the two save methods load the XML file they are given into their table (PaymentReq_Save
+// into the LD table tblpayrequest). Each sets
 // loConn.gcErrormessage to "99~" or "01~" + the error (and then returns null / false).
 using System;
 using System.Collections.Generic;
@@ -45,9 +46,33 @@ namespace clientlevel.Thinclientlevel
                 "CLIENT", lcClientCode, "POADATE", ldPOADate, "SCRIP", lcScripCode);
         }
 
+        // Each request of the caller's XML (table dtPymtReq) becomes an unprocessed request of today in tblpayrequest.
         public bool PaymentReq_Save(string lcXmlFilePath, string lcDestPath, int ln3, string lcBranchId, Cliole loConn, string lcClientCode)
         {
-            return LoadXml(loConn, "paymentreq_save", lcXmlFilePath, "CBRANCHID", lcBranchId);
+            try
+            {
+                var loSet = new DataSet();
+                loSet.ReadXml(lcXmlFilePath);
+                foreach (DataRow loRow in loSet.Tables[0].Rows)
+                {
+                    using (var loCmd = new OracleCommand("insert into tblpayrequest (cclientcode, drequestdate, crequestprocessed, ntoken, cbankcode, namount,"
+                        + " cfirmbank, cpaymentmode, cbankaccnumber, cifsccode, cbranchid) values (:CLIENTCODE, trunc(sysdate), 'N', :TOKEN, :BANKCODE,"
+                        + " :RECEIVEDAMT, :FIRMBANK, :PAYMENTMODE, :BANKACCNUMBER, :CIFSCCODE, :BRANCHID)", loConn.gcConn) { BindByName = true })
+                    {
+                        foreach (string lcColumn in new[] { "ClientCode", "Token", "BankCode", "ReceivedAmt", "FirmBank", "PaymentMode", "BankAccNumber", "cIfsccode" })
+                            loCmd.Parameters.Add(new OracleParameter { ParameterName = lcColumn.ToUpperInvariant(), Value = loRow[lcColumn] });
+                        loCmd.Parameters.Add(new OracleParameter { ParameterName = "BRANCHID", Value = lcBranchId });
+                        loCmd.ExecuteNonQuery();
+                    }
+                }
+                loConn.gcErrormessage = "99~";
+                return true;
+            }
+            catch (Exception ex)
+            {
+                loConn.gcErrormessage = "01~" + ex.Message;
+                return false;
+            }
         }
 
         public DataTable Paymentrequest(DateTime ldLoginDate, DateTime ldLoginMinDate, DateTime ldBulkContFrom, Cliole loConn, string lcClientcode)

@@ -31,12 +31,6 @@ CREATE TABLE IF NOT EXISTS setofferforbuyupdate (
   cscripname varchar2(100), cbranchcode varchar2(20), nstkavailable number(15,3), nrequestedqty number(15,3),
   nstkpickup number(15,3), cstatus varchar2(10), dpoadate date);
 
--- Written by PaymentReq_Save: the columns of the caller's XML (table dtPymtReq) plus the branch id.
-CREATE TABLE IF NOT EXISTS paymentreq_save (
-  token number(10), bankcode varchar2(20), clientcode varchar2(20), receivedamt number(15,2), firmbank varchar2(20),
-  paymentmode varchar2(20), bankaccnumber varchar2(30), nintraday number(2), cifsccode varchar2(20), nsource number(2),
-  cbranchid varchar2(20));
-
 CREATE TABLE IF NOT EXISTS paymentrequest (
   cclientcode varchar2(20), ddate date, cdescription varchar2(100), namount number(15,2));
 
