@@ -636,7 +636,7 @@ namespace TelteZa
             // The trailing separator stops a sibling folder from passing as inside. For example,
             // "C:\App\Contract2\x" does not start with "C:\App\Contract\". Both paths are made
             // full first, so ".." segments are resolved before the comparison.
-            string lcBase = Path.GetFullPath(lcFolder).TrimEnd('\\', '/') + "\\";
+            string lcBase = Path.GetFullPath(lcFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             string lcFull = Path.GetFullPath(lcPath);
             return lcFull.StartsWith(lcBase, StringComparison.OrdinalIgnoreCase);
         }
