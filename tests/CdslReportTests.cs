@@ -36,13 +36,12 @@ namespace TelteZa.Tests
                 " (10, '" + BoId + "', date '2024-04-02', 'INE1010B0002', 'TENBANK LTD', 'LATE TEN', 0, 5);" +
                 "insert into rptclientfinancial values (10, '" + BoId + "', date '2024-03-03', 'DP CHARGES TEN', 110.10, 0)," +
                 " (10, '" + BoId + "', date '2024-04-03', 'LATE CHARGES', 9, 0)");
-            Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download"));
         }
 
         // The zip written next to Download/<name>.xml holds that XML, and both carry the texts given.
         private static void AssertZip(string lcFileName, params string[] lcTexts)
         {
-            string lcPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName);
+            string lcPath = Path.Combine(Db.Download, lcFileName);
             string lcXml = File.ReadAllText(lcPath + ".xml");
             using (var loZip = ZipFile.Read(lcPath + ".zip"))
             using (var loStream = new MemoryStream())

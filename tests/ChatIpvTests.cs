@@ -15,23 +15,7 @@ namespace TelteZa.Tests
     public class ChatIpvTests
     {
         private const string Firm = "8", Year = "2425", Branch = "HO", Data = "127.0.0.1:3306/ldbo";
-        private static readonly string Download;
-
-        // The test runner's domain made like the site's: (1) these jobs join AppDomain.CurrentDomain.BaseDirectory +
-        // "Download", as in the site, where the base directory ends with a separator; the runner's has none, so it is
-        // given one (Mono keeps it in the domain's own AppDomainSetup). (2) sendMessage reads the SMTP settings through
-        // WebConfigurationManager.OpenWebConfiguration, which in the site reads Web.config; in a domain that is not
-        // hosted and has no entry assembly, Mono reads <BaseDirectory>/System.Web.dll.config instead (else only
-        // machine.config, and ConfigurationManager.AppSettings is empty from then on), so the test settings go there
-        // too. (3) The site folder's Download, where the jobs write.
-        static ChatIpvTests()
-        {
-            var loSetup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
-            if (!loSetup.ApplicationBase.EndsWith("/")) loSetup.ApplicationBase += "/";
-            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "System.Web.dll.config"), true);
-            Download = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download");
-            Directory.CreateDirectory(Download);
-        }
+        private static readonly string Download = Db.Download;
 
         private static string B64(string lcText) => Convert.ToBase64String(Encoding.ASCII.GetBytes(lcText));
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using MySqlConnector;
 using Xunit;
 
@@ -14,6 +15,13 @@ namespace TelteZa.Tests
     public static class Db
     {
         public static readonly string Root = FindRoot();
+
+        /// <summary>
+        /// The site's Download folder. The jobs join BaseDirectory + "Download\" as in the site, whose base directory
+        /// ends with a separator; the test runner's has none, so it is given one (Mono keeps it in the domain's own
+        /// AppDomainSetup).
+        /// </summary>
+        public static readonly string Download = SiteDownload();
         private static bool lbReady;
 
         private static string FindRoot()
@@ -21,6 +29,13 @@ namespace TelteZa.Tests
             string lcDir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(lcDir, "TelteZa.csproj"))) lcDir = Path.GetDirectoryName(lcDir.TrimEnd('/'));
             return lcDir;
+        }
+
+        private static string SiteDownload()
+        {
+            var loSetup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
+            if (!loSetup.ApplicationBase.EndsWith("/")) loSetup.ApplicationBase += "/";
+            return Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download")).FullName;
         }
 
         /// <summary>

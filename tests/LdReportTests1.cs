@@ -10,12 +10,7 @@ namespace TelteZa.Tests
     public class LdReportTests1
     {
         private const string Firm = "6", Year = "2425", Branch = "HO", Data = "127.0.0.1:3306/ldbo";
-        private static readonly string Download = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download");
-
-        public LdReportTests1()
-        {
-            Directory.CreateDirectory(Download);
-        }
+        private static readonly string Download = Db.Download;
 
         // Firm 6's own rows: firm behaviour, option history, client print information and company details.
         private static void Firm6(string lcExtraSql)

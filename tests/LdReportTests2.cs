@@ -15,18 +15,7 @@ namespace TelteZa.Tests
         private const string Company = "Seven Capital Ltd|7 Mint Street|Fort|Mumbai|www.seven.test|info@seven.test|7 Reg Road|Andheri|Mumbai|"
             + "022-7000|022-7777|Sapna Seven|comply@seven.test|98207|Margin note 7|||||CIN7777L7|PAN7777Q";
         private static readonly byte[] Logo = { 0x89, 0x50, 0x4E, 0x47, 0x07 };
-        private static readonly string Download;
-
-        // getDownloadPath joins AppDomain.CurrentDomain.BaseDirectory + "Download\", as in the site, where the base
-        // directory ends with a separator; the test runner's domain has none, so it is given one (Mono keeps it in the
-        // domain's own AppDomainSetup).
-        static LdReportTests2()
-        {
-            var loSetup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
-            if (!loSetup.ApplicationBase.EndsWith("/")) loSetup.ApplicationBase += "/";
-            Download = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download");
-            Directory.CreateDirectory(Download);
-        }
+        private static readonly string Download = Db.Download;
 
         // Firm 7's own rows: firm creation, setup, operator, logo, exchange parameters, client C701's print information.
         // The exchange codes come back blank-padded, as Oracle's CHAR columns give them.

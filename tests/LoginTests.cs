@@ -1,7 +1,5 @@
 using System;
-using System.Configuration;
 using System.IO;
-using System.Reflection;
 using Xunit;
 
 namespace TelteZa.Tests
@@ -64,16 +62,6 @@ namespace TelteZa.Tests
         private static object MobileLogin(string lcColumn)
         {
             return Db.Scalar("ldbo", "select " + lcColumn + " from tblmobilelogin where cclientcode = 'C501'");
-        }
-
-        // Sets SamePwdforCLandMobile in memory. AppSettings is read-only, and Mono builds it anew on each read from
-        // its cached Configuration (ConfigurationManager.ConfigurationSystem.Configuration), so the value is set there.
-        private static void SamePassword(string lcValue)
-        {
-            object loSystem = typeof(ConfigurationManager).GetProperty("ConfigurationSystem", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var loConfig = (Configuration)loSystem.GetType().GetProperty("Configuration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(loSystem);
-            loConfig.AppSettings.Settings["SamePwdforCLandMobile"].Value = lcValue;
-            Assert.Equal(lcValue, ConfigurationManager.AppSettings["SamePwdforCLandMobile"]);
         }
 
         [Fact]
@@ -158,15 +146,8 @@ namespace TelteZa.Tests
         public void ChangePasswordSetsTheNewMobilePassword()
         {
             InsertRows();
-            SamePassword("Y");
-            try
-            {
-                Assert.StartsWith("99~Password Changed Successfully", new TelteZaClass().ChangePassword("5", "T501", "Pass@501", "New@501", "LD", LD));
-            }
-            finally
-            {
-                SamePassword("N");
-            }
+            // tests/App.config has SamePwdforCLandMobile "Y": the client-level password follows the mobile one.
+            Assert.StartsWith("99~Password Changed Successfully", new TelteZaClass().ChangePassword("5", "T501", "Pass@501", "New@501", "LD", LD));
             Assert.Equal("New@501", MobileLogin("cmobilepassword"));
             Assert.Equal("New@501", Db.Scalar("ldbo", "select cclientlevelpassword from clemaildetail where firmnumber = '5' and oowncode = 'C501'"));
 
@@ -174,7 +155,7 @@ namespace TelteZa.Tests
 
             Assert.StartsWith("99~Password Changed Successfully", new TelteZaClass().ChangePassword("5", "C501", "", "Reset@501", "LD", LD));
             Assert.Equal("Reset@501", MobileLogin("cmobilepassword"));
-            Assert.Equal("New@501", Db.Scalar("ldbo", "select cclientlevelpassword from clemaildetail where firmnumber = '5' and oowncode = 'C501'"));
+            Assert.Equal("Reset@501", Db.Scalar("ldbo", "select cclientlevelpassword from clemaildetail where firmnumber = '5' and oowncode = 'C501'"));
         }
     }
 }

@@ -45,14 +45,6 @@ namespace TelteZa.Tests
             return laNote;
         }
 
-        // SendEmail reads the SMTP settings through WebConfigurationManager.OpenWebConfiguration, which outside a
-        // web host (here) reads <site>/System.Web.dll.config instead of Web.config, and from then on answers
-        // ConfigurationManager.AppSettings from that file too: it gets the test settings.
-        private static void WebConfig()
-        {
-            File.Copy(Path.Combine(Site, "TelteZa.Tests.dll.config"), Path.Combine(Site, "System.Web.dll.config"), true);
-        }
-
         [Fact]
         public void GetPayClientBankDetailsAnswersTheBankAccountsAndGateway()
         {
@@ -106,13 +98,12 @@ namespace TelteZa.Tests
         public void SetPayementDetailsSavesTheRequestInTblpayrequest()
         {
             Db.Exec("ldbo", "delete from tblpayrequest where cclientcode='C902'");
-            Directory.CreateDirectory(Path.Combine(Site, "Download"));
 
             string lcAnswer = new TelteZaClass().setPayementDetails(Firm, Year, Branch, Data, "7|C9HDFC|C902|2500|C9HDFC|NEFT|501001C902|C9FIRMBANK|HDFC0000901", "Payment Request");
 
             Assert.Equal("99~Payment Request Entry Saved Successfully", lcAnswer);
             Assert.Equal("2500.00|NEFT|501001C902|N", Db.Scalar("ldbo", "select namount||'|'||cpaymentmode||'|'||cbankaccnumber||'|'||crequestprocessed from tblpayrequest where cclientcode='C902' and drequestdate=curdate()"));
-            Assert.Contains(Directory.GetFiles(Path.Combine(Site, "Download"), "PayReq*.xml"), f => File.ReadAllText(f).Contains("<ClientCode>C902</ClientCode>"));
+            Assert.Contains(Directory.GetFiles(Db.Download, "PayReq*.xml"), f => File.ReadAllText(f).Contains("<ClientCode>C902</ClientCode>"));
         }
 
         [Fact]
@@ -167,7 +158,6 @@ namespace TelteZa.Tests
         public void SendDigitalContractsMailsTheNotes()
         {
             Client("C905");
-            WebConfig();
             byte[] laNote = ScannedNote("C905", "CN_20240715_C905_R1");
 
             string lcAnswer;
@@ -188,7 +178,6 @@ namespace TelteZa.Tests
         public void SendForm10DBMailsTheFileToTheClient()
         {
             Client("C906");
-            WebConfig();
             Directory.CreateDirectory(Path.Combine(Site, "Form10DB"));
             byte[] laForm = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 Form 10 DB C906");
             File.WriteAllBytes(Path.Combine(Site, "Form10DB", "C906_Form10DB.pdf"), laForm);
