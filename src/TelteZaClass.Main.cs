@@ -81,7 +81,7 @@ namespace TelteZa
                 oConn = new Cliole();
                 oConn.gcConn = new OracleConnection("User Id=" + lcLDUserName + ";Password=" + lcLDPassword + ";Data Source=" + lcDataString);
                 oConn.gcConn.Open();
-                oConn.gcErrormessage = "99~";
+                oConn.gcErrormessage = "99";
                 return "99~";
             }
             catch (Exception ex)

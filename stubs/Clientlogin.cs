@@ -3,7 +3,7 @@
 // named after it (stubs/db/ldbo.clientlogin.sql), filtered by the client code, dates and where-fragment
 // it is given; the two save methods load the XML file they are given into their table (PaymentReq_Save
 // into the LD table tblpayrequest). Each sets
-// loConn.gcErrormessage to "99~" or "01~" + the error (and then returns null / false).
+// loConn.gcErrormessage to "99" or "01~" + the error (and then returns null / false).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -65,7 +65,7 @@ namespace clientlevel.Thinclientlevel
                         loCmd.ExecuteNonQuery();
                     }
                 }
-                loConn.gcErrormessage = "99~";
+                loConn.gcErrormessage = "99";
                 return true;
             }
             catch (Exception ex)
@@ -211,7 +211,7 @@ namespace clientlevel.Thinclientlevel
                 }
                 // In two steps: Mono keeps a name that changes only in case registered as it was (DataTable.Merge then doubles the column).
                 foreach (DataColumn loColumn in loTable.Columns) { string lcName = loColumn.ColumnName.ToUpperInvariant(); loColumn.ColumnName = lcName + "~"; loColumn.ColumnName = lcName; }
-                loConn.gcErrormessage = "99~";
+                loConn.gcErrormessage = "99";
                 return loTable;
             }
             catch (Exception ex)
@@ -251,7 +251,7 @@ namespace clientlevel.Thinclientlevel
                         loCmd.ExecuteNonQuery();
                     }
                 }
-                loConn.gcErrormessage = "99~";
+                loConn.gcErrormessage = "99";
                 return true;
             }
             catch (Exception ex)

@@ -91,7 +91,7 @@ namespace TelteZa.Tests
             Assert.StartsWith("99~", lcAnswer);
             Assert.Contains(lcShown, lcAnswer);
             Assert.DoesNotContain(lcHidden, lcAnswer);
-            string lcName = lcAnswer.Split('~')[2];
+            string lcName = lcAnswer.Split('~')[1];
             Assert.StartsWith(lcMenu, lcName);
             Assert.Contains(lcShown, ReadDownload(lcName));
             AssertZip(lcName);
