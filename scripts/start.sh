@@ -4,7 +4,8 @@
 set -e
 cd "$(dirname "$0")/.."
 lcRoot="$(pwd)"; lcWeb="$lcRoot/web"; lcRun="$lcRoot/.run"; lcUrl="http://127.0.0.1:8080/TelteZa.ashx"
-mkdir -p "$lcRun/tmp" "$lcWeb/bin"
+# The site's folders that GetInitSettings would make, for the jobs that write there before it is called
+mkdir -p "$lcRun/tmp" "$lcWeb/bin" "$lcWeb/Download" "$lcWeb/Contract" "$lcWeb/pdfReports" "$lcWeb/Form10DB"
 isRunning() { [ -f "$lcRun/$1.pid" ] && kill -0 "$(cat "$lcRun/$1.pid")" 2>/dev/null; }
 
 # 1. Build, and copy TelteZa.dll, Stubs.dll and every dependency DLL into the site's bin folder
