@@ -35,6 +35,8 @@ namespace Oracle.ManagedDataAccess.Client
                 AllowUserVariables = true,
                 SslMode = MySqlSslMode.None,
                 Pooling = false,
+                // The session reads a backslash as itself (Open), so the values written into the statement are not escaped either.
+                NoBackslashEscapes = true,
             };
             Inner = new MySqlConnection(loMy.ConnectionString);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -18,6 +19,9 @@ namespace TelteZa.Tests
         private static readonly string Download = Db.Download;
 
         private static string B64(string lcText) => Convert.ToBase64String(Encoding.ASCII.GetBytes(lcText));
+
+        // An attachment as real files hold it: bytes 00, 5C (backslash), 27 (quote) and FF among the text.
+        private static byte[] Binary(string lcText) => Encoding.ASCII.GetBytes(lcText + "\0\\'").Concat(new byte[] { 0xFF }).ToArray();
 
         [Fact]
         public void SetOfferForBuyIsShownByGet()
@@ -40,9 +44,10 @@ namespace TelteZa.Tests
             long lnToken = long.Parse(lcToken.Substring(3));
 
             Assert.Equal("99~", new TelteZaClass().SendChatMessage("C802", Firm, lnToken, "9800000802", "12345", "Margin query", "c802a.txt", B64("first file"), "Client", Year, Branch, Data));
-            Assert.Equal("99~", new TelteZaClass().SendChatMessage("C802", Firm, lnToken, "9800000802", "12345", "More detail", "c802b.txt", B64("second file"), "Client", Year, Branch, Data));
+            Assert.Equal("99~", new TelteZaClass().SendChatMessage("C802", Firm, lnToken, "9800000802", "12345", "More detail", "c802b.txt", Convert.ToBase64String(Binary("second file")), "Client", Year, Branch, Data));
             Assert.Equal("first file", File.ReadAllText(Path.Combine(Download, "c802a.txt")));
             Assert.Equal(2m, Convert.ToDecimal(Db.Scalar("ldbo", "select count(*) from tblclientrequestdetails where cclientcode = 'C802' and nparenttokennumber = " + lnToken + " and psenderimage is not null")));
+            Assert.Equal(Binary("second file"), (byte[])Db.Scalar("ldbo", "select psenderimage from tblclientrequestdetails where cclientcode = 'C802' and csendermessage = 'More detail'"));
 
             string lcSummary = new TelteZaClass().getChatDetails("C802", 0, "Summary", Firm, Year, Branch, Data);
             Assert.StartsWith("99~[", lcSummary);
@@ -54,7 +59,7 @@ namespace TelteZa.Tests
             Assert.StartsWith("99~[", lcDetail);
             Assert.Contains("More detail", lcDetail);
             Assert.DoesNotContain("PSENDERIMAGE", lcDetail);
-            Assert.Equal("second file", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChatFiles", "c802b.txt")));
+            Assert.Equal(Binary("second file"), File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChatFiles", "c802b.txt")));
 
             Assert.Equal("99~", new TelteZaClass().ChatCloseStatus("C802", lnToken, Firm, Year, Branch, Data));
             Assert.Equal("CLOSED", Db.Scalar("ldbo", "select cstatus from tblclientrequestdetails where cclientcode = 'C802' and ntokennumber = " + lnToken));
@@ -78,11 +83,12 @@ namespace TelteZa.Tests
         public void IpvSaveThenStatus()
         {
             Db.Exec("ldbo", "delete from tblipvdetails where cfirmnumber = '8' and cclientcode = 'C804'");
-            string lcAnswer = new TelteZaClass().IPVSave("C804", Firm, Year, Branch, Data, "9800000804", "Name?|C804", B64("video of C804"), "c804video.mp4", "PAN Card", B64("pan of C804"), "pan.pdf");
+            string lcAnswer = new TelteZaClass().IPVSave("C804", Firm, Year, Branch, Data, "9800000804", "C:\\x|C804", Convert.ToBase64String(Binary("video of C804")), "c804video.mp4", "PAN Card", B64("pan of C804"), "pan.pdf");
             Assert.Equal("99~IPV Request has been register successfully", lcAnswer);
-            Assert.Equal("video of C804", File.ReadAllText(Path.Combine(Download, "c804video.mp4")));
+            Assert.Equal(Binary("video of C804"), File.ReadAllBytes(Path.Combine(Download, "c804video.mp4")));
             Assert.Equal("pan of C804", File.ReadAllText(Path.Combine(Download, "C804pan.pdf")));
-            Assert.Equal("video of C804", Encoding.ASCII.GetString((byte[])Db.Scalar("ldbo", "select pvideoclip from tblipvdetails where cfirmnumber = '8' and cclientcode = 'C804'")));
+            Assert.Equal(Binary("video of C804"), (byte[])Db.Scalar("ldbo", "select pvideoclip from tblipvdetails where cfirmnumber = '8' and cclientcode = 'C804'"));
+            Assert.Equal("C:\\x|C804", Db.Scalar("ldbo", "select cquestions from tblipvdetails where cfirmnumber = '8' and cclientcode = 'C804'"));
             Assert.Equal("pan of C804", Encoding.ASCII.GetString((byte[])Db.Scalar("ldbo", "select puploadeddoc from tblipvdetails where cfirmnumber = '8' and cclientcode = 'C804'")));
             Assert.Equal(".pdf", Db.Scalar("ldbo", "select cimagefiletype from tblipvdetails where cfirmnumber = '8' and cclientcode = 'C804'"));
 
