@@ -7,7 +7,7 @@ using Oracle.ManagedDataAccess.Client;
 namespace TelteZa
 {
     /// <summary>
-    /// Connection helper over one Oracle login.
+    /// Connection helper over one Oracle login. Each call opens its own connection and closes it before it returns.
     /// </summary>
     public class ConnectDatabase
     {
@@ -24,7 +24,8 @@ namespace TelteZa
         {
             try
             {
-                if (loConnection.State != ConnectionState.Open) loConnection.Open();
+                loConnection.Open();
+                loConnection.Close();
                 return true;
             }
             catch (Exception)
@@ -36,28 +37,34 @@ namespace TelteZa
         public DataTable GetData(string lcSql)
         {
             DataTable loTable = new DataTable();
-            using (DbDataReader loReader = GetDataReader(lcSql))
+            using (OracleConnection loReaderConnection = new OracleConnection(lcConnectionString))
             {
-                loTable.Load(loReader);
+                loReaderConnection.Open();
+                using (DbDataReader loReader = new OracleCommand(lcSql, loReaderConnection).ExecuteReader())
+                {
+                    loTable.Load(loReader);
+                }
             }
             foreach (DataColumn loColumn in loTable.Columns) loColumn.ColumnName = loColumn.ColumnName.ToUpperInvariant();
             return loTable;
         }
 
         /// <summary>
-        /// The reader has a connection of its own, closed with the reader, so that several readers may be open at once.
+        /// The rows are read on a connection that is closed again; the reader hands back those rows, so a reader
+        /// that its caller never closes holds no connection.
         /// </summary>
         public DbDataReader GetDataReader(string lcSql)
         {
-            OracleConnection loReaderConnection = new OracleConnection(lcConnectionString);
-            loReaderConnection.Open();
-            return new OracleCommand(lcSql, loReaderConnection).ExecuteReader(CommandBehavior.CloseConnection);
+            return GetData(lcSql).CreateDataReader();
         }
 
         public void ExecuteQuery(string lcSql)
         {
-            ConnectToDatabase();
-            new OracleCommand(lcSql, loConnection).ExecuteNonQuery();
+            using (OracleConnection loQueryConnection = new OracleConnection(lcConnectionString))
+            {
+                loQueryConnection.Open();
+                new OracleCommand(lcSql, loQueryConnection).ExecuteNonQuery();
+            }
         }
 
         public Database GetDatabase(UserObject loUser)

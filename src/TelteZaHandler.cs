@@ -59,14 +59,20 @@ namespace TelteZa
                 }
             }
             object loResult;
+            TelteZaClass loJob = loMethod.IsStatic ? null : new TelteZaClass();
             try
             {
-                loResult = loMethod.Invoke(loMethod.IsStatic ? null : new TelteZaClass(), loArgs);
+                loResult = loMethod.Invoke(loJob, loArgs);
             }
             catch (Exception ex)
             {
                 Exception loEx = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
                 return "01~Error : " + loEx.Message;
+            }
+            finally
+            {
+                // The job's LD connection (oConn) is closed once it has answered.
+                if (loJob != null) loJob.oConnDisconnnect();
             }
             System.Text.StringBuilder lcOut = new System.Text.StringBuilder(ToText(loResult));
             for (int lnI = 0; lnI < loParams.Length; lnI++)

@@ -15,7 +15,7 @@ namespace TelteZa.Tests
 
         // The LD client C501 (mobile password Pass@501, 5 attempts left, logged in before), firm 5 of year 2526,
         // and the client's CDSL accounts under DP 12055000 (firm 5) and 12055500 (firm 55) and NSDL account under IN305501.
-        private static void InsertRows()
+        internal static void InsertRows()
         {
             Db.Exec("ldbo", @"delete from ldfibs where firmnumber = '5';
                 delete from clemaildetail where firmnumber = '5';
