@@ -348,7 +348,7 @@ namespace TelteZa
                             if (lcBytes != null && lcBytes.Length > 0)
                             {
                                 file = GetFilePathInFolder(lcFilepath, Convert.ToString(dr["cFilename"]));
-                                System.IO.FileStream stream = new System.IO.FileStream(file, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
+                                System.IO.FileStream stream = new System.IO.FileStream(file, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
                                 stream.Write(lcBytes, 0, lcBytes.Length);
                                 stream.Close();
                                 stream = null;

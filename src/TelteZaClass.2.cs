@@ -73,7 +73,7 @@ namespace TelteZa
                             }
                             if (!isFingerPrint)
                             {
-                                lcReturn = CheckAccountStatus(lcUserId, lcPassword, true, "");
+                                lcReturn = CheckAccountStatus(lcUserId, lcPassword, true, lcFirmNumber);
                                 if (lcReturn.Substring(0, 2) == "01")
                                 {
                                     Kill(oConn);

@@ -534,7 +534,7 @@ namespace TelteZa
                             }
                             if (!string.IsNullOrWhiteSpace(lcCurPassword))
                             {
-                                lcScheme = CheckAccountStatus(lcClientCode, "", false, "");
+                                lcScheme = CheckAccountStatus(lcClientCode, "", false, lcFirmNumber);
                                 WriteMessageLog("Account Status " + lcScheme);
                                 if (lcScheme != "99")
                                 {

@@ -171,7 +171,7 @@ namespace TelteZa
                     {
                         NoDaysAdd = 3; NoAddDue = 4;
                     }
-                    else if (d == 7)
+                    else if (d == 0) //Sunday
                     {
                         NoDaysAdd = 2; NoAddDue = 3;
                     }

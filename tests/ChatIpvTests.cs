@@ -55,6 +55,8 @@ namespace TelteZa.Tests
             Assert.Contains("Margin query", lcSummary);
             Assert.DoesNotContain("More detail", lcSummary);
 
+            // A longer file left under the same name is replaced whole.
+            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChatFiles", "c802b.txt"), "an older and longer attachment");
             string lcDetail = new TelteZaClass().getChatDetails("C802", lnToken, "Detail", Firm, Year, Branch, Data);
             Assert.StartsWith("99~[", lcDetail);
             Assert.Contains("More detail", lcDetail);

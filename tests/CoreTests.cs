@@ -14,5 +14,14 @@ namespace TelteZa.Tests
             var loStream = new GZipStream(new MemoryStream(lcCompressed.Select(c => (byte)c).ToArray()), CompressionMode.Decompress);
             Assert.Equal("hello LD", new StreamReader(loStream).ReadToEnd());
         }
+
+        [Fact]
+        public void GetFileNameAnswersDigitsThatDifferEachCall()
+        {
+            var loClass = new TelteZaClass();
+            string lcFirst = loClass.getFileName();
+            Assert.Matches("^[0-9]+$", lcFirst);
+            Assert.NotEqual(lcFirst, loClass.getFileName());
+        }
     }
 }

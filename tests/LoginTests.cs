@@ -140,6 +140,12 @@ namespace TelteZa.Tests
             Assert.Equal("99~Ravi Kumar", new TelteZaClass().CheckAccess("NSDL", "IN30550155000501", "NS@501", "", 5, 0, "5", "", false));
             Assert.Equal("99~Ravi Kumar", new TelteZaClass().CheckAccess("CDSL", "1205500055000501", "Cd@501", "", 5, 0, "5", "", false));
             Assert.Equal("99~12055000*5|Ravi Kumar~12055500*55|Ravi Kumar~", new TelteZaClass().CheckAccess("CDSLY", "55000501", "Cd@501", "", 5, 0, "5", "", false));
+
+            // A first login, with no tblmobilelogin row yet, uses the client-level password and makes the row.
+            Db.Exec("ldbo", "delete from tblmobilelogin where cclientcode = 'C501'");
+            Assert.StartsWith("99|TelteZa Five~TZ5~2526||T501|99~This is Your First Login|", new TelteZaClass().CheckAccess("LD", "C501", "Cl@501", LD, 5, 0, "5", "5|C501|Cl@501|" + LD + "|2526|", false));
+            Assert.Equal("Cl@501", MobileLogin("cmobilepassword"));
+            Assert.StartsWith("99|TelteZa Five~TZ5~2526||T501|99~Last Login as on : ", new TelteZaClass().CheckAccess("LD", "C501", "Cl@501", LD, 5, 0, "5", "5|C501|Cl@501|" + LD + "|2526|", false));
         }
 
         [Fact]
@@ -156,6 +162,10 @@ namespace TelteZa.Tests
             Assert.StartsWith("99~Password Changed Successfully", new TelteZaClass().ChangePassword("5", "C501", "", "Reset@501", "LD", LD));
             Assert.Equal("Reset@501", MobileLogin("cmobilepassword"));
             Assert.Equal("Reset@501", Db.Scalar("ldbo", "select cclientlevelpassword from clemaildetail where firmnumber = '5' and oowncode = 'C501'"));
+
+            // A client who never logged in (no tblmobilelogin row) gets the account check's own answer.
+            Db.Exec("ldbo", "delete from tblmobilelogin where cclientcode = 'C501'");
+            Assert.Equal("02", new TelteZaClass().ChangePassword("5", "C501", "Reset@501", "Next@501", "LD", LD));
         }
     }
 }

@@ -79,7 +79,8 @@ namespace TelteZa.Tests
                 + "insert into accountgensplit values ('9','C901','Active');"
                 + "insert into tblpaymodelookup values ('C9UPI',1);"
                 + "insert into tblbankbranchreq values ('9','H.O.','C9FIRMBANK');"
-                + "insert into paymentrequest values ('C901',date '2024-07-16','C9 payment due',5000)");
+                + "insert into paymentrequest values ('C901',date '2024-07-16','C9 payment due',5000)"
+                + ",('C901',date '2024-07-17','C9 Wednesday due',100)");
 
             string[] laAnswer = new TelteZaClass().getClientBankDetails(Firm, Year, Branch, "C901", "15/07/2024", "01/07/2024", "31/07/2024", Data).Split('~');
 
@@ -92,6 +93,9 @@ namespace TelteZa.Tests
             Assert.Contains("\"EMAIL\":\"c901@example.com\"", laAnswer[3]);
             Assert.Contains("C9UPI", laAnswer[4]);
             Assert.Contains("C9FIRMBANK", laAnswer[5]);
+
+            // A login on Sunday 14/07/2024 lists the requests due up to Wednesday.
+            Assert.Contains("C9 Wednesday due", new TelteZaClass().getClientBankDetails(Firm, Year, Branch, "C901", "14/07/2024", "01/07/2024", "31/07/2024", Data).Split('~')[2]);
         }
 
         [Fact]
