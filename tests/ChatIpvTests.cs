@@ -56,12 +56,13 @@ namespace TelteZa.Tests
             Assert.DoesNotContain("More detail", lcSummary);
 
             // A longer file left under the same name is replaced whole.
-            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChatFiles", "c802b.txt"), "an older and longer attachment");
+            string lcChatFiles = Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChatFiles")).FullName;
+            File.WriteAllText(Path.Combine(lcChatFiles, "c802b.txt"), "an older and longer attachment");
             string lcDetail = new TelteZaClass().getChatDetails("C802", lnToken, "Detail", Firm, Year, Branch, Data);
             Assert.StartsWith("99~[", lcDetail);
             Assert.Contains("More detail", lcDetail);
             Assert.DoesNotContain("PSENDERIMAGE", lcDetail);
-            Assert.Equal(Binary("second file"), File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ChatFiles", "c802b.txt")));
+            Assert.Equal(Binary("second file"), File.ReadAllBytes(Path.Combine(lcChatFiles, "c802b.txt")));
 
             Assert.Equal("99~", new TelteZaClass().ChatCloseStatus("C802", lnToken, Firm, Year, Branch, Data));
             Assert.Equal("CLOSED", Db.Scalar("ldbo", "select cstatus from tblclientrequestdetails where cclientcode = 'C802' and ntokennumber = " + lnToken));
