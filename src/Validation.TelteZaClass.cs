@@ -187,11 +187,12 @@ namespace TelteZa
                     }
                     else
                     {
-                        lcTokenNo = "01~Payment Request Client Level Method Call Error in Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Error : " + lcErrormsg.Substring(2);
+                        lcTokenNo = "01~Payment Request Client Level Method Call Error in Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Error : " + oConn.gcErrormessage.Substring(2);
                         WriteMessageLog(lcTokenNo);
                     }
                     #endregion
-                    lcTokenNo = "99~" + lcBankData + "~" + BulkContFrom + "~" + lcProfileData + '~' + lcPayMode + "~" + lcBankCode;
+                    if (lcTokenNo == "")
+                        lcTokenNo = "99~" + lcBankData + "~" + BulkContFrom + "~" + lcProfileData + '~' + lcPayMode + "~" + lcBankCode;
                 }
                 else
                 {

@@ -96,6 +96,9 @@ namespace TelteZa.Tests
 
             // A login on Sunday 14/07/2024 lists the requests due up to Wednesday.
             Assert.Contains("C9 Wednesday due", new TelteZaClass().getClientBankDetails(Firm, Year, Branch, "C901", "14/07/2024", "01/07/2024", "31/07/2024", Data).Split('~')[2]);
+
+            // On a database without the LD tables every query fails: the answer is the failure, not "99" with empty data.
+            Assert.StartsWith("01~Payment Request Client Level Method Call Error", new TelteZaClass().getClientBankDetails(Firm, Year, Branch, "C901", "15/07/2024", "01/07/2024", "31/07/2024", "127.0.0.1:3306/ldcontract"));
         }
 
         [Fact]
