@@ -274,12 +274,12 @@ namespace TelteZa
                             DataRow drChargesMaster = dtChargesMaster.NewRow();
 
                             drChargesMaster["Token"] = Convert.ToDouble(lcSplitRecordString[0]);
-                            drChargesMaster["BankCode"] = lcSplitRecordString[4];
+                            drChargesMaster["BankCode"] = lcSplitRecordString[1];
                             drChargesMaster["ClientCode"] = lcSplitRecordString[2];
                             drChargesMaster["ReceivedAmt"] = lcSplitRecordString[3];
                             drChargesMaster["FirmBank"] = lcSplitRecordString[7];
-                            drChargesMaster["PaymentMode"] = lcSplitRecordString[5];
-                            drChargesMaster["BankAccNumber"] = lcSplitRecordString[6];
+                            drChargesMaster["PaymentMode"] = lcSplitRecordString[4];
+                            drChargesMaster["BankAccNumber"] = lcSplitRecordString[5];
                             drChargesMaster["NIntraDay"] = 0;
                             drChargesMaster["cIfsccode"] = lcSplitRecordString[8].ToString();
                             drChargesMaster["nSource"] = 2;

@@ -106,10 +106,10 @@ namespace TelteZa.Tests
         {
             Db.Exec("ldbo", "delete from tblpayrequest where cclientcode='C902'");
 
-            string lcAnswer = new TelteZaClass().setPayementDetails(Firm, Year, Branch, Data, "7|C9HDFC|C902|2500|C9HDFC|NEFT|501001C902|C9FIRMBANK|HDFC0000901", "Payment Request");
+            string lcAnswer = new TelteZaClass().setPayementDetails(Firm, Year, Branch, Data, "7|C9HDFC|C902|2500|NEFT|501001C902||C9FIRMBANK|HDFC0000901", "Payment Request");
 
             Assert.Equal("99~Payment Request Entry Saved Successfully", lcAnswer);
-            Assert.Equal("2500.00|NEFT|501001C902|N", Db.Scalar("ldbo", "select namount||'|'||cpaymentmode||'|'||cbankaccnumber||'|'||crequestprocessed from tblpayrequest where cclientcode='C902' and drequestdate=curdate()"));
+            Assert.Equal("C9HDFC|2500.00|NEFT|501001C902|N", Db.Scalar("ldbo", "select cbankcode||'|'||namount||'|'||cpaymentmode||'|'||cbankaccnumber||'|'||crequestprocessed from tblpayrequest where cclientcode='C902' and drequestdate=curdate()"));
             Assert.Contains(Directory.GetFiles(Db.Download, "PayReq*.xml"), f => File.ReadAllText(f).Contains("<ClientCode>C902</ClientCode>"));
         }
 
