@@ -214,7 +214,7 @@ namespace TelteZa
             String lcQuery = null;
             DataTable dtChargesMaster = null;
 
-            string[] lcSplitRecordString = lcRecordString.Split(new string[] { "|" }, StringSplitOptions.None);
+            string[] lcSplitRecordString = (lcRecordString ?? "").Split(new string[] { "|" }, StringSplitOptions.None);
             String lcTokenNo = "", lcTokenNoNew = "";
             String lcInParameters = lcFirmNumber + " " + lcFinancialYear + " " + lcBranchId + " " + lcDataString + " " + lcRecordString;
             WriteMessageLog(MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcInParameters);
@@ -237,7 +237,7 @@ namespace TelteZa
                     {
                         oConnDisconnnect();
                         Kill(oConn);
-                        return lcTokenNoNew.Substring(0, 2) + lcTokenNoNew;
+                        return lcTokenNoNew;
                     }
                     else
                     {
@@ -249,12 +249,12 @@ namespace TelteZa
                             }
                             if (string.IsNullOrWhiteSpace(lcSplitRecordString[1]))
                             {
-                                lcTokenNo += "~Invalid Bank Code !!!" + Environment.NewLine;
+                                lcTokenNo += (lcTokenNo == "" ? "01" : "") + "~Invalid Bank Code !!!" + Environment.NewLine;
                             }
 
                             if (string.IsNullOrWhiteSpace(lcSplitRecordString[4]))
                             {
-                                lcTokenNo += "~Invalid Payment Mode !!!" + Environment.NewLine;
+                                lcTokenNo += (lcTokenNo == "" ? "01" : "") + "~Invalid Payment Mode !!!" + Environment.NewLine;
                             }
                         }
 
@@ -378,7 +378,7 @@ namespace TelteZa
                 {
                     oConnDisconnnect();
                     Kill(oConn);
-                    return lcToken.Substring(0, 2) + lcToken;
+                    return lcToken;
                 }
             }
             catch (Exception ex)
