@@ -187,11 +187,12 @@ namespace TelteZa
                     }
                     else
                     {
-                        lcTokenNo = "01~Payment Request Client Level Method Call Error in Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Error : " + lcErrormsg.Substring(2);
+                        lcTokenNo = "01~Payment Request Client Level Method Call Error in Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Error : " + oConn.gcErrormessage.Substring(2);
                         WriteMessageLog(lcTokenNo);
                     }
                     #endregion
-                    lcTokenNo = "99~" + lcBankData + "~" + BulkContFrom + "~" + lcProfileData + '~' + lcPayMode + "~" + lcBankCode;
+                    if (lcTokenNo == "")
+                        lcTokenNo = "99~" + lcBankData + "~" + BulkContFrom + "~" + lcProfileData + '~' + lcPayMode + "~" + lcBankCode;
                 }
                 else
                 {
@@ -213,7 +214,7 @@ namespace TelteZa
             String lcQuery = null;
             DataTable dtChargesMaster = null;
 
-            string[] lcSplitRecordString = lcRecordString.Split(new string[] { "|" }, StringSplitOptions.None);
+            string[] lcSplitRecordString = (lcRecordString ?? "").Split(new string[] { "|" }, StringSplitOptions.None);
             String lcTokenNo = "", lcTokenNoNew = "";
             String lcInParameters = lcFirmNumber + " " + lcFinancialYear + " " + lcBranchId + " " + lcDataString + " " + lcRecordString;
             WriteMessageLog(MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcInParameters);
@@ -236,7 +237,7 @@ namespace TelteZa
                     {
                         oConnDisconnnect();
                         Kill(oConn);
-                        return lcTokenNoNew.Substring(0, 2) + lcTokenNoNew;
+                        return lcTokenNoNew;
                     }
                     else
                     {
@@ -248,12 +249,12 @@ namespace TelteZa
                             }
                             if (string.IsNullOrWhiteSpace(lcSplitRecordString[1]))
                             {
-                                lcTokenNo += "~Invalid Bank Code !!!" + Environment.NewLine;
+                                lcTokenNo += (lcTokenNo == "" ? "01" : "") + "~Invalid Bank Code !!!" + Environment.NewLine;
                             }
 
                             if (string.IsNullOrWhiteSpace(lcSplitRecordString[4]))
                             {
-                                lcTokenNo += "~Invalid Payment Mode !!!" + Environment.NewLine;
+                                lcTokenNo += (lcTokenNo == "" ? "01" : "") + "~Invalid Payment Mode !!!" + Environment.NewLine;
                             }
                         }
 
@@ -273,12 +274,12 @@ namespace TelteZa
                             DataRow drChargesMaster = dtChargesMaster.NewRow();
 
                             drChargesMaster["Token"] = Convert.ToDouble(lcSplitRecordString[0]);
-                            drChargesMaster["BankCode"] = lcSplitRecordString[4];
+                            drChargesMaster["BankCode"] = lcSplitRecordString[1];
                             drChargesMaster["ClientCode"] = lcSplitRecordString[2];
                             drChargesMaster["ReceivedAmt"] = lcSplitRecordString[3];
                             drChargesMaster["FirmBank"] = lcSplitRecordString[7];
-                            drChargesMaster["PaymentMode"] = lcSplitRecordString[5];
-                            drChargesMaster["BankAccNumber"] = lcSplitRecordString[6];
+                            drChargesMaster["PaymentMode"] = lcSplitRecordString[4];
+                            drChargesMaster["BankAccNumber"] = lcSplitRecordString[5];
                             drChargesMaster["NIntraDay"] = 0;
                             drChargesMaster["cIfsccode"] = lcSplitRecordString[8].ToString();
                             drChargesMaster["nSource"] = 2;
@@ -377,7 +378,7 @@ namespace TelteZa
                 {
                     oConnDisconnnect();
                     Kill(oConn);
-                    return lcToken.Substring(0, 2) + lcToken;
+                    return lcToken;
                 }
             }
             catch (Exception ex)

@@ -96,6 +96,9 @@ namespace TelteZa.Tests
 
             // A login on Sunday 14/07/2024 lists the requests due up to Wednesday.
             Assert.Contains("C9 Wednesday due", new TelteZaClass().getClientBankDetails(Firm, Year, Branch, "C901", "14/07/2024", "01/07/2024", "31/07/2024", Data).Split('~')[2]);
+
+            // On a database without the LD tables every query fails: the answer is the failure, not "99" with empty data.
+            Assert.StartsWith("01~Payment Request Client Level Method Call Error", new TelteZaClass().getClientBankDetails(Firm, Year, Branch, "C901", "15/07/2024", "01/07/2024", "31/07/2024", "127.0.0.1:3306/ldcontract"));
         }
 
         [Fact]
@@ -103,10 +106,10 @@ namespace TelteZa.Tests
         {
             Db.Exec("ldbo", "delete from tblpayrequest where cclientcode='C902'");
 
-            string lcAnswer = new TelteZaClass().setPayementDetails(Firm, Year, Branch, Data, "7|C9HDFC|C902|2500|C9HDFC|NEFT|501001C902|C9FIRMBANK|HDFC0000901", "Payment Request");
+            string lcAnswer = new TelteZaClass().setPayementDetails(Firm, Year, Branch, Data, "7|C9HDFC|C902|2500|NEFT|501001C902||C9FIRMBANK|HDFC0000901", "Payment Request");
 
             Assert.Equal("99~Payment Request Entry Saved Successfully", lcAnswer);
-            Assert.Equal("2500.00|NEFT|501001C902|N", Db.Scalar("ldbo", "select namount||'|'||cpaymentmode||'|'||cbankaccnumber||'|'||crequestprocessed from tblpayrequest where cclientcode='C902' and drequestdate=curdate()"));
+            Assert.Equal("C9HDFC|2500.00|NEFT|501001C902|N", Db.Scalar("ldbo", "select cbankcode||'|'||namount||'|'||cpaymentmode||'|'||cbankaccnumber||'|'||crequestprocessed from tblpayrequest where cclientcode='C902' and drequestdate=curdate()"));
             Assert.Contains(Directory.GetFiles(Db.Download, "PayReq*.xml"), f => File.ReadAllText(f).Contains("<ClientCode>C902</ClientCode>"));
         }
 
