@@ -322,9 +322,10 @@ namespace TelteZa
 
                     // Each term ends in " or ", which is four characters, so cutting four
                     // characters leaves a well-formed OR list wrapped as " and (...) ". For
-                    // example, "(A) or (B) or " becomes " and ((A) or (B)) ".
-                    cbse_sql = string.Format(" and ({0}) ", cbse_sql.Substring(0, cbse_sql.Length - 4));
-                    cfo_sql = string.Format(" and ({0}) ", cfo_sql.Substring(0, cfo_sql.Length - 4));
+                    // example, "(A) or (B) or " becomes " and ((A) or (B)) ". A segment with no
+                    // settlement that day keeps its empty clause.
+                    if (cbse_sql != "") cbse_sql = string.Format(" and ({0}) ", cbse_sql.Substring(0, cbse_sql.Length - 4));
+                    if (cfo_sql != "") cfo_sql = string.Format(" and ({0}) ", cfo_sql.Substring(0, cfo_sql.Length - 4));
                 }
 
                 // The menu name picks the segment. Blanking one clause drops that segment's filter

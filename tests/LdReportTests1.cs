@@ -235,5 +235,19 @@ namespace TelteZa.Tests
             else Assert.Contains("Six Future Jun", lcXml);
             Assert.DoesNotContain("Six Old Settlement", lcXml);
         }
+
+        // 20/06/2025 runs only cash settlement 2025663.
+        [Fact]
+        public void GetNotionalProfitLossWritesADayOfCashSettlementsOnly()
+        {
+            Firm6("delete from getsettlementmaster where ddate = DATE '2025-06-20';"
+                + "insert into getsettlementmaster values (DATE '2025-06-20', 'NSE', 'N', 2025663);"
+                + "delete from cashplusfonetoutstandingposition where cclientcode like 'C6%';"
+                + "insert into cashplusfonetoutstandingposition values ('C601', 'NSE', 'N', 2025663, 'SIXCASH', 'Six Cash Friday', 6, 63, 0, 0, 6, 63);");
+            string lcPath = new TelteZaClass().getNotionalProfitLoss(0, "", 0, "", 0, 0, "20/06/2025", "20/06/2025", 0, 1, 0, "", "", "C601", "", 0, "", "", true,
+                Firm, Year, Branch, Data, "LD Notional", out string lcClientName, out string lcTerminal, out string lcBranch,
+                out MemoryStream loLogo, out string lcCompany, out string lcDllError);
+            Assert.Contains("Six Cash Friday", ReadDownload(lcPath));
+        }
     }
 }
