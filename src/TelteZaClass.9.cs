@@ -87,6 +87,7 @@ namespace TelteZa
                     }
 
                 }
+                else return lcLogOption;
 
                 WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine
 + "Step : 3");
@@ -285,6 +286,7 @@ namespace TelteZa
                         tcBranch = Convert.ToString(ldtClient.Rows[0]["CBRANCH"]);
                     }
                 }
+                else return lcLogOption;
 
                 int aniusagetype = 9;
                 // Settlements are fetched as of the start date. Each row becomes one OR-term

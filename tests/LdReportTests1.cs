@@ -208,6 +208,26 @@ namespace TelteZa.Tests
             Assert.Contains("INE000006601", ReadDownload(lcPath));
         }
 
+        // Client C6H9's option history rows are refused by the table, as a failing history write answers.
+        private static string HistoryRefused(Func<string> loCall)
+        {
+            Db.Exec("ldbo", "CREATE OR REPLACE TRIGGER tz6_history_refused BEFORE INSERT ON tbloptionhistory FOR EACH ROW"
+                + " BEGIN IF :NEW.cclientcode = 'C6H9' THEN SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'History refused C6H9'; END IF; END;");
+            try { return loCall(); }
+            finally { Db.Exec("ldbo", "DROP TRIGGER IF EXISTS tz6_history_refused"); }
+        }
+
+        [Fact]
+        public void GetUltimateDelvStatusAnswersTheHistoryFailure()
+        {
+            Firm6("delete from netfinaldelivery where cclientcode like 'C6%';"
+                + "insert into netfinaldelivery values ('C6H9', DATE '2025-06-13', 'SIXDLV', 'Six Delivery Ltd', 'INE000006609', 66, 60, 6);");
+            string lcAnswer = HistoryRefused(() => new TelteZaClass().getUltimateDelvStatus("C6H9", "13/06/2025", Firm, Year, Branch, Data, "Ultimate Delivery",
+                out MemoryStream loLogo, out string lcCompany, out string lcDllError, out string lcClientName, out string lcTerminal));
+            Assert.StartsWith("01~", lcAnswer);
+            Assert.Contains("History refused C6H9", lcAnswer);
+        }
+
         [Theory]
         [InlineData("LD Notional Cash Segment", "Six Cash Ltd", "Six Future Jun")]
         [InlineData("LD Notional Derivative Segment", "Six Future Jun", "Six Cash Ltd")]
@@ -248,6 +268,21 @@ namespace TelteZa.Tests
                 Firm, Year, Branch, Data, "LD Notional", out string lcClientName, out string lcTerminal, out string lcBranch,
                 out MemoryStream loLogo, out string lcCompany, out string lcDllError);
             Assert.Contains("Six Cash Friday", ReadDownload(lcPath));
+        }
+
+        [Fact]
+        public void GetNotionalProfitLossAnswersTheHistoryFailure()
+        {
+            Firm6("delete from getsettlementmaster where vallan in (2025661, 2025662);"
+                + "insert into getsettlementmaster values (DATE '2025-06-13', 'NSE', 'N', 2025661);"
+                + "insert into getsettlementmaster values (DATE '2025-06-13', 'NSE', 'FU', 2025662);"
+                + "delete from cashplusfonetoutstandingposition where cclientcode like 'C6%';"
+                + "insert into cashplusfonetoutstandingposition values ('C6H9', 'NSE', 'N', 2025661, 'SIXCASH', 'Six Cash Ltd', 66, 693, 0, 0, 66, 693);");
+            string lcAnswer = HistoryRefused(() => new TelteZaClass().getNotionalProfitLoss(0, "", 0, "", 0, 0, "13/06/2025", "13/06/2025", 0, 1, 0, "", "", "C6H9", "", 0, "", "", true,
+                Firm, Year, Branch, Data, "LD Notional", out string lcClientName, out string lcTerminal, out string lcBranch,
+                out MemoryStream loLogo, out string lcCompany, out string lcDllError));
+            Assert.StartsWith("01~", lcAnswer);
+            Assert.Contains("History refused C6H9", lcAnswer);
         }
     }
 }
