@@ -465,12 +465,11 @@ namespace TelteZa
             }
             catch (Exception ex)
             {
-                // On an exception the method also returns null. The message built into MyResult is
-                // not sent back.
+                // On an exception the "01~" message built into MyResult is sent back.
                 oConnDisconnnect();
                 MyResult = "01~" + ex.Message + MyResult;
                 Kill(oConn);
-                return null;
+                return MyResult;
             }
 
         }

@@ -97,6 +97,17 @@ namespace TelteZa.Tests
             AssertZip(lcName);
         }
 
+        [Fact]
+        public void DisplaytradesAnswersASettlementLookupFailure()
+        {
+            Trades6();
+            var loClass = new TelteZaClass();
+            loClass.LdUser.ConnectTo = "127.0.0.1:3306/nosuchdb6";
+            string lcAnswer = loClass.displaytrades(Firm, 1, "13/06/2025", "C601", "", Branch, Year, Data, "Cash");
+            Assert.StartsWith("01~", lcAnswer);
+            Assert.Contains("nosuchdb6", lcAnswer);
+        }
+
         [Theory]
         [InlineData("Cash", "Six Cash Ltd", "Six Future Jun")]
         [InlineData("Derivative", "Six Future Jun", "Six Cash Ltd")]
