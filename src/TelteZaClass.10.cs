@@ -449,18 +449,18 @@ namespace TelteZa
                         // trades for that date. The real error goes only to the log.
                         MyResult = "01~Trades does not exists for the Date : " + lcTransactionDate + ", Please enter correct Transacion Date";
                         WriteMessageLog("Error Message :" + oConn.gcErrormessage.Substring(3));
+                        Kill(oConn);
                         return MyResult;
                     }
 
                 }
                 else
                 {
-                    // When option history fails, the method returns null rather than an "01~"
-                    // message.
+                    // When option history fails, its "01~" message is returned.
                     oConnDisconnnect();
 
                     Kill(oConn);
-                    return null;
+                    return lcMsg;
                 }
             }
             catch (Exception ex)
