@@ -172,7 +172,7 @@ namespace TelteZa
                     lcMsg = "01~Error in Option History : " + lcMsg.Substring(3);
                     WriteMessageLog(lcMsg);
                     Kill(oConn);
-                    return "01~" + lcMsg;
+                    return lcMsg;
                 }
 
             }
@@ -323,7 +323,7 @@ namespace TelteZa
                     lcMsg = "01~Error in Option History : " + lcMsg.Substring(3);
                     WriteMessageLog(lcMsg);
                     Kill(oConn);
-                    return "01~" + lcMsg;
+                    return lcMsg;
 
                 }
 

@@ -639,7 +639,7 @@ namespace TelteZa
                     lcErrorMessage = "01~Error in Option History : " + lcErrorMessage.Substring(3);
                     WriteMessageLog(lcErrorMessage);
                     Kill(oConn);
-                    return "01~" + lcErrorMessage;
+                    return lcErrorMessage;
                 }
 
 
