@@ -214,7 +214,7 @@ namespace TelteZa
 
                 WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParam + Environment.NewLine + "Error : " + (lcMsg.Length > 3 ? lcMsg.Substring(3) : lcMsg) + Environment.NewLine + "Message : " + ex.Message.ToString() + Environment.NewLine + "Trace : " + ex.StackTrace.ToString());
                 Kill(oConn);
-
+                return "01~" + ex.Message;
             }
 
             // This line is reached with a result row only when the query succeeded.
