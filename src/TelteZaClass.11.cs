@@ -276,6 +276,7 @@ namespace TelteZa
 
 
                 }
+                else return lcErrorMsg;
 
 
                 lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
