@@ -252,6 +252,7 @@ namespace TelteZa
                                 }
                             }
                         }
+                        loDataReader.Close();
                     }
                 }
 
