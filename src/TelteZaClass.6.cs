@@ -110,8 +110,8 @@ namespace TelteZa
 
         /// <summary>
         /// Builds the Form 10 DB dataset (client, STT and setup tables) for one client and writes
-        /// it to an XML file under the Download folder. It returns the file path, an empty string,
-        /// or an error text. The logo, company details and membership code are returned through out
+        /// it to an XML file under the Download folder. It returns the file path or an error text.
+        /// The logo, company details and membership code are returned through out
         /// parameters when their queries succeed.
         /// </summary>
         public string getForm10DBDetails(string lcFirmNumber,string lcFinancialYear, string lcBranchId,string lcClientcode, string lcLoginDate,string lcStartDate,string lcEndDate,string lcExchangeOperation, string lcDataString,string lcMenuName,out MemoryStream loLogo,out string loCompanyDetails , out string tcMemberCode, out string tcDLLError)
@@ -261,7 +261,7 @@ namespace TelteZa
                 loEsetup = oConn.Ld_Datatable(loSelQuery.ToString());
                 lcErrormsg = this.oConn.gcErrormessage;
                 // The XML is produced only when the setup query succeeds. When it fails, the
-                // method returns an empty string, and the error stays in gcErrormessage.
+                // method returns the query's error status.
                 if (this.oConn.gcErrormessage.Substring(0, 2) == "99")
                 {
                     string loLogoSql = @" Select pContractLogoImage as pContractLogoImage, 
@@ -361,7 +361,7 @@ namespace TelteZa
                 else
                 {
                     Kill(oConn);
-                    return "";
+                    return lcErrormsg;
                 }
             }
             catch (Exception ex)
@@ -380,7 +380,7 @@ namespace TelteZa
 
         /// <summary>
         /// Writes each transaction's profit and loss for one client, as table tblSL, to an XML file
-        /// under the Download folder. It returns the path, an empty string, or an error text.
+        /// under the Download folder. It returns the path or an error text.
         /// tnIncludeCharges is passed both as the cheque-charge flag and as the cess flag.
         /// </summary>
         public string getShortLongDetails(string lcFirmNumber, string lcFinancialYear, string lcBranchId, string lcClientcode,
@@ -477,7 +477,8 @@ namespace TelteZa
                     loSelQuery.AppendFormat(" NSEBIMTFNETWORTH From TBLSETUPPARAMETERS TBLSETUPPARAMETERS Where TBLSETUPPARAMETERS.cFirmnumber = '{0}' ", EscapeSqlValue(lcFirmNumber));
                     
                     // The setup table is loaded only to test the status, since its contents are
-                    // never written. The XML therefore depends only on the setup query succeeding.
+                    // never written. The XML therefore depends only on the setup query succeeding;
+                    // a failure returns the query's error status.
                     loclient = oConn.Ld_Datatable(loSelQuery.ToString());
                     lcErrorMessage = this.oConn.gcErrormessage;
                     if (this.oConn.gcErrormessage.Substring(0, 2) == "99")
@@ -545,7 +546,7 @@ namespace TelteZa
                     }
                     else
                     {
-                        return "";
+                        return lcErrorMessage;
                     }
                 }
 

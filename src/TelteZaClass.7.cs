@@ -273,7 +273,7 @@ namespace TelteZa
                     return xmlPath;
                 }
                 else
-                    return "";
+                    return error;
             }
             catch (Exception ex)
             {

@@ -539,8 +539,8 @@ namespace TelteZa
 
                 #endregion
 
-                // An empty string means the setup query failed and no XML file was written.
-                return "";
+                // The setup query failed and no XML file was written: its error status is returned.
+                return lcMessage;
 
             }
             catch (Exception loError)
