@@ -191,6 +191,7 @@ namespace TelteZa
                 }
 
                 error = oConn.gcErrormessage;
+                if (error.Substring(0, 2) != "99") return error;
 
                 error = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                 lcQuery = new StringBuilder();
