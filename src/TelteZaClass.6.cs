@@ -98,10 +98,10 @@ namespace TelteZa
                 loSelQuery.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlValue(lcFinancialYear));
                 loSelQuery.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlValue(lcFinancialYear));
 
-                // Unlike getCompanyLogo, this method does not check the gcErrormessage status. A
-                // failed query therefore looks the same as an empty result and returns the
+                // A failed query returns its error status; an empty result returns the
                 // placeholder.
                 DataTable loComapnyDetails = oConn.Ld_Datatable(loSelQuery.ToString());
+                if (oConn.gcErrormessage.Substring(0, 2) != "99") return oConn.gcErrormessage;
 
                 if (loComapnyDetails!=null && loComapnyDetails.Rows.Count>0)
                     lcReturnValue = loComapnyDetails.Rows[0][0].ToString();
