@@ -224,8 +224,7 @@ namespace TelteZa
                             if (this.oConn.gcErrormessage.Substring(0, 2) != "99")
                             {
                                 tcDLLError = this.oConn.gcErrormessage.Substring(3);
-                                // Returning here skips Kill(oConn), which the other exit paths
-                                // call.
+                                Kill(oConn);
                                 return tcDLLError;
                             }
                             if (loMembershipCode != null && loMembershipCode.Rows.Count > 0)
