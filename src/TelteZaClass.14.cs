@@ -237,10 +237,9 @@ namespace TelteZa
                         {
                             lcResult = "01~" + "Date Not Found";
                         }
-                        // This parse runs even when the read value was empty, which throws and
-                        // ends the method with null; the "Date Not Found" text above is never
-                        // returned.
-                        lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
+                        // An empty value is not parsed; the date is set from the caller's below.
+                        else
+                            lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
                         oResader.Close();
                     }
                     else
@@ -364,7 +363,8 @@ namespace TelteZa
                         {
                             lcResult = "01~" + "Date Not Found";
                         }
-                        lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
+                        else
+                            lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
                         oResader.Close();
                     }
                     else
