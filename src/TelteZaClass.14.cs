@@ -166,6 +166,7 @@ namespace TelteZa
                     {
                         lcResult = "01~" + "Date Not Found";
                     }
+                    oResader.Close();
 
                 }
                 catch (System.Exception exc)
