@@ -593,12 +593,14 @@ namespace TelteZa
             catch (Model.CustomException e)
             {
                 lcResult = "01~" + "DAL Error : " + e.FaultDetail.ExceptionStackTrace.ToString() + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
+                WriteMessageLog(e.Message.ToString() + Environment.NewLine + e.StackTrace.ToString());
                 objTranReport = null;
                 return null;
             }
             catch (System.Exception exc)
             {
                 lcResult = "01~" + "Error : " + exc.Message + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
+                WriteMessageLog(exc.Message.ToString() + Environment.NewLine + exc.StackTrace.ToString() + Environment.NewLine + lcResult);
                 objTranReport = null;
                 return null;
             }
