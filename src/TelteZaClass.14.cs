@@ -86,7 +86,12 @@ namespace TelteZa
                 odParameter1.ParameterName = "LBUPLOADDOC";
                 odParameter1.Value = luPloadoc;
                 odCommand.Parameters.Add(odParameter1);
-                int x = odCommand.ExecuteNonQuery();
+                using (odCommand)
+                using (odParameter)
+                using (odParameter1)
+                {
+                    int x = odCommand.ExecuteNonQuery();
+                }
                 lcResult = "99~" + "IPV Request has been register successfully";
             }
             catch (System.Exception err)

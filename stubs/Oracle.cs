@@ -55,12 +55,13 @@ namespace Oracle.ManagedDataAccess.Client
         public void Dispose() => Inner.Dispose();
     }
 
-    public class OracleParameter
+    public class OracleParameter : IDisposable
     {
         public OracleDbType OracleDbType { get; set; }
         public string ParameterName { get; set; }
         public object Value { get; set; }
         public ParameterDirection Direction { get; set; } = ParameterDirection.Input;
+        public void Dispose() { }
     }
 
     public class OracleParameterCollection : IEnumerable<OracleParameter>
