@@ -172,7 +172,7 @@ namespace TelteZa
                     lcMsg = "01~Error in Option History : " + lcMsg.Substring(3);
                     WriteMessageLog(lcMsg);
                     Kill(oConn);
-                    return "01~" + lcMsg;
+                    return lcMsg;
                 }
 
             }
@@ -214,7 +214,7 @@ namespace TelteZa
 
                 WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParam + Environment.NewLine + "Error : " + (lcMsg.Length > 3 ? lcMsg.Substring(3) : lcMsg) + Environment.NewLine + "Message : " + ex.Message.ToString() + Environment.NewLine + "Trace : " + ex.StackTrace.ToString());
                 Kill(oConn);
-
+                return "01~" + ex.Message;
             }
 
             // This line is reached with a result row only when the query succeeded.
@@ -323,7 +323,7 @@ namespace TelteZa
                     lcMsg = "01~Error in Option History : " + lcMsg.Substring(3);
                     WriteMessageLog(lcMsg);
                     Kill(oConn);
-                    return "01~" + lcMsg;
+                    return lcMsg;
 
                 }
 
@@ -449,28 +449,27 @@ namespace TelteZa
                         // trades for that date. The real error goes only to the log.
                         MyResult = "01~Trades does not exists for the Date : " + lcTransactionDate + ", Please enter correct Transacion Date";
                         WriteMessageLog("Error Message :" + oConn.gcErrormessage.Substring(3));
+                        Kill(oConn);
                         return MyResult;
                     }
 
                 }
                 else
                 {
-                    // When option history fails, the method returns null rather than an "01~"
-                    // message.
+                    // When option history fails, its "01~" message is returned.
                     oConnDisconnnect();
 
                     Kill(oConn);
-                    return null;
+                    return lcMsg;
                 }
             }
             catch (Exception ex)
             {
-                // On an exception the method also returns null. The message built into MyResult is
-                // not sent back.
+                // On an exception the "01~" message built into MyResult is sent back.
                 oConnDisconnnect();
                 MyResult = "01~" + ex.Message + MyResult;
                 Kill(oConn);
-                return null;
+                return MyResult;
             }
 
         }

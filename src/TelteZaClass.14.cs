@@ -86,7 +86,12 @@ namespace TelteZa
                 odParameter1.ParameterName = "LBUPLOADDOC";
                 odParameter1.Value = luPloadoc;
                 odCommand.Parameters.Add(odParameter1);
-                int x = odCommand.ExecuteNonQuery();
+                using (odCommand)
+                using (odParameter)
+                using (odParameter1)
+                {
+                    int x = odCommand.ExecuteNonQuery();
+                }
                 lcResult = "99~" + "IPV Request has been register successfully";
             }
             catch (System.Exception err)
@@ -166,6 +171,7 @@ namespace TelteZa
                     {
                         lcResult = "01~" + "Date Not Found";
                     }
+                    oResader.Close();
 
                 }
                 catch (System.Exception exc)
@@ -237,10 +243,9 @@ namespace TelteZa
                         {
                             lcResult = "01~" + "Date Not Found";
                         }
-                        // This parse runs even when the read value was empty, which throws and
-                        // ends the method with null; the "Date Not Found" text above is never
-                        // returned.
-                        lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
+                        // An empty value is not parsed; the date is set from the caller's below.
+                        else
+                            lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
                         oResader.Close();
                     }
                     else
@@ -364,7 +369,8 @@ namespace TelteZa
                         {
                             lcResult = "01~" + "Date Not Found";
                         }
-                        lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
+                        else
+                            lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
                         oResader.Close();
                     }
                     else
@@ -592,12 +598,14 @@ namespace TelteZa
             catch (Model.CustomException e)
             {
                 lcResult = "01~" + "DAL Error : " + e.FaultDetail.ExceptionStackTrace.ToString() + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
+                WriteMessageLog(e.Message.ToString() + Environment.NewLine + e.StackTrace.ToString());
                 objTranReport = null;
                 return null;
             }
             catch (System.Exception exc)
             {
                 lcResult = "01~" + "Error : " + exc.Message + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
+                WriteMessageLog(exc.Message.ToString() + Environment.NewLine + exc.StackTrace.ToString() + Environment.NewLine + lcResult);
                 objTranReport = null;
                 return null;
             }

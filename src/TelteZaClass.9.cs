@@ -87,6 +87,7 @@ namespace TelteZa
                     }
 
                 }
+                else return lcLogOption;
 
                 WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine
 + "Step : 3");
@@ -285,6 +286,7 @@ namespace TelteZa
                         tcBranch = Convert.ToString(ldtClient.Rows[0]["CBRANCH"]);
                     }
                 }
+                else return lcLogOption;
 
                 int aniusagetype = 9;
                 // Settlements are fetched as of the start date. Each row becomes one OR-term
@@ -322,9 +324,10 @@ namespace TelteZa
 
                     // Each term ends in " or ", which is four characters, so cutting four
                     // characters leaves a well-formed OR list wrapped as " and (...) ". For
-                    // example, "(A) or (B) or " becomes " and ((A) or (B)) ".
-                    cbse_sql = string.Format(" and ({0}) ", cbse_sql.Substring(0, cbse_sql.Length - 4));
-                    cfo_sql = string.Format(" and ({0}) ", cfo_sql.Substring(0, cfo_sql.Length - 4));
+                    // example, "(A) or (B) or " becomes " and ((A) or (B)) ". A segment with no
+                    // settlement that day keeps its empty clause.
+                    if (cbse_sql != "") cbse_sql = string.Format(" and ({0}) ", cbse_sql.Substring(0, cbse_sql.Length - 4));
+                    if (cfo_sql != "") cfo_sql = string.Format(" and ({0}) ", cfo_sql.Substring(0, cfo_sql.Length - 4));
                 }
 
                 // The menu name picks the segment. Blanking one clause drops that segment's filter
@@ -636,7 +639,7 @@ namespace TelteZa
                     lcErrorMessage = "01~Error in Option History : " + lcErrorMessage.Substring(3);
                     WriteMessageLog(lcErrorMessage);
                     Kill(oConn);
-                    return "01~" + lcErrorMessage;
+                    return lcErrorMessage;
                 }
 
 
