@@ -239,8 +239,8 @@ namespace TelteZa
                 // any notes that were not found.
                 if (lcFileName != "" && lcNotFoundFile != "")
                 { 
-                    // SendEmail attaches every Contract file whose name contains the client code.
-                    // It does not attach only the notes saved in this call.
+                    // SendEmail attaches every Contract file whose name holds the client code
+                    // between "_". It does not attach only the notes saved in this call.
                     lcResult = SendEmail(lcEmailid, lcClientCode);
                     if (lcResult.Substring(0, 2) != "99")
                     {
@@ -446,7 +446,7 @@ namespace TelteZa
                         // Open Zip File - lcZipFileName
 
 
-                        if (lcZipFileName.Contains(lcClientCode.Trim()))
+                        if (fileList[i].Split('_').Contains(lcClientCode.Trim()))
                         {
                             try
                             {
@@ -593,7 +593,7 @@ namespace TelteZa
                     {
                         lcZipFileName = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Contract") + "\\" + fileList[i];
 
-                        if (lcZipFileName.Contains(lcClientCode.Trim()))
+                        if (fileList[i].Split('_').Contains(lcClientCode.Trim()))
                         {
                             //Deleting the file
                             File.Delete(lcZipFileName);
@@ -614,9 +614,9 @@ namespace TelteZa
                 {
                     lcZipFileName = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Contract") + "\\" + fileList[i];
 
-                    // The empty-code check matters because Contains("") is always true. Without
-                    // it, the Form 10 DB path would delete every file in the Contract folder.
-                    if (lcClientCode != "" && lcZipFileName.Contains(lcClientCode.Trim()))
+                    // The empty-code check keeps the Form 10 DB path, which passes an empty code,
+                    // from deleting files in the Contract folder.
+                    if (lcClientCode != "" && fileList[i].Split('_').Contains(lcClientCode.Trim()))
                     {
                         //Deleting the file
                         File.Delete(lcZipFileName);

@@ -163,6 +163,13 @@ namespace TelteZa.Tests
         {
             Client("C905");
             byte[] laNote = ScannedNote("C905", "CN_20240715_C905_R1");
+            // Client C9051's note, whose code holds C905, waiting in the Contract folder.
+            string lcOther = Path.Combine(Site, "Contract", "CN_20240715_C9051_R1.zip");
+            using (var loZip = new Ionic.Zip.ZipFile())
+            {
+                loZip.AddEntry("CN_20240715_C9051_R1.pdf", "%PDF-1.4 contract note C9051");
+                loZip.Save(lcOther);
+            }
 
             string lcAnswer;
             using (var loSmtp = new SmtpListener())
@@ -174,8 +181,10 @@ namespace TelteZa.Tests
                 Assert.Contains("Contract Note", lcMail);
                 Assert.Contains("CN_20240715_C905_R1", lcMail);
                 Assert.Contains(Convert.ToBase64String(laNote), lcMail);
+                Assert.DoesNotContain("C9051", lcMail);
             }
             Assert.Equal("99~Contract Note No.C9CN005 sent on c905@example.com", lcAnswer);
+            Assert.True(File.Exists(lcOther));
         }
 
         [Fact]
