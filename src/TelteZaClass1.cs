@@ -399,7 +399,7 @@ namespace TelteZa
             DataTable ldt = null;
             DataSet ldData = null;
             bool lbReturn = false;
-            string lcFileName = AppDomain.CurrentDomain.BaseDirectory + "OfferForBuy.xml";
+            string lcFileName = AppDomain.CurrentDomain.BaseDirectory + "OfferForBuy" + GetRandomFileName() + ".xml";
             string keys = "cClientcode~cScripcode~cDpcode~cDpid~cIsincode~cScripname~cBranchcode~nStkavailable~nRequestedQty~nStkpickup~cStatus";
             string lcKey = keys;
             string[] arrKeys = lcKey.Split('~');

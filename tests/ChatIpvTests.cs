@@ -35,6 +35,24 @@ namespace TelteZa.Tests
             Assert.Contains("\"NREQUESTEDQTY\":40", lcAnswer);
         }
 
+        // 24 clients save at once: each one's own offer is saved.
+        [Fact]
+        public void SetOfferForBuyByClientsAtOnceSavesEachOwnOffer()
+        {
+            string[] laClients = Enumerable.Range(811, 24).Select(lnCode => "C" + lnCode).ToArray();
+            Db.Exec("ldbo", "delete from offerforbuymarketinstruction where cclientcode in ('" + string.Join("','", laClients) + "')");
+            string[] laAnswers = new string[laClients.Length];
+            var laThreads = laClients.Select((lcClient, i) => new System.Threading.Thread(() => laAnswers[i] = new TelteZaClass().setOfferForBuyMktInst(Firm, lcClient, "15/01/2025", "Offer", Data,
+                Year, Branch, lcClient + "~S" + lcClient + "~CDSL~12034500~INE009A01021~Scrip " + lcClient + "~HO~100~40~0~P"))).ToList();
+            laThreads.ForEach(loThread => loThread.Start());
+            laThreads.ForEach(loThread => loThread.Join());
+            Assert.All(laAnswers, lcAnswer => Assert.Equal("99~Record Saved Successfully", lcAnswer));
+            foreach (string lcClient in laClients)
+            {
+                Assert.Equal("S" + lcClient, Db.Scalar("ldbo", "select group_concat(cscripcode) from offerforbuymarketinstruction where cclientcode = '" + lcClient + "'"));
+            }
+        }
+
         [Fact]
         public void ChatTokenMessagesDetailsAndClose()
         {
