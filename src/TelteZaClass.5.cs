@@ -567,12 +567,19 @@ namespace TelteZa
                 WriteMessageLog("Step : 9 ");
                 mM.DeliveryNotificationOptions = DeliveryNotificationOptions.OnFailure;
 
-                // The message is disposed before the cleanup below. This releases the attachments'
-                // open file handles, which would otherwise block File.Delete on those files.
-                sC.Send(mM);
-                mM.Dispose();
+                // The message and client are disposed before the cleanup below, also when the send
+                // fails. This releases the attachments' open file handles, which would otherwise
+                // block File.Delete on those files here and in the catch below.
+                try
+                {
+                    sC.Send(mM);
+                }
+                finally
+                {
+                    mM.Dispose();
+                    sC.Dispose();
+                }
                 mM = null;
-                sC.Dispose();
                 sC = null;
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
