@@ -324,10 +324,10 @@ namespace TelteZa
                   QuoteSqlLiteral(lcFinancialYear));
             ldt = new DataTable();
             ldt = oConn.Ld_Datatable(lcSQL);
-            if (ldt != null && ldt.Rows.Count > 1 && !string.IsNullOrWhiteSpace(Convert.ToString(ldt.Rows[0][0])))
+            if (ldt != null && ldt.Rows.Count > 1 && !string.IsNullOrWhiteSpace(Convert.ToString(ldt.Rows[0][0]))
+                && Convert.ToDateTime( ldt.Rows[1][0])> Convert.ToDateTime(ldt.Rows[0][0]))
             {
-                if (Convert.ToDateTime( ldt.Rows[1][0])> Convert.ToDateTime(ldt.Rows[0][0]))
-                    Kill(oConn);
+                Kill(oConn);
                 return Convert.ToString(ldt.Rows[1][2]);
             }
             else

@@ -248,12 +248,16 @@ namespace TelteZa.Tests
             Assert.Equal(1L, Options("View Financial Statement PDF"));
         }
 
+        // Before the delivery request end time the trade date on or after today (the next after yesterday), after it or
+        // on a holiday the next trade date.
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void GetCompanyListableGivesTheScripsAndTheNextTradeDate(bool lbHoliday)
+        [InlineData(false, "23:59:59", "sysdate - interval 1 day")]
+        [InlineData(true, "23:59:59", "sysdate")]
+        [InlineData(false, "00:00:00", "sysdate")]
+        public void GetCompanyListableGivesTheScripsAndTheNextTradeDate(bool lbHoliday, string lcEndTime, string lcAfter)
         {
-            Firm7("delete from getcompanylisttable where cscripcode like 'S7%';"
+            Firm7("update tblsetupparameters set cdelrequestendtime = '" + lcEndTime + "' where cfirmnumber = '7';"
+                + "delete from getcompanylisttable where cscripcode like 'S7%';"
                 + "insert into getcompanylisttable values ('S701', 'Seven Steel', 'INE777A01017');"
                 + "delete from tblholidaymaster where cfirmnumber = '7';"
                 + (lbHoliday ? "insert into tblholidaymaster values ('7', trunc(sysdate));" : ""));
@@ -269,7 +273,7 @@ namespace TelteZa.Tests
             string[] laParts = lcAnswer.Split('~');
             Assert.Equal("99", laParts[0]);
             Assert.Contains("{\"CSCRIPCODE\":\"S701\",\"CSCRIPNAME\":\"Seven Steel\",\"CISINCODE\":\"INE777A01017\"}", laParts[1]);
-            Assert.Equal(Db.Scalar("ldbo", "select to_char(fn_nexttradedate(to_char(sysdate, 'ddMonyyyy'), 1, 0), 'dd/MM/yyyy')"), laParts[2]);
+            Assert.Equal(Db.Scalar("ldbo", "select to_char(fn_nexttradedate(to_char(" + lcAfter + ", 'ddMonyyyy'), 1, 0), 'dd/MM/yyyy')"), laParts[2]);
             Assert.Equal(1L, Options("Get Offer For Buy/Sell"));
         }
 
