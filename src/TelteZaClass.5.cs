@@ -119,6 +119,7 @@ namespace TelteZa
                         // Each "|" entry in DigitalConnectionString is read as "key*connection".
                         // Every entry whose text contains the year key overwrites the previous
                         // one, so the last match in the list wins.
+                        lcConnectionString = "";
                         for (int k = 0; k < strConnect.Count(); k++)
                         {
                             if (strConnect[k].Contains(lcVoucherNo))
@@ -171,11 +172,9 @@ namespace TelteZa
                                     }
                                     else
                                     {
-                                        lcFileName = lcFileName == "" ? lcRecord[4].ToString() : lcFileName + "," + lcRecord[4].ToString();
-
                                         // Only the first matching row is saved, even when several
                                         // file name patterns match.
-                                        byte[] fileBytes = (byte[])dtContractNote.Rows[0]["pscannedimage"];
+                                        byte[] fileBytes = dtContractNote.Rows[0]["pscannedimage"] as byte[];
 
                                         // The database file name is accepted only if it resolves
                                         // inside the Contract folder. This keeps a stored name
@@ -184,16 +183,17 @@ namespace TelteZa
                                             && IsPathWithinFolder(CNPath, CNPath + "\\" + Convert.ToString(dtContractNote.Rows[0]["cFilename"])))
                                         {
                                             lcFilePath = CNPath + "\\" + Convert.ToString(dtContractNote.Rows[0]["cFilename"]);
-                                            System.IO.FileStream fs = new System.IO.FileStream(lcFilePath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite);
+                                            System.IO.FileStream fs = new System.IO.FileStream(lcFilePath, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
 
                                             fs.Write(fileBytes, 0, fileBytes.Length);
                                             fs.Close();
                                             fs = null;
+                                            lcFileName = lcFileName == "" ? lcRecord[4].ToString() : lcFileName + "," + lcRecord[4].ToString();
                                             lcResult = "99~Contract Note Generated successfully";
                                         }
                                         else
                                         {
-                                            lcNotFoundFile = lcRecord[4].ToString() + "|";
+                                            lcNotFoundFile = lcNotFoundFile == "" ? lcRecord[4].ToString() : lcNotFoundFile + "," + lcRecord[4].ToString();
                                             WriteMessageLog(lcResult);
                                             lcResult = lcResult = "01~Contract Note Could not be generated";
                                         }
@@ -301,13 +301,17 @@ namespace TelteZa
 
             string lcEmailid = getEmailId(lcFirmNumber, lcFinancialYear, lcBranchId, lcClientcode, lcDataString);
   
-            // Mail is attempted only when the address lookup reports "99". Otherwise the history
-            // result is returned unchanged.
+            // Mail is attempted only when the address lookup reports "99". Otherwise the lookup's
+            // failure is returned.
             if (lcEmailid.Substring(0,2) == "99")
             {
                 WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + System.Environment.NewLine
                                         + "Email ID : " + lcEmailid);
                 lcResult = SendEmail(lcEmailid.Substring(3), "",lcFileName);
+            }
+            else
+            {
+                lcResult = lcEmailid;
             }
 
             WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + System.Environment.NewLine
