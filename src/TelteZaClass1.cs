@@ -82,6 +82,7 @@ namespace TelteZa
                         lcTemp = lcTmp[5].Substring(8, 2) + (Convert.ToInt16(lcTmp[5].Substring(8, 2)) + 1).ToString();
                     }
 
+                    lcOraConnStr = "";
                     for (int lnCount = 0; lnCount < tempConStr.Count(); lnCount++)
                     {
                         if (tempConStr[lnCount].Contains(lcTemp))
@@ -121,7 +122,7 @@ namespace TelteZa
                         if (ldt != null && ldt.Rows.Count != 0)
                         {
                             ldError = false;
-                            byte[] contractNote = (byte[])ldt.Rows[0]["pscannedimage"];
+                            byte[] contractNote = ldt.Rows[0]["pscannedimage"] as byte[];
 
                             //save a file out
                             if (contractNote != null && contractNote.Length > 0 && !string.IsNullOrWhiteSpace(Convert.ToString(ldt.Rows[0]["cFilename"])))
@@ -134,7 +135,7 @@ namespace TelteZa
                                 string lcFileName2a = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".htm.htm";
                                 string lcFileName2b = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".html";
                                 string lcFileName2c = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".html.html";
-                                FileStream fs = new FileStream(lcFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                                FileStream fs = new FileStream(lcFilePath, FileMode.Create, FileAccess.ReadWrite);
 
                                 fs.Write(contractNote, 0, contractNote.Length);
                                 fs.Close();
@@ -207,7 +208,7 @@ namespace TelteZa
                                         }
                                     }
                                     System.IO.File.Delete(lcZipFile);
-                                    lcReturn = "99~" + lcFileName;
+                                    lcReturn = lcFileName == Convert.ToString(ldt.Rows[0]["cFilename"]) ? "01~Digital Contract Note Was Not Properly Saved in Database." : "99~" + lcFileName;
                                     Kill(oConn);
                                     return lcReturn;
                                 }
@@ -315,8 +316,10 @@ namespace TelteZa
                 lcSQL = "select to_char(LDBO.fn_nexttradedate(to_char(sysdate, 'ddMonyyyy'), 1, 0),'dd/MM/yyyy') from dual";
                 ldt = oConn.Ld_Datatable(lcSQL);
                 if (ldt != null && ldt.Rows.Count > 0)
+                {
                     Kill(oConn);
-                return Convert.ToString(ldt.Rows[0][0]);
+                    return Convert.ToString(ldt.Rows[0][0]);
+                }
             }
 
             lcSQL = string.Format("select cDelrequestendtime,1,' ' from tblsetupparameters where cfirmnumber='{0}' and cFayear='{1}' " +
@@ -564,7 +567,7 @@ namespace TelteZa
                 lcReturn = "01~Error in Option History : " + lcReturn.Substring(3);
                 WriteMessageLog(lcReturn);
                 Kill(oConn);
-                return "01~" + lcReturn;
+                return lcReturn;
             }
             catch (Exception ex)
             {
