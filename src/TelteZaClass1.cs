@@ -439,6 +439,7 @@ namespace TelteZa
                     ldt.TableName = "tblCstdTrdRq";
                     ldt.WriteXml(lcFileName, XmlWriteMode.WriteSchema);
                     lbReturn = newoConn.setOfferforbuyupdate(lcFileName, oConn, ldPOADate);
+                    File.Delete(lcFileName);
                     
                     if (lbReturn)
                     {
