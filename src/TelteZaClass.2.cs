@@ -182,6 +182,11 @@ namespace TelteZa
                     }
                     loConnectDatabase = null;
                     lcWhereClause = LD_LoginCheck(p_SQL);
+                    if (lcWhereClause.Substring(0, 2) == "01")
+                    {
+                        Kill(oConn);
+                        return lcWhereClause;
+                    }
                 }
                 else if (lcSoftware.Contains("NSDL"))
                 {

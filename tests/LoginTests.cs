@@ -149,6 +149,15 @@ namespace TelteZa.Tests
         }
 
         [Fact]
+        public void CheckAccessRefusesAWrongPasswordAtTheFirstLogin()
+        {
+            InsertRows();
+            Db.Exec("ldbo", "delete from tblmobilelogin where cclientcode = 'C501'");
+            Assert.Equal("01~Invalid Password", new TelteZaClass().CheckAccess("LD", "C501", "wrong", LD, 5, 0, "5", "5|C501|wrong|" + LD + "|2526|", false));
+            Assert.Null(MobileLogin("cmobilepassword"));
+        }
+
+        [Fact]
         public void ChangePasswordSetsTheNewMobilePassword()
         {
             InsertRows();
