@@ -227,6 +227,10 @@ namespace TelteZa
                                     lcReturn = "01~Invalid Password, Access Denied";
                                 }
                             }
+                            else
+                            {
+                                lcReturn = "01~User Details not Found, Access Denied";
+                            }
                         }
                         else
                         {

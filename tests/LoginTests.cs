@@ -158,6 +158,14 @@ namespace TelteZa.Tests
         }
 
         [Fact]
+        public void CheckAccessNsdlNeedsTheBackOfficePasswordRow()
+        {
+            InsertRows();
+            Db.Exec("dpnsdl", "delete from tblclbackoffdetails where nfirmnumber = 5");
+            Assert.Equal("01~User Details not Found, Access Denied", new TelteZaClass().CheckAccess("NSDL", "IN30550155000501", "NS@501", "", 5, 0, "5", "", false));
+        }
+
+        [Fact]
         public void ChangePasswordSetsTheNewMobilePassword()
         {
             InsertRows();
