@@ -461,9 +461,9 @@ namespace TelteZa
                                 if (result.Substring(0, 2) == "99")
                                 {
                                     lcInsertInMobileLogin = "Insert into tblmobilelogin (cclientcode,dLogindate,cLastlogin,nattemptsleft,npasswordattempt,CMOBILEPASSWORD) values";
-                                    lcInsertInMobileLogin += "('" + SqlEscape(lcClientCode) + "',sysdate,'Y',5,0,'" + SqlEscape(lcClientCode) + "')";
+                                    lcInsertInMobileLogin += "('" + SqlEscape(lcClientCode) + "',sysdate,'Y',5,0,'')";
                                     _dtbl_obj = oConn.Ld_Datatable(lcInsertInMobileLogin);
-                                    result = "02";
+                                    result = "01~Message : Password Not Set, Set Your Password using Change Password Option";
                                 }
                                 else
                                 {

@@ -166,6 +166,18 @@ namespace TelteZa.Tests
         }
 
         [Fact]
+        public void CheckAccessGivesAClientWithoutAnyPasswordNoGuessableOne()
+        {
+            InsertRows();
+            Db.Exec("ldbo", "delete from tblmobilelogin where cclientcode = 'C501'; update clemaildetail set cclientlevelpassword = '' where firmnumber = '5' and oowncode = 'C501'");
+            const string NotSet = "01~Message : Password Not Set, Set Your Password using Change Password Option";
+            Assert.Equal(NotSet, new TelteZaClass().CheckAccess("LD", "C501", "any", LD, 5, 0, "5", "5|C501|any|" + LD + "|2526|", false));
+            Assert.Equal(NotSet, new TelteZaClass().CheckAccess("LD", "C501", "C501", LD, 5, 0, "5", "5|C501|C501|" + LD + "|2526|", false));
+            Assert.StartsWith("99~Password Changed Successfully", new TelteZaClass().ChangePassword("5", "C501", "", "Set@501", "LD", LD));
+            Assert.StartsWith("99|TelteZa Five~TZ5~2526||T501|99~Last Login as on : ", new TelteZaClass().CheckAccess("LD", "C501", "Set@501", LD, 5, 0, "5", "5|C501|Set@501|" + LD + "|2526|", false));
+        }
+
+        [Fact]
         public void ChangePasswordSetsTheNewMobilePassword()
         {
             InsertRows();
