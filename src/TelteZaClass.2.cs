@@ -454,7 +454,7 @@ namespace TelteZa
 
                                 loDataTable = null;
                                 loDataTable = oConn.Ld_Datatable(lcSql);
-                                if (lcReturn.Substring(0, 2) == "99" && loDataTable != null)
+                                if (lcReturn.Substring(0, 2) == "99" && loDataTable != null && loDataTable.Rows.Count > 0)
                                 {
                                     lcFirmAddress = lcFirmAddress + "~" + loDataTable.Rows[0][0].ToString().Replace(",,", "");
                                 }
@@ -463,7 +463,7 @@ namespace TelteZa
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99")
                                 {
-                                    if (loDataTable != null)
+                                    if (loDataTable != null && loDataTable.Rows.Count > 0)
                                     {
                                         lcProcstring = lcProcstring + loDataTable.Rows[0][0].ToString().Replace(",,", "");
                                     }

@@ -178,6 +178,15 @@ namespace TelteZa.Tests
         }
 
         [Fact]
+        public void CheckAccessLogsInAClientWhoseBranchesHaveNoAddress()
+        {
+            InsertRows();
+            Db.Exec("ldbo", "delete from branch where firmnumber = '5'");
+            Assert.StartsWith("99|TelteZa Five~TZ5~2526||T501|99~Last Login as on : 01-04-2025 10:15:00AM|Mr. Ravi Kumar~T501~B5||01/04/2025~",
+                new TelteZaClass().CheckAccess("LD", "C501", "Pass@501", LD, 5, 0, "5", LoginSql, false));
+        }
+
+        [Fact]
         public void ChangePasswordSetsTheNewMobilePassword()
         {
             InsertRows();
