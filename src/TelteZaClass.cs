@@ -405,6 +405,7 @@ namespace TelteZa
             {
                 lcOut1 = "01~Error : " + ex.Message.ToString() + " Trace : " + ex.StackTrace.ToString();
                 WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Exception Message : " + ex.Message.ToString() + Environment.NewLine + "Exception Trace : " + ex.StackTrace.ToString());
+                return lcOut1;
             }            
                 lcOut1 = LD_LoginCheck(p_sql);
                 if (lcOut1.Substring(0, 2) == "01")

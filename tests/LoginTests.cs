@@ -187,6 +187,15 @@ namespace TelteZa.Tests
         }
 
         [Fact]
+        public void SingleLoginAccessAnswersTheErrorOfItsLoginCheck()
+        {
+            InsertRows();
+            // A login row without an attempts count: counting the wrong password fails.
+            Db.Exec("ldbo", "update tblmobilelogin set nattemptsleft = null where cclientcode = 'C501'");
+            Assert.StartsWith("01~Error : ", new TelteZaClass().SingleLoginAccess("5", "C501", "wrong", LD, "5|C501|wrong|" + LD + "|2526|"));
+        }
+
+        [Fact]
         public void ChangePasswordSetsTheNewMobilePassword()
         {
             InsertRows();
