@@ -601,6 +601,7 @@ namespace TelteZa
             }
             catch (Exception ex)
             {
+                lcResult = "01~Change Password Failed... ~" + ex.Message.ToString() + "~" + ex.StackTrace.ToString();
                 WriteMessageLog("Error in Change Password : " + ex.Message.ToString() + Environment.NewLine + ex.StackTrace.ToString() + Environment.NewLine + "Result : " + lcResult);
             }
             Kill(oConn);

@@ -196,6 +196,23 @@ namespace TelteZa.Tests
         }
 
         [Fact]
+        public void ChangePasswordWithoutTheCurrentOneReportsAFailedUpdate()
+        {
+            InsertRows();
+            Db.Exec("ldbo", "drop trigger if exists tz_login5_fail; create trigger tz_login5_fail before update on tblmobilelogin for each row begin "
+                + "if new.cclientcode = 'C501' then signal sqlstate '45000' set message_text = 'update refused'; end if; end");
+            try
+            {
+                Assert.StartsWith("01~Change Password Failed", new TelteZaClass().ChangePassword("5", "C501", "", "Reset@501", "LD", LD));
+            }
+            finally
+            {
+                Db.Exec("ldbo", "drop trigger tz_login5_fail");
+            }
+            Assert.Equal("Pass@501", MobileLogin("cmobilepassword"));
+        }
+
+        [Fact]
         public void ChangePasswordSetsTheNewMobilePassword()
         {
             InsertRows();
