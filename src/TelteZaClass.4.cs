@@ -12,13 +12,7 @@ namespace TelteZa
     {
         public static String CompressString(String value)
         {
-            byte[] bstrData = new byte[value.Length];
-            int i = 0;
-
-            foreach (char c in value.ToCharArray())
-            {
-                bstrData[i++] = (byte)c;
-            }
+            byte[] bstrData = Encoding.UTF8.GetBytes(value);
 
             using (MemoryStream mstrCompressed = new MemoryStream())
             {

@@ -10,9 +10,12 @@ namespace TelteZa.Tests
         [Fact]
         public void CompressStringGzipsTheText()
         {
-            string lcCompressed = TelteZaClass.CompressString("hello LD");
-            var loStream = new GZipStream(new MemoryStream(lcCompressed.Select(c => (byte)c).ToArray()), CompressionMode.Decompress);
-            Assert.Equal("hello LD", new StreamReader(loStream).ReadToEnd());
+            foreach (string lcText in new[] { "hello LD", "नमस्ते LD" })
+            {
+                string lcCompressed = TelteZaClass.CompressString(lcText);
+                var loStream = new GZipStream(new MemoryStream(lcCompressed.Select(c => (byte)c).ToArray()), CompressionMode.Decompress);
+                Assert.Equal(lcText, new StreamReader(loStream).ReadToEnd());
+            }
         }
 
         [Fact]
