@@ -205,6 +205,11 @@ namespace TelteZa
                         return lcResult;
                     }
                 }
+                else
+                {
+                    Kill(oConn);
+                    return "01~Could not Connect to Database, Sending SMS Failed...";
+                }
                 Kill(oConn);
                 return lcResult = "99~Password Sent Successfully... ";
             }

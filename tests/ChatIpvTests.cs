@@ -135,6 +135,8 @@ namespace TelteZa.Tests
                     Assert.Contains("c805@localhost", loSmtp.Messages[0]);
                     Assert.Contains("Inperson Verification OTP " + lcOtp + " for user id  C805", loSmtp.Messages[0]);
                 }
+                // The LD login unreachable for the SMS provider and the mail server down: no OTP went out.
+                Assert.StartsWith("01~Could not Connect to Database", new TelteZaClass { lcLDDataString = "127.0.0.1:3306/nosuchdb" }.IPVOtp("C805", Firm, Year, Branch, Data));
             }
             finally
             {
