@@ -231,6 +231,7 @@ namespace TelteZa
                         Kill(oConn);
                         return lcResult;
                     }
+                    msg.From = new MailAddress(section.From);
                     if (!String.IsNullOrEmpty(lcEmailId))
                     {
                         msg.To.Add(new MailAddress(lcEmailId));
