@@ -213,7 +213,7 @@ namespace TelteZa
                             {
                                 lcReturn = "01~Invalid User Id, Access Denied";
                             }
-                            lcQuery = "Select trim(upper(dpnsdl.fn_decrypt(cpassword,'1qaz=[;.' || substr(tblclbackoffdetails.cclientboid,1,8)))) As cpassword ";
+                            lcQuery = "Select trim(upper(dpnsdl.fn_decrypt(cpassword,'" + EscapeSqlText(lcLdNSDLPasswordKey) + "' || substr(tblclbackoffdetails.cclientboid,1,8)))) As cpassword ";
                             lcQuery += "from tblclbackoffdetails ";
                             lcQuery = lcQuery + "where tblclbackoffdetails.nfirmnumber= " + lnFirmNumber + " ";
                             lcQuery = lcQuery + "and tblclbackoffdetails.cclientboid='" + EscapeSqlText(lcUserId) + "'";

@@ -19,7 +19,7 @@ namespace TelteZa
     {
         public string lcLDDataString, lcLDUserName, lcLDPassword;
         public string lcLDCDSLDataString, lcLdCDSLUserName, lcLdCDSLPassword;
-        public string lcLDNSDLDataString, lcLdNSDLUserName, lcLdNSDLPassword;
+        public string lcLDNSDLDataString, lcLdNSDLUserName, lcLdNSDLPassword, lcLdNSDLPasswordKey;
         public string lcBELMERADataString, lcBelmeRaUserName, lcBelmeRaPassword;
         public string lcCCMDataString, lcDate, gcMultipleDP;
         public string lcURL, lcFirstTimeLoginPrompt, lcRakshakString, lcLdMobileVersion, lcLDContact, lcLDEmail;
