@@ -196,7 +196,7 @@ namespace TelteZa
                 }
                 catch (Exception ox)
                 {
-                    lcLDDataString = "Er" + ox.Message.ToString() + ox.StackTrace.ToString();
+                    lcLDCDSLDataString = "Er" + ox.Message.ToString() + ox.StackTrace.ToString();
                 }                
                 string lcCreateLoginMob = "";
                 try
@@ -227,7 +227,7 @@ namespace TelteZa
                         }
                         else
                         {
-                            errMessage.WriteLine("Could not connect to LDNSDL Database");
+                            errNSDLMessage.WriteLine("Could not connect to LDNSDL Database");
                             WriteMessageLog("Could not connect to DPNSDL DatabaseNSDL Connect String : " + lcLDNSDLDataString);
                         }
                     }

@@ -98,7 +98,7 @@ namespace TelteZa.Tests
                 Assert.True(Directory.Exists(Path.Combine(Site, lcDir)), lcDir);
             }
             Assert.Equal(DateTime.Today.ToString("dd/MM/yyyy"), loClass.lcDate);
-            Assert.Equal(LD, loClass.lcLDDataString);          // "Er..." when the CDSL part failed
+            Assert.Equal(LD, loClass.lcLDDataString);
             Assert.Equal("Y", loClass.gcMultipleDP);            // firm 5 runs several DP IDs
             Assert.Equal("127.0.0.1:3306/dpnsdl", loClass.lcLDNSDLDataString); // "Er" when the NSDL part failed
 
