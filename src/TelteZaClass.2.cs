@@ -182,6 +182,11 @@ namespace TelteZa
                     }
                     loConnectDatabase = null;
                     lcWhereClause = LD_LoginCheck(p_SQL);
+                    if (lcWhereClause.Substring(0, 2) == "01")
+                    {
+                        Kill(oConn);
+                        return lcWhereClause;
+                    }
                 }
                 else if (lcSoftware.Contains("NSDL"))
                 {
@@ -208,7 +213,7 @@ namespace TelteZa
                             {
                                 lcReturn = "01~Invalid User Id, Access Denied";
                             }
-                            lcQuery = "Select trim(upper(dpnsdl.fn_decrypt(cpassword,'1qaz=[;.' || substr(tblclbackoffdetails.cclientboid,1,8)))) As cpassword ";
+                            lcQuery = "Select trim(upper(dpnsdl.fn_decrypt(cpassword,'" + EscapeSqlText(lcLdNSDLPasswordKey) + "' || substr(tblclbackoffdetails.cclientboid,1,8)))) As cpassword ";
                             lcQuery += "from tblclbackoffdetails ";
                             lcQuery = lcQuery + "where tblclbackoffdetails.nfirmnumber= " + lnFirmNumber + " ";
                             lcQuery = lcQuery + "and tblclbackoffdetails.cclientboid='" + EscapeSqlText(lcUserId) + "'";
@@ -221,6 +226,10 @@ namespace TelteZa
                                 {
                                     lcReturn = "01~Invalid Password, Access Denied";
                                 }
+                            }
+                            else
+                            {
+                                lcReturn = "01~User Details not Found, Access Denied";
                             }
                         }
                         else
@@ -445,7 +454,7 @@ namespace TelteZa
 
                                 loDataTable = null;
                                 loDataTable = oConn.Ld_Datatable(lcSql);
-                                if (lcReturn.Substring(0, 2) == "99" && loDataTable != null)
+                                if (lcReturn.Substring(0, 2) == "99" && loDataTable != null && loDataTable.Rows.Count > 0)
                                 {
                                     lcFirmAddress = lcFirmAddress + "~" + loDataTable.Rows[0][0].ToString().Replace(",,", "");
                                 }
@@ -454,7 +463,7 @@ namespace TelteZa
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99")
                                 {
-                                    if (loDataTable != null)
+                                    if (loDataTable != null && loDataTable.Rows.Count > 0)
                                     {
                                         lcProcstring = lcProcstring + loDataTable.Rows[0][0].ToString().Replace(",,", "");
                                     }

@@ -205,6 +205,11 @@ namespace TelteZa
                         return lcResult;
                     }
                 }
+                else
+                {
+                    Kill(oConn);
+                    return "01~Could not Connect to Database, Sending SMS Failed...";
+                }
                 Kill(oConn);
                 return lcResult = "99~Password Sent Successfully... ";
             }
@@ -226,6 +231,7 @@ namespace TelteZa
                         Kill(oConn);
                         return lcResult;
                     }
+                    msg.From = new MailAddress(section.From);
                     if (!String.IsNullOrEmpty(lcEmailId))
                     {
                         msg.To.Add(new MailAddress(lcEmailId));
@@ -461,9 +467,9 @@ namespace TelteZa
                                 if (result.Substring(0, 2) == "99")
                                 {
                                     lcInsertInMobileLogin = "Insert into tblmobilelogin (cclientcode,dLogindate,cLastlogin,nattemptsleft,npasswordattempt,CMOBILEPASSWORD) values";
-                                    lcInsertInMobileLogin += "('" + SqlEscape(lcClientCode) + "',sysdate,'Y',5,0,'" + SqlEscape(lcClientCode) + "')";
+                                    lcInsertInMobileLogin += "('" + SqlEscape(lcClientCode) + "',sysdate,'Y',5,0,'')";
                                     _dtbl_obj = oConn.Ld_Datatable(lcInsertInMobileLogin);
-                                    result = "02";
+                                    result = "01~Message : Password Not Set, Set Your Password using Change Password Option";
                                 }
                                 else
                                 {
@@ -601,6 +607,7 @@ namespace TelteZa
             }
             catch (Exception ex)
             {
+                lcResult = "01~Change Password Failed... ~" + ex.Message.ToString() + "~" + ex.StackTrace.ToString();
                 WriteMessageLog("Error in Change Password : " + ex.Message.ToString() + Environment.NewLine + ex.StackTrace.ToString() + Environment.NewLine + "Result : " + lcResult);
             }
             Kill(oConn);

@@ -196,7 +196,7 @@ namespace TelteZa
                 }
                 catch (Exception ox)
                 {
-                    lcLDDataString = "Er" + ox.Message.ToString() + ox.StackTrace.ToString();
+                    lcLDCDSLDataString = "Er" + ox.Message.ToString() + ox.StackTrace.ToString();
                 }                
                 string lcCreateLoginMob = "";
                 try
@@ -227,7 +227,7 @@ namespace TelteZa
                         }
                         else
                         {
-                            errMessage.WriteLine("Could not connect to LDNSDL Database");
+                            errNSDLMessage.WriteLine("Could not connect to LDNSDL Database");
                             WriteMessageLog("Could not connect to DPNSDL DatabaseNSDL Connect String : " + lcLDNSDLDataString);
                         }
                     }
@@ -405,6 +405,7 @@ namespace TelteZa
             {
                 lcOut1 = "01~Error : " + ex.Message.ToString() + " Trace : " + ex.StackTrace.ToString();
                 WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Exception Message : " + ex.Message.ToString() + Environment.NewLine + "Exception Trace : " + ex.StackTrace.ToString());
+                return lcOut1;
             }            
                 lcOut1 = LD_LoginCheck(p_sql);
                 if (lcOut1.Substring(0, 2) == "01")

@@ -98,7 +98,7 @@ namespace TelteZa.Tests
                 Assert.True(Directory.Exists(Path.Combine(Site, lcDir)), lcDir);
             }
             Assert.Equal(DateTime.Today.ToString("dd/MM/yyyy"), loClass.lcDate);
-            Assert.Equal(LD, loClass.lcLDDataString);          // "Er..." when the CDSL part failed
+            Assert.Equal(LD, loClass.lcLDDataString);
             Assert.Equal("Y", loClass.gcMultipleDP);            // firm 5 runs several DP IDs
             Assert.Equal("127.0.0.1:3306/dpnsdl", loClass.lcLDNSDLDataString); // "Er" when the NSDL part failed
 
@@ -146,6 +146,70 @@ namespace TelteZa.Tests
             Assert.StartsWith("99|TelteZa Five~TZ5~2526||T501|99~This is Your First Login|", new TelteZaClass().CheckAccess("LD", "C501", "Cl@501", LD, 5, 0, "5", "5|C501|Cl@501|" + LD + "|2526|", false));
             Assert.Equal("Cl@501", MobileLogin("cmobilepassword"));
             Assert.StartsWith("99|TelteZa Five~TZ5~2526||T501|99~Last Login as on : ", new TelteZaClass().CheckAccess("LD", "C501", "Cl@501", LD, 5, 0, "5", "5|C501|Cl@501|" + LD + "|2526|", false));
+        }
+
+        [Fact]
+        public void CheckAccessRefusesAWrongPasswordAtTheFirstLogin()
+        {
+            InsertRows();
+            Db.Exec("ldbo", "delete from tblmobilelogin where cclientcode = 'C501'");
+            Assert.Equal("01~Invalid Password", new TelteZaClass().CheckAccess("LD", "C501", "wrong", LD, 5, 0, "5", "5|C501|wrong|" + LD + "|2526|", false));
+            Assert.Null(MobileLogin("cmobilepassword"));
+        }
+
+        [Fact]
+        public void CheckAccessNsdlNeedsTheBackOfficePasswordRow()
+        {
+            InsertRows();
+            Db.Exec("dpnsdl", "delete from tblclbackoffdetails where nfirmnumber = 5");
+            Assert.Equal("01~User Details not Found, Access Denied", new TelteZaClass().CheckAccess("NSDL", "IN30550155000501", "NS@501", "", 5, 0, "5", "", false));
+        }
+
+        [Fact]
+        public void CheckAccessGivesAClientWithoutAnyPasswordNoGuessableOne()
+        {
+            InsertRows();
+            Db.Exec("ldbo", "delete from tblmobilelogin where cclientcode = 'C501'; update clemaildetail set cclientlevelpassword = '' where firmnumber = '5' and oowncode = 'C501'");
+            const string NotSet = "01~Message : Password Not Set, Set Your Password using Change Password Option";
+            Assert.Equal(NotSet, new TelteZaClass().CheckAccess("LD", "C501", "any", LD, 5, 0, "5", "5|C501|any|" + LD + "|2526|", false));
+            Assert.Equal(NotSet, new TelteZaClass().CheckAccess("LD", "C501", "C501", LD, 5, 0, "5", "5|C501|C501|" + LD + "|2526|", false));
+            Assert.StartsWith("99~Password Changed Successfully", new TelteZaClass().ChangePassword("5", "C501", "", "Set@501", "LD", LD));
+            Assert.StartsWith("99|TelteZa Five~TZ5~2526||T501|99~Last Login as on : ", new TelteZaClass().CheckAccess("LD", "C501", "Set@501", LD, 5, 0, "5", "5|C501|Set@501|" + LD + "|2526|", false));
+        }
+
+        [Fact]
+        public void CheckAccessLogsInAClientWhoseBranchesHaveNoAddress()
+        {
+            InsertRows();
+            Db.Exec("ldbo", "delete from branch where firmnumber = '5'");
+            Assert.StartsWith("99|TelteZa Five~TZ5~2526||T501|99~Last Login as on : 01-04-2025 10:15:00AM|Mr. Ravi Kumar~T501~B5||01/04/2025~",
+                new TelteZaClass().CheckAccess("LD", "C501", "Pass@501", LD, 5, 0, "5", LoginSql, false));
+        }
+
+        [Fact]
+        public void SingleLoginAccessAnswersTheErrorOfItsLoginCheck()
+        {
+            InsertRows();
+            // A login row without an attempts count: counting the wrong password fails.
+            Db.Exec("ldbo", "update tblmobilelogin set nattemptsleft = null where cclientcode = 'C501'");
+            Assert.StartsWith("01~Error : ", new TelteZaClass().SingleLoginAccess("5", "C501", "wrong", LD, "5|C501|wrong|" + LD + "|2526|"));
+        }
+
+        [Fact]
+        public void ChangePasswordWithoutTheCurrentOneReportsAFailedUpdate()
+        {
+            InsertRows();
+            Db.Exec("ldbo", "drop trigger if exists tz_login5_fail; create trigger tz_login5_fail before update on tblmobilelogin for each row begin "
+                + "if new.cclientcode = 'C501' then signal sqlstate '45000' set message_text = 'update refused'; end if; end");
+            try
+            {
+                Assert.StartsWith("01~Change Password Failed", new TelteZaClass().ChangePassword("5", "C501", "", "Reset@501", "LD", LD));
+            }
+            finally
+            {
+                Db.Exec("ldbo", "drop trigger tz_login5_fail");
+            }
+            Assert.Equal("Pass@501", MobileLogin("cmobilepassword"));
         }
 
         [Fact]
