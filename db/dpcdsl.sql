@@ -1,5 +1,5 @@
 -- CDSL depository database (login cdsl, lcLDCDSLDataString): the tables and columns that the SQL on this
--- login reads: GetInitSettings and SingleLoginAccess (TelteZaClass.cs), CheckAccess "CDSL" (TelteZaClass.2.cs).
+-- login reads: GetInitSettings and SingleLoginAccess (TelteZaClass.InitSettingsSingleLogin.cs), CheckAccess "CDSL" (TelteZaClass.Login.cs).
 SET sql_mode=ORACLE;
 
 -- DP firms (one per DP ID).

@@ -1,5 +1,5 @@
 -- NSDL depository database (login nsdl, lcLDNSDLDataString): the tables and columns that the SQL on this
--- login reads: GetInitSettings and SingleLoginAccess (TelteZaClass.cs), CheckAccess "NSDL" (TelteZaClass.2.cs).
+-- login reads: GetInitSettings and SingleLoginAccess (TelteZaClass.InitSettingsSingleLogin.cs), CheckAccess "NSDL" (TelteZaClass.Login.cs).
 SET sql_mode=ORACLE;
 
 -- DP firms (cdpid is the NSDL DP ID, e.g. IN300123).

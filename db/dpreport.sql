@@ -1,4 +1,4 @@
--- DP report database (BELMERA settings): the tables the SQL in src/TelteZaClass.14.cs reads directly,
+-- DP report database (BELMERA settings): the tables the SQL in src/TelteZaClass.IpvSaveCdslReports.cs reads directly,
 -- only the columns it uses.
 SET sql_mode=ORACLE;
 

@@ -5,7 +5,7 @@
 -- Database-side logic (to_date, initcap, trunc, ldbo.fn_*, sequences, pk_cashbank) is in stubs/db/ldbo.sql.
 SET sql_mode=ORACLE;
 
--- client master (login, names, branch): TelteZaClass.cs, 2.cs, 9.cs, 12.cs, 13.cs, Validation
+-- client master (login, names, branch): TelteZaClass.InitSettingsSingleLogin.cs, Login.cs, DeliveryNotionalSpanPortfolio.cs, ReceiptChat.cs, BillVoucherIpv.cs, PaymentRequest.cs
 CREATE TABLE IF NOT EXISTS ldfibs (
     firmnumber varchar2(20),
     oowncode varchar2(20),
@@ -15,7 +15,7 @@ CREATE TABLE IF NOT EXISTS ldfibs (
     code varchar2(20)
 );
 
--- client e-mail and client-level password: TelteZaClass.cs, 2.cs, 3.cs, 13.cs, Validation
+-- client e-mail and client-level password: TelteZaClass.InitSettingsSingleLogin.cs, Login.cs, Password.cs, BillVoucherIpv.cs, PaymentRequest.cs
 -- (password compared case-sensitively, as Oracle does)
 CREATE TABLE IF NOT EXISTS clemaildetail (
     firmnumber varchar2(20),
@@ -24,7 +24,7 @@ CREATE TABLE IF NOT EXISTS clemaildetail (
     cclientlevelpassword varchar2(50) COLLATE utf8mb4_bin
 );
 
--- mobile app login state: TelteZaClass.cs, 2.cs, 3.cs
+-- mobile app login state: TelteZaClass.InitSettingsSingleLogin.cs, Login.cs, Password.cs
 CREATE TABLE IF NOT EXISTS tblmobilelogin (
     cclientcode varchar2(20),
     dlogindate date,
@@ -34,7 +34,7 @@ CREATE TABLE IF NOT EXISTS tblmobilelogin (
     cmobilepassword varchar2(50) COLLATE utf8mb4_bin
 );
 
--- client address: 2.cs (initcap(prefix)), 13.cs, Validation
+-- client address: Login.cs (initcap(prefix)), BillVoucherIpv.cs, PaymentRequest.cs
 CREATE TABLE IF NOT EXISTS accountaddressdetail (
     firmnumber varchar2(20),
     oowncode varchar2(20),
@@ -53,35 +53,35 @@ CREATE TABLE IF NOT EXISTS accountaddressdetail (
     pangir varchar2(10)
 );
 
--- client status: Validation (profile)
+-- client status: PaymentRequest.cs (profile)
 CREATE TABLE IF NOT EXISTS accountgensplit (
     firmnumber varchar2(20),
     oowncode varchar2(20),
     cstatus varchar2(20)
 );
 
--- client F&O margin account: 8.cs
+-- client F&O margin account: FinancialStatement.cs
 CREATE TABLE IF NOT EXISTS accountgensub (
     firmnumber varchar2(20),
     oowncode varchar2(20),
     clifomarac varchar2(20)
 );
 
--- client active flag: 13.cs (IPVOtp)
+-- client active flag: BillVoucherIpv.cs (IPVOtp)
 CREATE TABLE IF NOT EXISTS cldetail (
     firmnumber varchar2(20),
     oowncode varchar2(20),
     active varchar2(1)
 );
 
--- client UCC details (date of birth): 2.cs, Validation
+-- client UCC details (date of birth): Login.cs, PaymentRequest.cs
 CREATE TABLE IF NOT EXISTS tblclientuccdetail (
     cfirmnumber varchar2(20),
     cclientcode varchar2(20),
     ddateofbirth date
 );
 
--- client bank accounts: 12.cs, Validation
+-- client bank accounts: ReceiptChat.cs, PaymentRequest.cs
 CREATE TABLE IF NOT EXISTS clientbank (
     firmnumber varchar2(20),
     oowncode varchar2(20),
@@ -92,7 +92,7 @@ CREATE TABLE IF NOT EXISTS clientbank (
     cifsccode varchar2(20)
 );
 
--- account bank accounts: Validation
+-- account bank accounts: PaymentRequest.cs
 CREATE TABLE IF NOT EXISTS accountbank (
     firmnumber varchar2(20),
     oowncode varchar2(20),
@@ -101,7 +101,7 @@ CREATE TABLE IF NOT EXISTS accountbank (
     acnumber varchar2(30)
 );
 
--- firm's bank ledgers: 12.cs, 13.cs
+-- firm's bank ledgers: ReceiptChat.cs, BillVoucherIpv.cs
 CREATE TABLE IF NOT EXISTS bank (
     firmnumber varchar2(20),
     oowncode varchar2(20),
@@ -109,7 +109,7 @@ CREATE TABLE IF NOT EXISTS bank (
     catombankcode varchar2(20)
 );
 
--- firm branches: 2.cs
+-- firm branches: Login.cs
 CREATE TABLE IF NOT EXISTS branch (
     firmnumber varchar2(20),
     branchcode varchar2(10),
@@ -119,7 +119,7 @@ CREATE TABLE IF NOT EXISTS branch (
     tel1 varchar2(30)
 );
 
--- firm creation: TelteZaClass.cs, 2.cs, 6.cs, 7.cs, 8.cs, 9.cs, 11.cs
+-- firm creation: TelteZaClass.InitSettingsSingleLogin.cs, Login.cs, CompanyForm10.cs, GlobalOutstanding.cs, FinancialStatement.cs, DeliveryNotionalSpanPortfolio.cs, InvestorWise.cs
 CREATE TABLE IF NOT EXISTS tblfirmcreation (
     cuserfirmcode varchar2(20),
     cfirmcode varchar2(20),
@@ -159,14 +159,14 @@ CREATE TABLE IF NOT EXISTS tblfirmcreation (
     nignoreterminalpickup number(1)
 );
 
--- firm operators per financial year: 6.cs, 7.cs, 8.cs, 9.cs, 11.cs
+-- firm operators per financial year: CompanyForm10.cs, GlobalOutstanding.cs, FinancialStatement.cs, DeliveryNotionalSpanPortfolio.cs, InvestorWise.cs
 CREATE TABLE IF NOT EXISTS tblfirmoper (
     cfirmnumber varchar2(20),
     coperator varchar2(10),
     cldfy varchar2(10)
 );
 
--- firm setup per financial year: TelteZaClass.cs, 1.cs, 2.cs, 3.cs, 6.cs, 7.cs, 8.cs, 9.cs, 11.cs
+-- firm setup per financial year: TelteZaClass.InitSettingsSingleLogin.cs, ContractsOffersShortTerm.cs, Login.cs, Password.cs, CompanyForm10.cs, GlobalOutstanding.cs, FinancialStatement.cs, DeliveryNotionalSpanPortfolio.cs, InvestorWise.cs
 CREATE TABLE IF NOT EXISTS tblsetupparameters (
     cfirmnumber varchar2(20),
     cfayear varchar2(10),
@@ -270,20 +270,20 @@ CREATE TABLE IF NOT EXISTS tblsetupparameters (
     nsebimtfnetworth number(18,2)
 );
 
--- firm behaviour (T+2 ageing flag): 10.cs
+-- firm behaviour (T+2 ageing flag): AgeingFundingTrades.cs
 CREATE TABLE IF NOT EXISTS tblfirmbehaviour (
     cfirmnumber varchar2(20),
     ntplus2ageing number(1)
 );
 
--- contract logo and special message: 6.cs, 7.cs, 8.cs, 9.cs, 11.cs
+-- contract logo and special message: CompanyForm10.cs, GlobalOutstanding.cs, FinancialStatement.cs, DeliveryNotionalSpanPortfolio.cs, InvestorWise.cs
 CREATE TABLE IF NOT EXISTS tblhtmlimage (
     cfirmnumber varchar2(20),
     pcontractlogoimage blob,
     cspecialmessage varchar2(1000)
 );
 
--- SMS gateway settings: 3.cs (select *)
+-- SMS gateway settings: Password.cs (select *)
 CREATE TABLE IF NOT EXISTS tblsmsprovider (
     nsmsprovider number(5),
     csmsproviderlink varchar2(500),
@@ -297,19 +297,19 @@ CREATE TABLE IF NOT EXISTS tblsmsprovider (
     ctextcaption varchar2(50)
 );
 
--- holidays: 1.cs (select *), ldbo.fn_nexttradedate / fn_lasttradedate
+-- holidays: ContractsOffersShortTerm.cs (select *), ldbo.fn_nexttradedate / fn_lasttradedate
 CREATE TABLE IF NOT EXISTS tblholidaymaster (
     cfirmnumber varchar2(20),
     dholiday date
 );
 
--- exchanges of the firm: 8.cs, 12.cs
+-- exchanges of the firm: FinancialStatement.cs, ReceiptChat.cs
 CREATE TABLE IF NOT EXISTS exchange (
     firmnumber varchar2(20),
     code varchar2(10)
 );
 
--- exchange parameters: 8.cs, 9.cs, 13.cs
+-- exchange parameters: FinancialStatement.cs, DeliveryNotionalSpanPortfolio.cs, BillVoucherIpv.cs
 CREATE TABLE IF NOT EXISTS tblexchangeparameters (
     cfirmnumber varchar2(20),
     cfayear varchar2(10),
@@ -320,21 +320,21 @@ CREATE TABLE IF NOT EXISTS tblexchangeparameters (
     cmembershipcode varchar2(20)
 );
 
--- exchange groups (book types): Validation
+-- exchange groups (book types): PaymentRequest.cs
 CREATE TABLE IF NOT EXISTS exgroup (
     code varchar2(10),
     groupcode varchar2(10),
     booktype varchar2(10)
 );
 
--- products: 13.cs, Validation
+-- products: BillVoucherIpv.cs, PaymentRequest.cs
 CREATE TABLE IF NOT EXISTS tblproduct (
     cfirmnumber varchar2(20),
     nproductcode number(5),
     cproductdescription varchar2(100)
 );
 
--- contract notes: Validation (getDigitalContractsLookup)
+-- contract notes: PaymentRequest.cs (getDigitalContractsLookup)
 CREATE TABLE IF NOT EXISTS contract (
     firmnumber varchar2(20),
     code varchar2(20),
@@ -346,7 +346,7 @@ CREATE TABLE IF NOT EXISTS contract (
     nproductcode number(5)
 );
 
--- cash/bank voucher header and lines: 13.cs (ncashbanktype and njournaltype are read as short, which ODP.NET
+-- cash/bank voucher header and lines: BillVoucherIpv.cs (ncashbanktype and njournaltype are read as short, which ODP.NET
 -- gives for a NUMBER of up to 4 digits: smallint here)
 CREATE TABLE IF NOT EXISTS cashrpmain (
     firmnumber varchar2(20),
@@ -385,13 +385,13 @@ CREATE TABLE IF NOT EXISTS cashrepa (
     cutrnumber varchar2(30)
 );
 
--- purposes of finance entries: 13.cs
+-- purposes of finance entries: BillVoucherIpv.cs
 CREATE TABLE IF NOT EXISTS tblfinentrypurpose (
     ncode number(5),
     cpurpose varchar2(100)
 );
 
--- journal voucher header and lines: 13.cs
+-- journal voucher header and lines: BillVoucherIpv.cs
 CREATE TABLE IF NOT EXISTS journal (
     firmnumber varchar2(20),
     nfinancialyear number(4),
@@ -426,7 +426,7 @@ CREATE TABLE IF NOT EXISTS journdc (
     dinvoicedate date
 );
 
--- Atom payment gateway settings: 12.cs (secrets read through ldbo.fn_getuniqueno)
+-- Atom payment gateway settings: ReceiptChat.cs (secrets read through ldbo.fn_getuniqueno)
 CREATE TABLE IF NOT EXISTS tblatompaymentgateway (
     cfirmnumber varchar2(20),
     cmerchantid varchar2(50),
@@ -445,7 +445,7 @@ CREATE TABLE IF NOT EXISTS tblatompaymentgateway (
     cexchangecode varchar2(10)
 );
 
--- client chat requests and replies: 12.cs (ntokennumber from ldbo.SQ_clientrequestdetails)
+-- client chat requests and replies: ReceiptChat.cs (ntokennumber from ldbo.SQ_clientrequestdetails)
 CREATE TABLE IF NOT EXISTS tblclientrequestdetails (
     cfirmnumber varchar2(20),
     cclientcode varchar2(20),
@@ -464,7 +464,7 @@ CREATE TABLE IF NOT EXISTS tblclientrequestdetails (
     cstatus varchar2(20)
 );
 
--- in-person verification requests: 13.cs, 14.cs (a saved request waits as PENDING until checked)
+-- in-person verification requests: BillVoucherIpv.cs, IpvSaveCdslReports.cs (a saved request waits as PENDING until checked)
 CREATE TABLE IF NOT EXISTS tblipvdetails (
     cfirmnumber varchar2(20),
     cclientcode varchar2(20),
@@ -481,20 +481,20 @@ CREATE TABLE IF NOT EXISTS tblipvdetails (
     cstatus varchar2(20) DEFAULT 'PENDING'
 );
 
--- payment modes shown in the app: Validation
+-- payment modes shown in the app: PaymentRequest.cs
 CREATE TABLE IF NOT EXISTS tblpaymodelookup (
     cacceptedmode varchar2(20),
     nvisible number(1)
 );
 
--- firm's bank per branch: Validation
+-- firm's bank per branch: PaymentRequest.cs
 CREATE TABLE IF NOT EXISTS tblbankbranchreq (
     cfirmnumber varchar2(20),
     cbankbranchcode varchar2(10),
     cbankcode varchar2(20)
 );
 
--- client payment requests: Validation (written by Clientlogin.PaymentReq_Save)
+-- client payment requests: PaymentRequest.cs (written by Clientlogin.PaymentReq_Save)
 CREATE TABLE IF NOT EXISTS tblpayrequest (
     cclientcode varchar2(20),
     drequestdate date,

@@ -1,5 +1,5 @@
 -- Digital contract database (login digital, one per financial year in DigitalConnectionString): the table
--- that sendDigitalContracts (TelteZaClass.5.cs) and viewDigitalContracts (TelteZaClass1.cs) read.
+-- that sendDigitalContracts (TelteZaClass.ContractMail.cs) and viewDigitalContracts (TelteZaClass.ContractsOffersShortTerm.cs) read.
 SET sql_mode=ORACLE;
 
 -- Contract notes: pscannedimage is the zip file (holding the note as .pdf/.htm/.html) named cfilename,

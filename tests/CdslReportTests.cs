@@ -7,7 +7,7 @@ using Xunit;
 namespace TelteZa.Tests
 {
     /// <summary>
-    /// The DP report jobs (TelteZaClass.14.cs) on the DP report database (BELMERA settings), firm 10.
+    /// The DP report jobs (TelteZaClass.IpvSaveCdslReports.cs) on the DP report database (BELMERA settings), firm 10.
     /// </summary>
     public class CdslReportTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace TelteZa.Tests
 {
     /// <summary>
-    /// LD report jobs answered from the Clientlogin stand-in (10.cs, 11.cs, 9.cs), on firm 6's rows (clients C6xx).
+    /// LD report jobs answered from the Clientlogin stand-in (AgeingFundingTrades.cs, InvestorWise.cs, DeliveryNotionalSpanPortfolio.cs), on firm 6's rows (clients C6xx).
     /// </summary>
     public class LdReportTests1
     {

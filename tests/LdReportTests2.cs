@@ -7,7 +7,7 @@ using Xunit;
 namespace TelteZa.Tests
 {
     /// <summary>
-    /// Bills, vouchers and the PDF report jobs (13.cs, 6.cs, 7.cs, 8.cs, TelteZaClass1.cs) on firm 7's rows (clients C7xx).
+    /// Bills, vouchers and the PDF report jobs (BillVoucherIpv.cs, CompanyForm10.cs, GlobalOutstanding.cs, FinancialStatement.cs, TelteZaClass.ContractsOffersShortTerm.cs) on firm 7's rows (clients C7xx).
     /// </summary>
     public class LdReportTests2
     {

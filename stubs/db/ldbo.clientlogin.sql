@@ -28,7 +28,7 @@ CREATE TABLE IF NOT EXISTS offerforbuymarketinstruction (
 CREATE TABLE IF NOT EXISTS paymentrequest (
   cclientcode varchar2(20), ddate date, cdescription varchar2(100), namount number(15,2));
 
--- OOWNCODE is the client code (6.cs renames it to CCLIENTCODE itself).
+-- OOWNCODE is the client code (CompanyForm10.cs renames it to CCLIENTCODE itself).
 CREATE TABLE IF NOT EXISTS sttcalculation (
   oowncode varchar2(20), ddate date, cexchange varchar2(10), nvallan number(10), nturnover number(15,2), nsttamount number(15,2));
 

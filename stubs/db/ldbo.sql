@@ -152,7 +152,7 @@ END;
 $$
 
 -- ldbo.fn_getLastvouchernumber(firm, financial year, series, type 'RE'): the number the next voucher of
--- that type and series takes, i.e. one more than the last one booked. SetReceiptEntry (12.cs) builds the
+-- that type and series takes, i.e. one more than the last one booked. SetReceiptEntry (ReceiptChat.cs) builds the
 -- voucher number as the type and series padded to 7 characters followed by this number in 7 digits
 -- ("REAB   0000042"); the booked ones are those recorded by pk_cashbank.sp_cashbank.
 CREATE OR REPLACE FUNCTION fn_getLastvouchernumber(p_firmnumber VARCHAR2, p_financialyear VARCHAR2, p_series VARCHAR2, p_type VARCHAR2) RETURN NUMBER AS
