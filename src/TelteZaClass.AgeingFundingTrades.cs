@@ -78,7 +78,7 @@ namespace TelteZa
                 //Sql Statement Option History Registration
                 lcMsg = OptionHistory(lcFirmNumber, lcClientcode, "Query Data", "Future Purchase Blocked", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
 
-                lcQry = "select NTPLUS2AGEING from tblfirmbehaviour where cfirmnumber='" + (lcFirmNumber ?? "").Replace("'", "''") + "'";
+                lcQry = "select NTPLUS2AGEING from tblfirmbehaviour where cfirmnumber='" + EscapeSqlValue(lcFirmNumber) + "'";
                 WriteMessageLog("Method " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Query " + lcQry);
                 dt = oConn.Ld_Datatable(lcQry);
                 // gcErrormessage starts with "99" on success and "01" on failure. Every status

@@ -60,10 +60,10 @@ namespace TelteZa
                     string tcBranchCode = "";
 
 
-                    string DrCrMarker = " And ( (Dbill.Exchcode='" + SqlQuote(Exchange) + "'  And Dbill.Egroup='" + SqlQuote(Booktype) + "' and Dbill.Vallan=" + Settlement + ")  )";
-                    string DrCrMarker1 = " And ( (Fodbill.Exchcode='" + SqlQuote(Exchange) + "'  And Fodbill.Egroup='" + SqlQuote(Booktype) + "' and Fodbill.Vallan=" + Settlement + ")  )";
-                    string CrDrMarker = " And ( (Cbill.Exchcode='" + SqlQuote(Exchange) + "'  And Cbill.Egroup='" + SqlQuote(Booktype) + "' and Cbill.Vallan=" + Settlement + ")  )";
-                    string CrDrMarker1 = " And ( (Focbill.Exchcode='" + SqlQuote(Exchange) + "'  And Focbill.Egroup='" + SqlQuote(Booktype) + "' and Focbill.Vallan=" + Settlement + ")  )";
+                    string DrCrMarker = " And ( (Dbill.Exchcode='" + EscapeSqlValue(Exchange) + "'  And Dbill.Egroup='" + EscapeSqlValue(Booktype) + "' and Dbill.Vallan=" + Settlement + ")  )";
+                    string DrCrMarker1 = " And ( (Fodbill.Exchcode='" + EscapeSqlValue(Exchange) + "'  And Fodbill.Egroup='" + EscapeSqlValue(Booktype) + "' and Fodbill.Vallan=" + Settlement + ")  )";
+                    string CrDrMarker = " And ( (Cbill.Exchcode='" + EscapeSqlValue(Exchange) + "'  And Cbill.Egroup='" + EscapeSqlValue(Booktype) + "' and Cbill.Vallan=" + Settlement + ")  )";
+                    string CrDrMarker1 = " And ( (Focbill.Exchcode='" + EscapeSqlValue(Exchange) + "'  And Focbill.Egroup='" + EscapeSqlValue(Booktype) + "' and Focbill.Vallan=" + Settlement + ")  )";
 
                     int lcContracte_Varified = 0;
                     DateTime fbclientcontractedatefrom = System.DateTime.ParseExact(TransactionDate, "dd/MM/yyyy", new CultureInfo("en-GB"));
@@ -77,7 +77,7 @@ namespace TelteZa
                     if (lcMenuName.ToUpper().Contains("PDF"))
                     {
                         Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                        DataTable dtbranch = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + SqlQuote(lcClientCode) + "'", 1, 0,0);
+                        DataTable dtbranch = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + EscapeSqlValue(lcClientCode) + "'", 1, 0,0);
 
                         if (oConn.gcErrormessage.Substring(0, 2) != "99")
                             return oConn.gcErrormessage;
@@ -93,7 +93,7 @@ namespace TelteZa
 
 
                         }
-                        DataTable dtExech = LD_DataTable(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString, "select tblexchangeparameters.cexchangecode as EXCHANGE,tblexchangeparameters.CSEBIREGISTRATIONNUMBER as SEBINO  from tblexchangeparameters where cfirmnumber='" + SqlQuote(lcFirmNumber) + "' and cfayear='" + SqlQuote(lcFinancialYear) + "'");
+                        DataTable dtExech = LD_DataTable(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString, "select tblexchangeparameters.cexchangecode as EXCHANGE,tblexchangeparameters.CSEBIREGISTRATIONNUMBER as SEBINO  from tblexchangeparameters where cfirmnumber='" + EscapeSqlValue(lcFirmNumber) + "' and cfayear='" + EscapeSqlValue(lcFinancialYear) + "'");
                         if (oConn.gcErrormessage.Substring(0, 2) != "99")
                             return oConn.gcErrormessage;
 
@@ -220,12 +220,12 @@ namespace TelteZa
                     return "";
                 }
                 Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                selectstmt = "select Cashrpmain.Cbnumber,to_char(Cashrpmain.Cbdate,'dd/mm/yyyy') as VoucherDate,Cashrpmain.Branchcode,Cashrpmain.Exchange,' ' as Booktype,' ' as Settlement,tblproduct.cproductdescription, Cashrpmain.Cboowncode as CashBank,Cashrpmain.Cheque as Cheque,Cashrpmain.Cacceptedmode as PayMode,tblfinentrypurpose.cpurpose as cpurpose, Cashrpmain.Ncashbanktype as Ncashbanktype from Cashrpmain Cashrpmain,tblproduct tblproduct,tblfinentrypurpose tblfinentrypurpose where Cashrpmain.Firmnumber='" + SqlQuote(lcFirmNumber) + "' and Cashrpmain.cbnumber='" + SqlQuote(VoucherNumber) + "' and tblproduct.cfirmnumber = Cashrpmain.Firmnumber and tblproduct.nproductcode=Cashrpmain.Nproductcode" +
+                selectstmt = "select Cashrpmain.Cbnumber,to_char(Cashrpmain.Cbdate,'dd/mm/yyyy') as VoucherDate,Cashrpmain.Branchcode,Cashrpmain.Exchange,' ' as Booktype,' ' as Settlement,tblproduct.cproductdescription, Cashrpmain.Cboowncode as CashBank,Cashrpmain.Cheque as Cheque,Cashrpmain.Cacceptedmode as PayMode,tblfinentrypurpose.cpurpose as cpurpose, Cashrpmain.Ncashbanktype as Ncashbanktype from Cashrpmain Cashrpmain,tblproduct tblproduct,tblfinentrypurpose tblfinentrypurpose where Cashrpmain.Firmnumber='" + EscapeSqlValue(lcFirmNumber) + "' and Cashrpmain.cbnumber='" + EscapeSqlValue(VoucherNumber) + "' and tblproduct.cfirmnumber = Cashrpmain.Firmnumber and tblproduct.nproductcode=Cashrpmain.Nproductcode" +
                     " and tblfinentrypurpose.ncode = Cashrpmain.Npurpose";
                 if (VoucherNumber.Substring(0, 2) == "JV")
                 {
 
-                    selectstmt = "select Journal.Jvnumber as Cbnumber,to_char(Journal.Jvdate,'dd/mm/yyyy') as VoucherDate,Journal.Branchcode,Journal.Exchange,Journal.Booktype as Booktype,Journal.Vallan as Settlement,tblproduct.cproductdescription,Journal.Nincomeflag as CashBank,' ' as Cheque,' ' as PayMode,Journal.Chsnsaccode as cpurpose,Journal.Njournaltype  as Ncashbanktype from Journal Journal,tblproduct tblproduct Where Journal.Firmnumber='" + SqlQuote(lcFirmNumber) + "' and Journal.Jvnumber='" + SqlQuote(VoucherNumber) + "' and tblproduct.cfirmnumber = Journal.Firmnumber and tblproduct.nproductcode=Journal.Nproductcode";
+                    selectstmt = "select Journal.Jvnumber as Cbnumber,to_char(Journal.Jvdate,'dd/mm/yyyy') as VoucherDate,Journal.Branchcode,Journal.Exchange,Journal.Booktype as Booktype,Journal.Vallan as Settlement,tblproduct.cproductdescription,Journal.Nincomeflag as CashBank,' ' as Cheque,' ' as PayMode,Journal.Chsnsaccode as cpurpose,Journal.Njournaltype  as Ncashbanktype from Journal Journal,tblproduct tblproduct Where Journal.Firmnumber='" + EscapeSqlValue(lcFirmNumber) + "' and Journal.Jvnumber='" + EscapeSqlValue(VoucherNumber) + "' and tblproduct.cfirmnumber = Journal.Firmnumber and tblproduct.nproductcode=Journal.Nproductcode";
                 }
                 vDataTable = oConn.Ld_Datatable(selectstmt);
 
@@ -241,8 +241,8 @@ namespace TelteZa
                     selectstmt += "      Cashrepa.Cbdesc1 as Narration,Cashrepa.Cbdesc2 as Narration2,Cashrepa.Cbdesc3 as Narration3,Cashrepa.Cbdesc4 as Narration4,Cashrepa.jorder as Temp, ";
                     selectstmt += "      ldfibs.code as code,bank.fibsacct as BankName,Cashrepa.cmakerchequer as cmakerchequer,Cashrepa.centrypassed as centrypassed,Cashrepa.Cbnumber as CBnumber,Cashrepa.Cbdate as CBDate,Cashrepa.cutrnumber as cutrnumber ";
                     selectstmt += @"  from Cashrepa Cashrepa,ldfibs ldfibs,Bank Bank ";
-                    selectstmt = selectstmt + " where Ldfibs.firmnumber='" + SqlQuote(lcFirmNumber) + "' and Cashrepa.firmnumber=Ldfibs.firmnumber ";
-                    selectstmt = selectstmt + @"   and Cashrepa.Cbnumber='" + SqlQuote(VoucherNumber) + "' and Cashrepa.Recpay='" + SqlQuote(VoucherNumber.Substring(0, 1)) + "' and Cashrepa.Cboowncode=ldfibs.oowncode ";
+                    selectstmt = selectstmt + " where Ldfibs.firmnumber='" + EscapeSqlValue(lcFirmNumber) + "' and Cashrepa.firmnumber=Ldfibs.firmnumber ";
+                    selectstmt = selectstmt + @"   and Cashrepa.Cbnumber='" + EscapeSqlValue(VoucherNumber) + "' and Cashrepa.Recpay='" + EscapeSqlValue(VoucherNumber.Substring(0, 1)) + "' and Cashrepa.Cboowncode=ldfibs.oowncode ";
                     selectstmt = selectstmt + @"   and Cashrepa.nfinancialyear=" + lcFinancialYear.Substring(0, 4) + " ";
                     selectstmt = selectstmt + @"   and Cashrepa.cBankCode=Bank.oowncode(+) and Cashrepa.firmnumber=Bank.firmnumber(+)  ";
                     selectstmt = selectstmt + @" order by Cashrepa.jorder";
@@ -253,11 +253,11 @@ namespace TelteZa
                     selectstmt += " Journdc.Jvpos as DRCR,Decode(Journdc.Jvdebit,0,'0',Journdc.Jvdebit) as DrAmount,Decode(Journdc.Jvcredit,0,'0',Journdc.Jvcredit) as CrAmount,";
                     selectstmt += " ' ' as cBankCode,' ' as Cheque,' ' as Account, Journal.nEntrytype as nEntrytype, ";
                     selectstmt += " Journdc.JVDESC1 as Narration,Journdc.JVDESC2 as Narration2,Journdc.JVDESC3 as Narration3,Journdc.JVDESC4 as Narration4,Journdc.Jorder  as Temp,ldfibs.code as code,' ' as BankName,Journal.Njournaltype as Njournaltype,Journal.Branchcode as Branchcode,Journdc.Jvnumber as CBnumber,Journdc.Jvdate as CBDate,journdc.cinvoicenumber as cinvoicenumber,journdc.dinvoicedate as dinvoicedate from Journdc Journdc,Journal Journal,";
-                    selectstmt = selectstmt + " ldfibs ldfibs where Ldfibs.firmnumber='" + SqlQuote(lcFirmNumber) + "' and Journdc.firmnumber=Ldfibs.firmnumber ";
+                    selectstmt = selectstmt + " ldfibs ldfibs where Ldfibs.firmnumber='" + EscapeSqlValue(lcFirmNumber) + "' and Journdc.firmnumber=Ldfibs.firmnumber ";
                     selectstmt += @" and Journal.Firmnumber = journdc.firmnumber and journdc.jvnumber=Journal.Jvnumber ";
                     selectstmt = selectstmt + @"   and Journdc.nfinancialyear=" + lcFinancialYear.Substring(0, 4) + " ";
                     selectstmt = selectstmt + @"   and Journal.nfinancialyear=" + lcFinancialYear.Substring(0, 4) + " ";
-                    selectstmt = selectstmt + @" and Journdc.jvnumber in ('" + SqlQuote(VoucherNumber) + "') and Journdc.Jvoowncode=ldfibs.oowncode ";
+                    selectstmt = selectstmt + @" and Journdc.jvnumber in ('" + EscapeSqlValue(VoucherNumber) + "') and Journdc.Jvoowncode=ldfibs.oowncode ";
                     selectstmt += @" order by Journdc.jvnumber,journdc.jorder";
                 }
 
@@ -282,11 +282,6 @@ namespace TelteZa
                 WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "  " + Ex.Message + " = " + Ex.StackTrace);
                 return "01~" + Ex.Message;
             }
-        }
-
-        private static string SqlQuote(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
         private static int NextSecureNumber(int minValue, int maxValue)
@@ -395,7 +390,7 @@ namespace TelteZa
                     return mes;
 
                 strSelect = string.Empty;
-                strSelect = "select tblipvdetails.cclientcode,tblipvdetails.cmobile,tblipvdetails.ddateofreceipt,tblipvdetails.ccheckername,tblipvdetails.ccheckerremarks,tblipvdetails.dcheckerdate,tblipvdetails.cstatus from tblipvdetails tblipvdetails where tblipvdetails.cfirmnumber='" + SqlQuote(lcFirmnumber) + "' and tblipvdetails.cclientcode='" + SqlQuote(tcClientcode.Trim()) + "'";
+                strSelect = "select tblipvdetails.cclientcode,tblipvdetails.cmobile,tblipvdetails.ddateofreceipt,tblipvdetails.ccheckername,tblipvdetails.ccheckerremarks,tblipvdetails.dcheckerdate,tblipvdetails.cstatus from tblipvdetails tblipvdetails where tblipvdetails.cfirmnumber='" + EscapeSqlValue(lcFirmnumber) + "' and tblipvdetails.cclientcode='" + EscapeSqlValue(tcClientcode.Trim()) + "'";
                 mes = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                 WriteMessageLog(strSelect);
                 if (mes.Substring(0, 2) != "99")
@@ -424,7 +419,7 @@ namespace TelteZa
                     return mes;
 
                 strSelect = string.Empty;
-                strSelect = "select cStatus from tblipvdetails where cfirmnumber='" + SqlQuote(lcFirmnumber) + "' and cClientcode='" + SqlQuote(tcClientcode.Trim()) + "' and cStatus='PENDING'";
+                strSelect = "select cStatus from tblipvdetails where cfirmnumber='" + EscapeSqlValue(lcFirmnumber) + "' and cClientcode='" + EscapeSqlValue(tcClientcode.Trim()) + "' and cStatus='PENDING'";
                 mes = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                 WriteMessageLog(strSelect);
                 if (mes.Substring(0, 2) != "99")
@@ -435,14 +430,14 @@ namespace TelteZa
 
                 strSelect = @"select accountaddressdetail.mobile, clemaildetail.email,Cldetail.Active ";
                 strSelect += "from accountaddressdetail, clemaildetail,Cldetail ";
-                strSelect += "where accountaddressdetail.firmnumber = '" + SqlQuote(lcFirmnumber) + "' ";
-                strSelect += "and trim(accountaddressdetail.oowncode) = '" + SqlQuote(tcClientcode.Trim()) + "' ";
+                strSelect += "where accountaddressdetail.firmnumber = '" + EscapeSqlValue(lcFirmnumber) + "' ";
+                strSelect += "and trim(accountaddressdetail.oowncode) = '" + EscapeSqlValue(tcClientcode.Trim()) + "' ";
                 strSelect += "and Cldetail.firmnumber = accountaddressdetail.firmnumber ";
                 strSelect += "and Cldetail.oowncode = accountaddressdetail.oowncode ";
                 strSelect += "and accountaddressdetail.firmnumber = clemaildetail.firmnumber ";
                 strSelect += "and trim(accountaddressdetail.oowncode) = trim(clemaildetail.oowncode) ";
-                strSelect += "and clemaildetail.firmnumber = '" + SqlQuote(lcFirmnumber) + "' ";
-                strSelect += "and trim(clemaildetail.oowncode) = '" + SqlQuote(tcClientcode.Trim()) + "'";
+                strSelect += "and clemaildetail.firmnumber = '" + EscapeSqlValue(lcFirmnumber) + "' ";
+                strSelect += "and trim(clemaildetail.oowncode) = '" + EscapeSqlValue(tcClientcode.Trim()) + "'";
                 mes = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                 WriteMessageLog(strSelect);
                 if (mes.Substring(0, 2) != "99")

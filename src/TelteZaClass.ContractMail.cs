@@ -80,9 +80,9 @@ namespace TelteZa
 
                         // Single quotes are doubled so the values stay inside the SQL string
                         // literals built below.
-                        string lcSafeClientCode = (lcClientCode ?? "").Replace("'", "''");
-                        string lcSafeFirmNumber = (lcFirmNumber ?? "").Replace("'", "''");
-                        string lcSafeTerminalCode = (lcTerminalCode ?? "").Replace("'", "''");
+                        string lcSafeClientCode = EscapeSqlValue(lcClientCode);
+                        string lcSafeFirmNumber = EscapeSqlValue(lcFirmNumber);
+                        string lcSafeTerminalCode = EscapeSqlValue(lcTerminalCode);
                         string lcSafeRecordCode = lcRecord[0].Replace("'", "''");
 
                         StringBuilder sbFileName = new StringBuilder();

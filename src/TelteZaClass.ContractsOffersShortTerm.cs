@@ -61,16 +61,16 @@ namespace TelteZa
                     DateTime dt1 = DateTime.ParseExact(lcTmp[5], "dd/MM/yyyy", new CultureInfo("en-US"));
 
                     StringBuilder lcSql = new StringBuilder();
-                    lcSql.AppendFormat(" select pscannedimage,cFilename from tblscannedimage where cClientcode='{0}' and ", QuoteSqlLiteral(lcClientCode));
-                    lcSql.AppendFormat(" cFirmnumber='{0}' and ", QuoteSqlLiteral(lcFirmNumber));
+                    lcSql.AppendFormat(" select pscannedimage,cFilename from tblscannedimage where cClientcode='{0}' and ", EscapeSqlValue(lcClientCode));
+                    lcSql.AppendFormat(" cFirmnumber='{0}' and ", EscapeSqlValue(lcFirmNumber));
                     lcSql.AppendFormat("  ( ");
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' or ",Convert.ToDateTime(dt1).ToString("yyyyMMdd"),QuoteSqlLiteral(lcClientCode),QuoteSqlLiteral(lcTmp[0]));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), QuoteSqlLiteral(lcClientCode));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), QuoteSqlLiteral(lcTerminalCode));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), QuoteSqlLiteral(lcClientCode));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), QuoteSqlLiteral(lcTerminalCode));
-                    lcSql.AppendFormat("  cFilename like 'CN_{1}_{0}_{2}%' Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), QuoteSqlLiteral(lcClientCode),QuoteSqlLiteral(lcTmp[0]));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), QuoteSqlLiteral(lcClientCode), QuoteSqlLiteral(lcTmp[0]));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' or ",Convert.ToDateTime(dt1).ToString("yyyyMMdd"),EscapeSqlValue(lcClientCode),EscapeSqlValue(lcTmp[0]));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcTerminalCode));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcTerminalCode));
+                    lcSql.AppendFormat("  cFilename like 'CN_{1}_{0}_{2}%' Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode),EscapeSqlValue(lcTmp[0]));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode), EscapeSqlValue(lcTmp[0]));
                     lcSql.AppendFormat("  ) ");
 
                     if (Convert.ToInt16(lcTmp[5].Substring(3, 2)) >= 1 && Convert.ToInt16(lcTmp[5].Substring(3, 2)) <= 3)
@@ -264,11 +264,6 @@ namespace TelteZa
             return lcReturn;
         }
 
-        private static string QuoteSqlLiteral(string lcValue)
-        {
-            return lcValue == null ? null : lcValue.Replace("'", "''");
-        }
-
         public string getCompanyListable(string lcFirmNumber, string lcClientCode, string lcMenuName, string lcDataString, string lcFinancialYear, string lcBranchId)
         {
             string lcParam = lcFirmNumber + "," + lcClientCode + "," + lcMenuName + "," + lcDataString + "," + lcFinancialYear + "," + lcBranchId;
@@ -308,7 +303,7 @@ namespace TelteZa
         }
         private string getDelEndTime(string lcFirmNumber, string lcFinancialYear)
         {
-            string lcSQL = "Select * From tblHolidaymaster tblHolidaymaster Where cfirmnumber='" + QuoteSqlLiteral(lcFirmNumber) + "' and tblHolidaymaster.dHoliday=trunc(sysdate)";
+            string lcSQL = "Select * From tblHolidaymaster tblHolidaymaster Where cfirmnumber='" + EscapeSqlValue(lcFirmNumber) + "' and tblHolidaymaster.dHoliday=trunc(sysdate)";
             DataTable ldt = oConn.Ld_Datatable(lcSQL);
             if (ldt != null && ldt.Rows.Count > 0)
             {
@@ -323,8 +318,8 @@ namespace TelteZa
             }
 
             lcSQL = string.Format("select cDelrequestendtime,1,' ' from tblsetupparameters where cfirmnumber='{0}' and cFayear='{1}' " +
-                  "union all Select to_char(Sysdate,'HH24:MI:SS') as cDate,2,to_char(LDBO.fn_nexttradedate(to_char(sysdate,'ddMonyyyy'),1,0),'dd/MM/yyyy')  From Dual order by 2", QuoteSqlLiteral(lcFirmNumber),
-                  QuoteSqlLiteral(lcFinancialYear));
+                  "union all Select to_char(Sysdate,'HH24:MI:SS') as cDate,2,to_char(LDBO.fn_nexttradedate(to_char(sysdate,'ddMonyyyy'),1,0),'dd/MM/yyyy')  From Dual order by 2", EscapeSqlValue(lcFirmNumber),
+                  EscapeSqlValue(lcFinancialYear));
             ldt = new DataTable();
             ldt = oConn.Ld_Datatable(lcSQL);
             if (ldt != null && ldt.Rows.Count > 1 && !string.IsNullOrWhiteSpace(Convert.ToString(ldt.Rows[0][0]))

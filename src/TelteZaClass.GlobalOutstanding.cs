@@ -68,7 +68,7 @@ namespace TelteZa
 
                 error = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
 
-                dtSetup = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + (lcClientcode ?? "").Replace("'", "''") + "'", 1, 0, 0);
+                dtSetup = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + EscapeSqlValue(lcClientcode) + "'", 1, 0, 0);
                 error = oConn.gcErrormessage;
 
                 if (error.Substring(0, 2) != "99")
@@ -214,7 +214,7 @@ namespace TelteZa
                 lcQuery.Append(" CMARSTATEMENT2, CMARSTATEMENT3, CMARSTATEMENT4, CMARSTATEMENT5, COMGEOBROKERACRONYM, CSTPPATHFORDERFT, CSTPPATHFORDERNSDL, CSTPPATHFORDERNSEIT, ");
                 lcQuery.Append(" CSTPPATHFOROMGEODER, CSTPPATHFOROMGEOCASH, COMGEOMACHINEID, CNSDLKRACOMPANYCODE, CDOTEXKRACOMPANYCODE, CPATHFORCAMS, ");
                 lcQuery.Append(" CCINNUMBER, CDELREQUESTENDTIME, CCHEQUEPATH, CNEFTPATH, CTRANSFERPATH, CFICODE, CREGIONCODE, CBRANCHCODE, CIPVORGCODE, CEMPCODE, CDEMSTATEMENT4, ");
-                lcQuery.AppendFormat(" NSEBIMTFNETWORTH From TBLSETUPPARAMETERS TBLSETUPPARAMETERS Where TBLSETUPPARAMETERS.cFirmnumber = '{0}' ", (lcFirmnumber ?? "").Replace("'", "''"));
+                lcQuery.AppendFormat(" NSEBIMTFNETWORTH From TBLSETUPPARAMETERS TBLSETUPPARAMETERS Where TBLSETUPPARAMETERS.cFirmnumber = '{0}' ", EscapeSqlValue(lcFirmnumber));
 
                 dtFirmBroker = oConn.Ld_Datatable(lcQuery.ToString());
                 error = oConn.gcErrormessage;
@@ -222,7 +222,7 @@ namespace TelteZa
                 if (oConn.gcErrormessage.Substring(0, 2) == "99")
                 {
 
-                    string lcSQLImage = " Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + (lcFirmnumber ?? "").Replace("'", "''") + "'";
+                    string lcSQLImage = " Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmnumber) + "'";
                     dtLogo = oConn.Ld_Datatable(lcSQLImage.ToString());
                     error = oConn.gcErrormessage;
                     if (oConn.gcErrormessage.Substring(0, 2) == "99")
@@ -249,11 +249,11 @@ namespace TelteZa
                         lcQuery.Append(" trim(tblSetupparameters.cMarStatement1)||'|'||trim(tblSetupparameters.cMarStatement2)||'|'||trim(tblSetupparameters.cMarStatement3)||'|'||trim(tblSetupparameters.cMarStatement4)||'|'||trim(tblSetupparameters.cMarStatement5)||'|'||");
                         lcQuery.Append(" trim(tblsetupparameters.cCinnumber)||'|'||trim(tblsetupparameters.Cpangir)");
                         lcQuery.Append(" from tblFirmcreation tblFirmcreation, tblSetupparameters tblSetupparameters,tblFirmoper tblFirmoper ");
-                        lcQuery.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", (lcFirmnumber ?? "").Replace("'", "''"));
+                        lcQuery.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", EscapeSqlValue(lcFirmnumber));
                         lcQuery.Append(" and tblFirmcreation.cUserFirmcode = tblSetupparameters.cFirmnumber ");
                         lcQuery.Append(" and tblFirmoper.cFirmnumber=tblFirmcreation.cUserFirmcode ");
-                        lcQuery.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", (lcFinancialYear ?? "").Replace("'", "''"));
-                        lcQuery.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", (lcFinancialYear ?? "").Replace("'", "''"));
+                        lcQuery.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlValue(lcFinancialYear));
+                        lcQuery.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlValue(lcFinancialYear));
 
                         dtPap = oConn.Ld_Datatable(lcQuery.ToString());
                         error = oConn.gcErrormessage;

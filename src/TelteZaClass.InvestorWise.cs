@@ -88,7 +88,7 @@ namespace TelteZa
                 lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
 
                 lcstring = new StringBuilder();
-                lcstring.Append(" Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlLiteral(lcFirmNumber) + "'");
+                lcstring.Append(" Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmNumber) + "'");
                 oDatatable = oConn.Ld_Datatable(lcstring.ToString());
                 lcMessages = oConn.gcErrormessage;
                 if (lcMessages.Substring(0, 2) == "99")
@@ -117,11 +117,11 @@ namespace TelteZa
                     lcstring.Append(" trim(tblSetupparameters.cMarStatement1)||'|'||trim(tblSetupparameters.cMarStatement2)||'|'||trim(tblSetupparameters.cMarStatement3)||'|'||trim(tblSetupparameters.cMarStatement4)||'|'||trim(tblSetupparameters.cMarStatement5)||'|'||");
                     lcstring.Append(" trim(tblsetupparameters.cCinnumber)||'|'||trim(tblsetupparameters.Cpangir)");
                     lcstring.Append(" from tblFirmcreation tblFirmcreation, tblSetupparameters tblSetupparameters,tblFirmoper tblFirmoper ");
-                    lcstring.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", EscapeSqlLiteral(lcFirmNumber));
+                    lcstring.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", EscapeSqlValue(lcFirmNumber));
                     lcstring.Append(" and tblFirmcreation.cUserFirmcode = tblSetupparameters.cFirmnumber ");
                     lcstring.Append(" and tblFirmoper.cFirmnumber=tblFirmcreation.cUserFirmcode ");
-                    lcstring.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlLiteral(lcFinancialYear));
-                    lcstring.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlLiteral(lcFinancialYear));
+                    lcstring.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlValue(lcFinancialYear));
+                    lcstring.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlValue(lcFinancialYear));
                     oDatatable1 = oConn.Ld_Datatable(lcstring.ToString());
                     lcMessages = oConn.gcErrormessage;
                     if (oConn.gcErrormessage.Substring(0, 2) == "99")
@@ -255,7 +255,7 @@ namespace TelteZa
 
 
                     lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                    System.Data.DataTable oDdt = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + EscapeSqlLiteral(lcClientcode) + "'", 1, 0, 0);
+                    System.Data.DataTable oDdt = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + EscapeSqlValue(lcClientcode) + "'", 1, 0, 0);
                     lcMessages = oConn.gcErrormessage;
 
                     if (lcMessages.Substring(0, 2) != "99")
@@ -281,7 +281,7 @@ namespace TelteZa
 
                 lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
                 lcstring = new StringBuilder();
-                lcstring.Append(" Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlLiteral(lcFirmNumber) + "'");
+                lcstring.Append(" Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmNumber) + "'");
                 oDatatable = oConn.Ld_Datatable(lcstring.ToString());
                 lcMessages = oConn.gcErrormessage;
 
@@ -312,11 +312,11 @@ namespace TelteZa
                     lcstring.Append(" trim(tblSetupparameters.cMarStatement1)||'|'||trim(tblSetupparameters.cMarStatement2)||'|'||trim(tblSetupparameters.cMarStatement3)||'|'||trim(tblSetupparameters.cMarStatement4)||'|'||trim(tblSetupparameters.cMarStatement5)||'|'||");
                     lcstring.Append(" trim(tblsetupparameters.cCinnumber)||'|'||trim(tblsetupparameters.Cpangir)");
                     lcstring.Append(" from tblFirmcreation tblFirmcreation, tblSetupparameters tblSetupparameters,tblFirmoper tblFirmoper ");
-                    lcstring.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", EscapeSqlLiteral(lcFirmNumber));
+                    lcstring.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", EscapeSqlValue(lcFirmNumber));
                     lcstring.Append(" and tblFirmcreation.cUserFirmcode = tblSetupparameters.cFirmnumber ");
                     lcstring.Append(" and tblFirmoper.cFirmnumber=tblFirmcreation.cUserFirmcode ");
-                    lcstring.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlLiteral(lcFinancialYear));
-                    lcstring.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlLiteral(lcFinancialYear));
+                    lcstring.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlValue(lcFinancialYear));
+                    lcstring.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlValue(lcFinancialYear));
                     oDatatable1 = oConn.Ld_Datatable(lcstring.ToString());
                     lcMessages = oConn.gcErrormessage;
                     if (oConn.gcErrormessage.Substring(0, 2) == "99")
@@ -402,7 +402,7 @@ namespace TelteZa
 
                 lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialyear, lcBranchId, lcDataString);
 
-                lcstring.Append("Select to_char(LDBO.fn_lasttradedate('" + EscapeSqlLiteral(lcFirmNumber) + "','" + ldeffDate.ToString("dd-MMM-yyyy") + "',");
+                lcstring.Append("Select to_char(LDBO.fn_lasttradedate('" + EscapeSqlValue(lcFirmNumber) + "','" + ldeffDate.ToString("dd-MMM-yyyy") + "',");
                 lcstring.Append(1 + ",''),'dd/MM/yyyy') from dual");
 
                 
@@ -423,7 +423,7 @@ namespace TelteZa
 
                 lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialyear, lcBranchId, lcDataString);
                 lcstring = new StringBuilder();
-                lcstring.Append(" Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlLiteral(lcFirmNumber) + "'");
+                lcstring.Append(" Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmNumber) + "'");
                 oDatatable = oConn.Ld_Datatable(lcstring.ToString());
                 lcErrorMsg = oConn.gcErrormessage;
 
@@ -454,11 +454,11 @@ namespace TelteZa
                     lcstring.Append(" trim(tblSetupparameters.cMarStatement1)||'|'||trim(tblSetupparameters.cMarStatement2)||'|'||trim(tblSetupparameters.cMarStatement3)||'|'||trim(tblSetupparameters.cMarStatement4)||'|'||trim(tblSetupparameters.cMarStatement5)||'|'||");
                     lcstring.Append(" trim(tblsetupparameters.cCinnumber)||'|'||trim(tblsetupparameters.Cpangir)");
                     lcstring.Append(" from tblFirmcreation tblFirmcreation, tblSetupparameters tblSetupparameters,tblFirmoper tblFirmoper ");
-                    lcstring.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", EscapeSqlLiteral(lcFirmNumber));
+                    lcstring.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", EscapeSqlValue(lcFirmNumber));
                     lcstring.Append(" and tblFirmcreation.cUserFirmcode = tblSetupparameters.cFirmnumber ");
                     lcstring.Append(" and tblFirmoper.cFirmnumber=tblFirmcreation.cUserFirmcode ");
-                    lcstring.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlLiteral(lcFinancialyear));
-                    lcstring.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlLiteral(lcFinancialyear));
+                    lcstring.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlValue(lcFinancialyear));
+                    lcstring.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlValue(lcFinancialyear));
                     oDatatable1 = oConn.Ld_Datatable(lcstring.ToString());
                     lcErrorMsg = oConn.gcErrormessage;
                     if (oConn.gcErrormessage.Substring(0, 2) == "99")
@@ -605,11 +605,6 @@ namespace TelteZa
                     return lnItemCount;
             }
             return 0;
-        }
-
-        private static string EscapeSqlLiteral(string tcValue)
-        {
-            return tcValue == null ? null : tcValue.Replace("'", "''");
         }
 
         #endregion

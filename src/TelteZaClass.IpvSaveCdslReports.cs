@@ -148,7 +148,7 @@ namespace TelteZa
                     lcSql += "where tblclholdingdatesnew.nfirmnumber = " + p_nfirmnumber;
                     // Single quotes are doubled so a code containing an apostrophe stays inside
                     // the string literal; the firm number is an int and needs no quoting.
-                    lcSql += "and tblclholdingdatesnew.cclientboid = '" + (p_cClientCode ?? "").Replace("'", "''") + "'";
+                    lcSql += "and tblclholdingdatesnew.cclientboid = '" + EscapeSqlValue(p_cClientCode) + "'";
 
                     oResader = oConnect.GetDataReader(lcSql);
                     if (oResader.HasRows)
@@ -382,7 +382,7 @@ namespace TelteZa
                     lCompanyHoldingDate = DateTime.ParseExact(p_cHoldingdate, "dd/MM/yyyy", new CultureInfo("en-US"));
 
                     //Now get the firm number
-                    lcSql = "select tblcompany.nfirmnumber from tblcompany where tblcompany.ndpid = to_number(substr('" + (p_cClientCode ?? "").Replace("'", "''") + "',3,6))";
+                    lcSql = "select tblcompany.nfirmnumber from tblcompany where tblcompany.ndpid = to_number(substr('" + EscapeSqlValue(p_cClientCode) + "',3,6))";
                     oResader = oConnect.GetDataReader(lcSql);
                     if (oResader.HasRows)
                     {
@@ -523,7 +523,7 @@ namespace TelteZa
             if (oConnect.ConnectToDatabase())
             {
                 //Now get the firm number
-                String lcSql = "select tblcompany.nfirmnumber from tblcompany where tblcompany.ndpid = to_number(substr('" + (p_cClientCode ?? "").Replace("'", "''") + "',3,6))";
+                String lcSql = "select tblcompany.nfirmnumber from tblcompany where tblcompany.ndpid = to_number(substr('" + EscapeSqlValue(p_cClientCode) + "',3,6))";
                 oResader = oConnect.GetDataReader(lcSql);
                 if (oResader.HasRows)
                 {
@@ -646,7 +646,7 @@ namespace TelteZa
             if (oConnect.ConnectToDatabase())
             {
                 //Now get the firm number
-                String lcSql = "select tblcompany.nfirmnumber from tblcompany where tblcompany.ndpid = to_number(substr('" + (p_cClientCode ?? "").Replace("'", "''") + "',3,6))";
+                String lcSql = "select tblcompany.nfirmnumber from tblcompany where tblcompany.ndpid = to_number(substr('" + EscapeSqlValue(p_cClientCode) + "',3,6))";
                 oResader = oConnect.GetDataReader(lcSql);
                 if (oResader.HasRows)
                 {

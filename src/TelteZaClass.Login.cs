@@ -55,8 +55,8 @@ namespace TelteZa
                     {
 
                         lcQuery = "select count(*) from clemaildetail ";
-                        lcQuery = lcQuery + "where clemaildetail.oowncode='" + EscapeSqlText(lcUserId) + "' ";
-                        lcQuery = lcQuery + "and FIRMNUMBER = '" + EscapeSqlText(lcFirmNumber) + "'";
+                        lcQuery = lcQuery + "where clemaildetail.oowncode='" + EscapeSqlValue(lcUserId) + "' ";
+                        lcQuery = lcQuery + "and FIRMNUMBER = '" + EscapeSqlValue(lcFirmNumber) + "'";
                         WriteMessageLog("Query 1 " + lcQuery);
                         loDataTable = loConnectDatabase.GetData(lcQuery);
                         loReader = loConnectDatabase.GetDataReader(lcQuery);
@@ -82,7 +82,7 @@ namespace TelteZa
                                 else if (lcReturn.Substring(0, 2) == "98")
                                 {
                                     lcQuery = "select tblmobilelogin.nattemptsleft from tblmobilelogin ";
-                                    lcQuery = lcQuery + "where tblmobilelogin.cclientcode= '" + EscapeSqlText(lcUserId) + "' ";
+                                    lcQuery = lcQuery + "where tblmobilelogin.cclientcode= '" + EscapeSqlValue(lcUserId) + "' ";
                                     WriteMessageLog("Query 2" + lcQuery);
                                     loReader = loConnectDatabase.GetDataReader(lcQuery);
                                     if (loReader.HasRows)
@@ -90,7 +90,7 @@ namespace TelteZa
                                         loReader.Read();
                                         if ((Convert.ToInt16(loReader[0].ToString()) - 1) == 0)
                                         {
-                                            lcQuery = "Update tblmobilelogin Set npasswordattempt = " + (-1) + ", CMOBILEPASSWORD ='' WHERE cclientcode = '" + EscapeSqlText(lcUserId) + "' ";
+                                            lcQuery = "Update tblmobilelogin Set npasswordattempt = " + (-1) + ", CMOBILEPASSWORD ='' WHERE cclientcode = '" + EscapeSqlValue(lcUserId) + "' ";
                                             try
                                             {
                                                 loConnectDatabase.ExecuteQuery(lcQuery);
@@ -109,7 +109,7 @@ namespace TelteZa
                                             Kill(oConn);
                                             return lcReturn;
                                         }
-                                        lcQuery = "Update tblmobilelogin Set nattemptsleft = nattemptsleft - 1 WHERE cclientcode = '" + EscapeSqlText(lcUserId) + "' ";
+                                        lcQuery = "Update tblmobilelogin Set nattemptsleft = nattemptsleft - 1 WHERE cclientcode = '" + EscapeSqlValue(lcUserId) + "' ";
                                         try
                                         {
                                             loConnectDatabase.ExecuteQuery(lcQuery);
@@ -135,7 +135,7 @@ namespace TelteZa
                                 }
                                 else if (lcReturn.Substring(0, 2) == "99")
                                 {
-                                    lcQuery = "Update tblmobilelogin Set NPASSWORDATTEMPT=0, nattemptsleft = 5 WHERE cclientcode = '" + EscapeSqlText(lcUserId) + "' ";
+                                    lcQuery = "Update tblmobilelogin Set NPASSWORDATTEMPT=0, nattemptsleft = 5 WHERE cclientcode = '" + EscapeSqlValue(lcUserId) + "' ";
                                     try
                                     {
                                         loConnectDatabase.ExecuteQuery(lcQuery);
@@ -151,7 +151,7 @@ namespace TelteZa
                         lcQuery = "";
                         lcQuery = "select tblfirmcreation.cfirmname,tblfirmcreation.cfirmcode,tblsetupparameters.cfayear from tblfirmcreation,tblsetupparameters ";
                         lcQuery += "where tblfirmcreation.cuserfirmcode=tblsetupparameters.cfirmnumber ";
-                        lcQuery = lcQuery + "and tblsetupparameters.cfirmnumber = '" + EscapeSqlText(lcFirmNumber) + "'";
+                        lcQuery = lcQuery + "and tblsetupparameters.cfirmnumber = '" + EscapeSqlValue(lcFirmNumber) + "'";
                         loReader = loConnectDatabase.GetDataReader(lcQuery);
                         if (loReader.HasRows)
                         {
@@ -165,8 +165,8 @@ namespace TelteZa
                         lcQuery = "";
                         lcQuery = "select ldfibs.ctermcode ";
                         lcQuery += "from ldfibs ";
-                        lcQuery = lcQuery + "where ldfibs.oowncode = '" + EscapeSqlText(lcUserId) + "' ";
-                        lcQuery = lcQuery + "and ldfibs.firmnumber = '" + EscapeSqlText(lcFirmNumber) + "' ";
+                        lcQuery = lcQuery + "where ldfibs.oowncode = '" + EscapeSqlValue(lcUserId) + "' ";
+                        lcQuery = lcQuery + "and ldfibs.firmnumber = '" + EscapeSqlValue(lcFirmNumber) + "' ";
                         loReader = loConnectDatabase.GetDataReader(lcQuery);
                         if (loReader.HasRows)
                         {
@@ -200,7 +200,7 @@ namespace TelteZa
                         lcQuery = "select tblclmast.cclientname ";
                         lcQuery += "from tblclmast ";
                         lcQuery = lcQuery + "where tblclmast.nfirmnumber = " + lnFirmNumber + " ";
-                        lcQuery = lcQuery + "and tblclmast.cclientboid= '" + EscapeSqlText(lcUserId) + "' ";
+                        lcQuery = lcQuery + "and tblclmast.cclientboid= '" + EscapeSqlValue(lcUserId) + "' ";
                         loReader = loConnectDatabase.GetDataReader(lcQuery);
                         if (loReader.HasRows)
                         {
@@ -213,10 +213,10 @@ namespace TelteZa
                             {
                                 lcReturn = "01~Invalid User Id, Access Denied";
                             }
-                            lcQuery = "Select trim(upper(dpnsdl.fn_decrypt(cpassword,'" + EscapeSqlText(lcLdNSDLPasswordKey) + "' || substr(tblclbackoffdetails.cclientboid,1,8)))) As cpassword ";
+                            lcQuery = "Select trim(upper(dpnsdl.fn_decrypt(cpassword,'" + EscapeSqlValue(lcLdNSDLPasswordKey) + "' || substr(tblclbackoffdetails.cclientboid,1,8)))) As cpassword ";
                             lcQuery += "from tblclbackoffdetails ";
                             lcQuery = lcQuery + "where tblclbackoffdetails.nfirmnumber= " + lnFirmNumber + " ";
-                            lcQuery = lcQuery + "and tblclbackoffdetails.cclientboid='" + EscapeSqlText(lcUserId) + "'";
+                            lcQuery = lcQuery + "and tblclbackoffdetails.cclientboid='" + EscapeSqlValue(lcUserId) + "'";
                             loReader = null;
                             loReader = loConnectDatabase.GetDataReader(lcQuery);
                             if (loReader.HasRows)
@@ -255,7 +255,7 @@ namespace TelteZa
                             lcQuery = "with clfirm as ";
                             lcQuery += "(select distinct tblclmast.nfirmnumber,tblclmast.cclientname, tblclbackoffdetails.cpassword ";
                             lcQuery += "from tblclmast, tblclbackoffdetails ";
-                            lcQuery = lcQuery + "where tblclmast.cclientboid like '%" + EscapeSqlText(EscapeLikeText(lcUserId)) + "' escape '\\' ";
+                            lcQuery = lcQuery + "where tblclmast.cclientboid like '%" + EscapeSqlValue(EscapeLikeText(lcUserId)) + "' escape '\\' ";
                             lcQuery += "and tblclmast.cclientstatus='A' ";
                             lcQuery += "and tblclmast.nfirmnumber = tblclbackoffdetails.nfirmnumber ";
                             lcQuery += "and tblclmast.cclientboid = tblclbackoffdetails.cclientboid )";
@@ -270,7 +270,7 @@ namespace TelteZa
                             lcQuery = "select tblclmast.cclientname, tblclbackoffdetails.cpassword ";
                             lcQuery += "from tblclmast, tblclbackoffdetails ";
                             lcQuery = lcQuery + "where tblclmast.nfirmnumber = " + lnFirmNumber + " ";
-                            lcQuery = lcQuery + "and tblclmast.cclientboid= '" + EscapeSqlText(lcUserId) + "' ";
+                            lcQuery = lcQuery + "and tblclmast.cclientboid= '" + EscapeSqlValue(lcUserId) + "' ";
                             lcQuery += "and tblclmast.nfirmnumber = tblclbackoffdetails.nfirmnumber ";
                             lcQuery += "and tblclmast.cclientboid = tblclbackoffdetails.cclientboid ";
                         }
@@ -366,11 +366,11 @@ namespace TelteZa
                 if (lcReturn.Substring(0, 2) == "99")
                 {
                     string lcSql;
-                    lcSql = "select trim(initcap(acname.prefix)) || ' ' || trim(ldfibs.Fibsacct)||'~'||trim(ldfibs.ctermcode)||'~'||trim(ldfibs.brcode) from ldfibs ldfibs,clemaildetail clemaildetail, accountaddressdetail acname where ldfibs.firmnumber='" + EscapeSqlText(lcSplitString[0].ToString()) + "' ";
-                    lcSql = lcSql + "and ldfibs.oowncode='" + EscapeSqlText(lcSplitString[1].ToString()) + "' ";
+                    lcSql = "select trim(initcap(acname.prefix)) || ' ' || trim(ldfibs.Fibsacct)||'~'||trim(ldfibs.ctermcode)||'~'||trim(ldfibs.brcode) from ldfibs ldfibs,clemaildetail clemaildetail, accountaddressdetail acname where ldfibs.firmnumber='" + EscapeSqlValue(lcSplitString[0].ToString()) + "' ";
+                    lcSql = lcSql + "and ldfibs.oowncode='" + EscapeSqlValue(lcSplitString[1].ToString()) + "' ";
                     lcSql += "and ldfibs.oowncode=clemaildetail.oowncode (+) and ldfibs.firmnumber=clemaildetail.firmnumber (+) ";
                     lcSql += "and ldfibs.oowncode=acname.oowncode and ldfibs.firmnumber=acname.firmnumber ";
-                    lcSql = lcSql + "and ldfibs.firmnumber = '" + EscapeSqlText(lcSplitString[0].ToString()) + "'";
+                    lcSql = lcSql + "and ldfibs.firmnumber = '" + EscapeSqlValue(lcSplitString[0].ToString()) + "'";
                     loDataTable = oConn.Ld_Datatable(lcSql);
                     lcReturn = oConn.gcErrormessage;
                     if (lcReturn.Substring(0, 2) == "99")
@@ -387,7 +387,7 @@ namespace TelteZa
                                 else
                                 {
                                     lcSql = "Select to_char(tblmobilelogin.dLogindate,'DD-MM-YYYY HH:MI:SSPM'), tblmobilelogin.cLastlogin from tblmobilelogin where ";
-                                    lcSql = lcSql + "trim(tblmobilelogin.cclientcode)='" + EscapeSqlText(lcSplitString[1].ToString().Trim()) + "' ";
+                                    lcSql = lcSql + "trim(tblmobilelogin.cclientcode)='" + EscapeSqlValue(lcSplitString[1].ToString().Trim()) + "' ";
                                     loDataTable = null;
                                     loDataTable = oConn.Ld_Datatable(lcSql);
                                     lcReturn = oConn.gcErrormessage;
@@ -401,14 +401,14 @@ namespace TelteZa
                                                 if (loDataTable.Rows[0][1].ToString() == "N")
                                                 {
                                                     lcProcstring = "This is Your First Login|" + lcReturnString + "|";
-                                                    lcSql = "Update tblmobilelogin set cLastlogin = 'Y', dLogindate=sysdate where trim(cclientcode)='" + EscapeSqlText(lcSplitString[1]) + "'";
+                                                    lcSql = "Update tblmobilelogin set cLastlogin = 'Y', dLogindate=sysdate where trim(cclientcode)='" + EscapeSqlValue(lcSplitString[1]) + "'";
                                                     loDataTable = null;
                                                     loDataTable = oConn.Ld_Datatable(lcSql);
                                                 }
                                                 else
                                                 {
                                                     lcProcstring = "Last Login as on : " + loDataTable.Rows[0][0].ToString() + "|" + lcReturnString + "|";
-                                                    lcSql = "Update tblmobilelogin set dLogindate=sysdate where trim(cclientcode)='" + EscapeSqlText(lcSplitString[1].Trim()) + "'";
+                                                    lcSql = "Update tblmobilelogin set dLogindate=sysdate where trim(cclientcode)='" + EscapeSqlValue(lcSplitString[1].Trim()) + "'";
                                                     loDataTable = null;
                                                     loDataTable = oConn.Ld_Datatable(lcSql);
                                                 }
@@ -436,7 +436,7 @@ namespace TelteZa
                                 }
                                 lcReturn = Initconnection(lcSplitString[0].ToString(), lcSplitString[4].ToString(), "", lcSplitString[3].ToString());
                                 WriteMessageLog("LD Login Check Query Result init : " + oConn.gcErrormessage + " = " + lcReturn);
-                                lcSql = "select trim(cAddress1)||'~'||trim(cAddress2)||'~'||trim(cAddress3)||'~'||trim(cTelephonenumber)||'~'||trim(cFaxnumber)||'~'||trim(cEmailid)||'~'||trim(cRegaddress1)||'~'||trim(cRegaddress2)||'~'||trim(cRegaddress3)||'~'||trim(cTechTelNumber)||'~'||trim(cTechEmailid)||'~'||trim(cCusttelNumber)||'~'||trim(cCustemailid)||'~'||trim(cComplianceofficer)||'~'||trim(cComplianceemailid)||'~'||trim(cCompliancecontact) as STR1 from tblfirmcreation where trim(Cuserfirmcode)='" + EscapeSqlText(lcSplitString[0].ToString().Trim()) + "'";
+                                lcSql = "select trim(cAddress1)||'~'||trim(cAddress2)||'~'||trim(cAddress3)||'~'||trim(cTelephonenumber)||'~'||trim(cFaxnumber)||'~'||trim(cEmailid)||'~'||trim(cRegaddress1)||'~'||trim(cRegaddress2)||'~'||trim(cRegaddress3)||'~'||trim(cTechTelNumber)||'~'||trim(cTechEmailid)||'~'||trim(cCusttelNumber)||'~'||trim(cCustemailid)||'~'||trim(cComplianceofficer)||'~'||trim(cComplianceemailid)||'~'||trim(cCompliancecontact) as STR1 from tblfirmcreation where trim(Cuserfirmcode)='" + EscapeSqlValue(lcSplitString[0].ToString().Trim()) + "'";
                                 loDataTable = null;
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99" && loDataTable != null)
@@ -449,7 +449,7 @@ namespace TelteZa
                                 }
 
 
-                                lcSql = "select trim(Address1)||'~'||trim(Address2)||'~'||trim(Address3)||'~'||trim(Tel1) as STR1 from branch where firmnumber='" + EscapeSqlText(lcSplitString[0].ToString()) + "' and Branchcode='" + EscapeSqlText(lcReturnString.Split('~').GetValue(2).ToString()) + "'";
+                                lcSql = "select trim(Address1)||'~'||trim(Address2)||'~'||trim(Address3)||'~'||trim(Tel1) as STR1 from branch where firmnumber='" + EscapeSqlValue(lcSplitString[0].ToString()) + "' and Branchcode='" + EscapeSqlValue(lcReturnString.Split('~').GetValue(2).ToString()) + "'";
 
 
                                 loDataTable = null;
@@ -458,7 +458,7 @@ namespace TelteZa
                                 {
                                     lcFirmAddress = lcFirmAddress + "~" + loDataTable.Rows[0][0].ToString().Replace(",,", "");
                                 }
-                                lcSql = "select trim(ADDRESS1)||'  ,'||trim(ADDRESS2)||'  ,'||trim(ADDRESS3) from branch where firmnumber='" + EscapeSqlText(lcSplitString[0].ToString()) + "' and Branchcode='H.O.'";
+                                lcSql = "select trim(ADDRESS1)||'  ,'||trim(ADDRESS2)||'  ,'||trim(ADDRESS3) from branch where firmnumber='" + EscapeSqlValue(lcSplitString[0].ToString()) + "' and Branchcode='H.O.'";
                                 loDataTable = null;
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99")
@@ -472,7 +472,7 @@ namespace TelteZa
                                 lcProcstring = lcProcstring + "|";
 
                                 lcSql = "Select to_char(dldstartdate,'dd/MM/yyyy')||'~'||to_char(dldenddate,'dd/MM/yyyy')||'~'||to_char(dfinancialstartdate,'dd/MM/yyyy')||'~'||to_char(dfinancialenddate,'dd/MM/yyyy')||'~'||to_char(dglobalstartdate,'dd/MM/yyyy')||'~'||to_char(dglobalenddate,'dd/MM/yyyy') ";
-                                lcSql += "from tblSetupparameters where  cfayear='" + EscapeSqlText(lcSplitString[4].ToString()) + "' and  cFirmnumber='" + EscapeSqlText(lcSplitString[0].ToString()) + "'";
+                                lcSql += "from tblSetupparameters where  cfayear='" + EscapeSqlValue(lcSplitString[4].ToString()) + "' and  cFirmnumber='" + EscapeSqlValue(lcSplitString[0].ToString()) + "'";
                                 loDataTable = null;
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99")
@@ -489,7 +489,7 @@ namespace TelteZa
                                 lcProcstring = "Invalid Username and Password 1";
                             }
 
-                            lcSql = "Select to_char(TBLCLIENTUCCDETAIL.DDATEOFBIRTH,'dd/MM/yyyy') from TBLCLIENTUCCDETAIL where TBLCLIENTUCCDETAIL.CFIRMNUMBER = '" + EscapeSqlText(lcSplitString[0].ToString()) + "' and TBLCLIENTUCCDETAIL.CCLIENTCODE = '" + EscapeSqlText(lcSplitString[1].Trim()) + "'";
+                            lcSql = "Select to_char(TBLCLIENTUCCDETAIL.DDATEOFBIRTH,'dd/MM/yyyy') from TBLCLIENTUCCDETAIL where TBLCLIENTUCCDETAIL.CFIRMNUMBER = '" + EscapeSqlValue(lcSplitString[0].ToString()) + "' and TBLCLIENTUCCDETAIL.CCLIENTCODE = '" + EscapeSqlValue(lcSplitString[1].Trim()) + "'";
 
                             try
                             {
@@ -574,8 +574,8 @@ namespace TelteZa
             string lcReturn = "";
             DbDataReader loReader = null;
             string lcQuery = "select clemaildetail.cclientlevelpassword from clemaildetail ";
-            lcQuery = lcQuery + "where clemaildetail.oowncode='" + EscapeSqlText(lcClientCode) + "' ";
-            lcQuery = lcQuery + "and FIRMNUMBER = '" + EscapeSqlText(lcFirmNumber) + "'";
+            lcQuery = lcQuery + "where clemaildetail.oowncode='" + EscapeSqlValue(lcClientCode) + "' ";
+            lcQuery = lcQuery + "and FIRMNUMBER = '" + EscapeSqlValue(lcFirmNumber) + "'";
             objUser = new UserObject();
             objUser.UserName = lcLDUserName;
             objUser.Password = lcLDPassword;
@@ -597,7 +597,7 @@ namespace TelteZa
                 {
                     lcReturn = "This is Your First Login|" + lcClName + "|";
                     string lcInserttblmobilelogin = "Insert into tblmobilelogin (cclientcode,dLogindate,cLastlogin,nattemptsleft,npasswordattempt,CMOBILEPASSWORD) values";
-                    lcInserttblmobilelogin = lcInserttblmobilelogin + "('" + EscapeSqlText(lcClientCode) + "',sysdate,'Y',5,0,'" + EscapeSqlText(lcFirmPassword) + "')";
+                    lcInserttblmobilelogin = lcInserttblmobilelogin + "('" + EscapeSqlValue(lcClientCode) + "',sysdate,'Y',5,0,'" + EscapeSqlValue(lcFirmPassword) + "')";
                     DataTable loDataTable = new DataTable();
                     loDataTable = oConn.Ld_Datatable(lcInserttblmobilelogin);
                 }
@@ -654,11 +654,6 @@ namespace TelteZa
             }
 
             return lcReturn;
-        }
-
-        private static string EscapeSqlText(string lcValue)
-        {
-            return lcValue == null ? null : lcValue.Replace("'", "''");
         }
 
         private static string EscapeLikeText(string lcValue)

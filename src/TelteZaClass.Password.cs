@@ -22,11 +22,6 @@ namespace TelteZa
 {
     public partial class TelteZaClass
     {
-        private static string SqlEscape(string lcValue)
-        {
-            return lcValue == null ? null : lcValue.Replace("'", "''");
-        }
-
         private static string MaskSecrets(string lcText, params string[] laSecrets)
         {
             if (string.IsNullOrEmpty(lcText) || laSecrets == null)
@@ -58,7 +53,7 @@ namespace TelteZa
                 if (abc.ConnectToDatabase())
                 {
                     lcSMSURL = "";
-                    lcQuery = "select * from tblsmsprovider where nsmsprovider in (select nsmsprovider from tblsetupparameters where cfirmnumber='" + SqlEscape(lcFirmNumber) + "')";
+                    lcQuery = "select * from tblsmsprovider where nsmsprovider in (select nsmsprovider from tblsetupparameters where cfirmnumber='" + EscapeSqlValue(lcFirmNumber) + "')";
                     try
                     {
                         loOraDR = abc.GetDataReader(lcQuery);
@@ -338,7 +333,7 @@ namespace TelteZa
                 {
                     result = "select tblmobilelogin.NPASSWORDATTEMPT, tblmobilelogin.CMOBILEPASSWORD ";
                     result += "from tblmobilelogin ";
-                    result += "where tblmobilelogin.CCLIENTCODE = rpad('" + SqlEscape(lcClientCode) + "',10,' ') ";
+                    result += "where tblmobilelogin.CCLIENTCODE = rpad('" + EscapeSqlValue(lcClientCode) + "',10,' ') ";
                     loOraDR = abc.GetDataReader(result);
                     if (loOraDR.HasRows)
                     {
@@ -363,8 +358,8 @@ namespace TelteZa
                             if (lbCheckPassGenStatus)
                             {
                                 result = "select tblmobilelogin.NPASSWORDATTEMPT, tblmobilelogin.nattemptsleft from tblmobilelogin ";
-                                result += "where trim(tblmobilelogin.cclientcode)= '" + SqlEscape(lcClientCode) + "' ";
-                                result += "and trim(tblmobilelogin.cmobilepassword)= '" + SqlEscape(lcPassword) + "'";
+                                result += "where trim(tblmobilelogin.cclientcode)= '" + EscapeSqlValue(lcClientCode) + "' ";
+                                result += "and trim(tblmobilelogin.cmobilepassword)= '" + EscapeSqlValue(lcPassword) + "'";
                                 loOraDR = abc.GetDataReader(result);
                                 if (loOraDR.HasRows)
                                 {
@@ -438,8 +433,8 @@ namespace TelteZa
                     string dbpwd = "";
                     loDT = null;
                     lcQuery = "select trim(clemaildetail.cclientlevelpassword) from clemaildetail ";
-                    lcQuery += "where clemaildetail.oowncode='" + SqlEscape(lcClientCode) + "' ";
-                    lcQuery += "and FIRMNUMBER = '" + SqlEscape(lcFirmNumber) + "'";
+                    lcQuery += "where clemaildetail.oowncode='" + EscapeSqlValue(lcClientCode) + "' ";
+                    lcQuery += "and FIRMNUMBER = '" + EscapeSqlValue(lcFirmNumber) + "'";
                     loDT = abc.GetDataReader(lcQuery);
                     if (loDT.HasRows)
                     {
@@ -451,7 +446,7 @@ namespace TelteZa
                             {
                                 loDT = null;
                                 lcCountQry = "select count(*) from tblmobilelogin ";
-                                lcCountQry += "where tblmobilelogin.cclientcode='" + SqlEscape(lcClientCode) + "' ";
+                                lcCountQry += "where tblmobilelogin.cclientcode='" + EscapeSqlValue(lcClientCode) + "' ";
                                 loDT = abc.GetDataReader(lcCountQry);
                                 if (loDT.HasRows)
                                 {
@@ -467,7 +462,7 @@ namespace TelteZa
                                 if (result.Substring(0, 2) == "99")
                                 {
                                     lcInsertInMobileLogin = "Insert into tblmobilelogin (cclientcode,dLogindate,cLastlogin,nattemptsleft,npasswordattempt,CMOBILEPASSWORD) values";
-                                    lcInsertInMobileLogin += "('" + SqlEscape(lcClientCode) + "',sysdate,'Y',5,0,'')";
+                                    lcInsertInMobileLogin += "('" + EscapeSqlValue(lcClientCode) + "',sysdate,'Y',5,0,'')";
                                     _dtbl_obj = oConn.Ld_Datatable(lcInsertInMobileLogin);
                                     result = "01~Message : Password Not Set, Set Your Password using Change Password Option";
                                 }
@@ -547,7 +542,7 @@ namespace TelteZa
                                     Kill(oConn);
                                     return lcScheme;
                                 }
-                                lcQuery = "select tblmobilelogin.cmobilepassword from tblmobilelogin where tblmobilelogin.cclientcode = '" + SqlEscape(lcClientCode) + "' and tblmobilelogin.cmobilepassword  = '" + SqlEscape(lcCurPassword) + "' ";
+                                lcQuery = "select tblmobilelogin.cmobilepassword from tblmobilelogin where tblmobilelogin.cclientcode = '" + EscapeSqlValue(lcClientCode) + "' and tblmobilelogin.cmobilepassword  = '" + EscapeSqlValue(lcCurPassword) + "' ";
                                 try
                                 {
                                     loOraDR = abc.GetDataReader(lcQuery);
@@ -563,12 +558,12 @@ namespace TelteZa
                                     loOraDR.Read();
                                     lcDBPwd = loOraDR[0].ToString().Trim();
                                     loOraDR.Close();
-                                    lcQuery = "Update tblmobilelogin Set cmobilepassword = '" + SqlEscape(lcNewPassword) + "', NPASSWORDATTEMPT=0, nattemptsleft=5 WHERE cclientcode = '" + SqlEscape(lcClientCode) + "' ";
+                                    lcQuery = "Update tblmobilelogin Set cmobilepassword = '" + EscapeSqlValue(lcNewPassword) + "', NPASSWORDATTEMPT=0, nattemptsleft=5 WHERE cclientcode = '" + EscapeSqlValue(lcClientCode) + "' ";
                                     abc.ExecuteQuery(lcQuery);
 
                                     if (lcSamePwdforCLandMobile == "Y")
                                     {
-                                        lcQuery = "Update clemaildetail Set clemaildetail.cclientlevelpassword = '" + SqlEscape(lcNewPassword) + "' WHERE trim(clemaildetail.oowncode) = '" + SqlEscape(lcClientCode) + "' ";
+                                        lcQuery = "Update clemaildetail Set clemaildetail.cclientlevelpassword = '" + EscapeSqlValue(lcNewPassword) + "' WHERE trim(clemaildetail.oowncode) = '" + EscapeSqlValue(lcClientCode) + "' ";
                                         abc.ExecuteQuery(lcQuery);
                                     }
                                 }
@@ -583,12 +578,12 @@ namespace TelteZa
                             }
                             else
                             {
-                                lcQuery = "Update tblmobilelogin Set cmobilepassword = '" + SqlEscape(lcNewPassword) + "', NPASSWORDATTEMPT=0, nattemptsleft=5 WHERE trim(cclientcode) = '" + SqlEscape(lcClientCode) + "' ";
+                                lcQuery = "Update tblmobilelogin Set cmobilepassword = '" + EscapeSqlValue(lcNewPassword) + "', NPASSWORDATTEMPT=0, nattemptsleft=5 WHERE trim(cclientcode) = '" + EscapeSqlValue(lcClientCode) + "' ";
                                 abc.ExecuteQuery(lcQuery);
 
                                 if (lcSamePwdforCLandMobile == "Y")
                                 {
-                                    lcQuery = "Update clemaildetail Set clemaildetail.cclientlevelpassword = '" + SqlEscape(lcNewPassword) + "' WHERE trim(clemaildetail.oowncode) = '" + SqlEscape(lcClientCode) + "' ";
+                                    lcQuery = "Update clemaildetail Set clemaildetail.cclientlevelpassword = '" + EscapeSqlValue(lcNewPassword) + "' WHERE trim(clemaildetail.oowncode) = '" + EscapeSqlValue(lcClientCode) + "' ";
                                     abc.ExecuteQuery(lcQuery);
                                 }
                             }

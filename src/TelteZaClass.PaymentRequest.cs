@@ -53,10 +53,10 @@ namespace TelteZa
 
                     lcBuilder.Append("With Bank as  ");
                     lcBuilder.Append("(Select Clientbank.Bankcode as Bankcode, Clientbank.Bankname as Bankname, Clientbank.BankAccountNumber as BankAccountNumber, '' as CIFSCCODE,Clientbank.oowncode as oowncode from Clientbank  ");
-                    lcBuilder.Append("where Clientbank.firmnumber = '" + EscapeSqlLiteral(lcFirmNumber) + "' and Clientbank.oowncode = '" + EscapeSqlLiteral(lcClientcode) + "' ");
+                    lcBuilder.Append("where Clientbank.firmnumber = '" + EscapeSqlValue(lcFirmNumber) + "' and Clientbank.oowncode = '" + EscapeSqlValue(lcClientcode) + "' ");
                     lcBuilder.Append("union all ");
                     lcBuilder.Append("Select Accountbank.Bankcode as Bankcode, Accountbank.Bankname as Bankname, Accountbank.Acnumber as BankAccountNumber, '' as CIFSCCODE,Accountbank.oowncode as oowncode from Accountbank  ");
-                    lcBuilder.Append("where Accountbank.firmnumber = '" + EscapeSqlLiteral(lcFirmNumber) + "' and Accountbank.oowncode = '" + EscapeSqlLiteral(lcClientcode) + "')  ");
+                    lcBuilder.Append("where Accountbank.firmnumber = '" + EscapeSqlValue(lcFirmNumber) + "' and Accountbank.oowncode = '" + EscapeSqlValue(lcClientcode) + "')  ");
                     lcBuilder.Append("select Bankcode, Bankname,BankAccountNumber,CIFSCCODE,oowncode,count(*) as Cnt from Bank group by Bankcode, Bankname,BankAccountNumber,CIFSCCODE,oowncode having count(*) > 0 ");
                     lcBuilder.Append("order by Cnt desc ");
 
@@ -86,8 +86,8 @@ namespace TelteZa
                     lcBuilder.Append("  from Ldfibs Ldfibs, Accountaddressdetail Accountaddressdetail, ");
                     lcBuilder.Append("       tblClientuccdetail tblClientuccdetail, Clemaildetail Clemaildetail, ");
                     lcBuilder.Append("       accountgensplit accountgensplit ");
-                    lcBuilder.Append(" Where ldfibs.firmnumber = '" + EscapeSqlLiteral(lcFirmNumber) + "' ");
-                    lcBuilder.Append("       and Ldfibs.Oowncode = '" + EscapeSqlLiteral(lcClientcode) + "'");
+                    lcBuilder.Append(" Where ldfibs.firmnumber = '" + EscapeSqlValue(lcFirmNumber) + "' ");
+                    lcBuilder.Append("       and Ldfibs.Oowncode = '" + EscapeSqlValue(lcClientcode) + "'");
                     lcBuilder.Append("       and Ldfibs.firmnumber = Accountaddressdetail.firmnumber(+) ");
                     lcBuilder.Append("       and Ldfibs.Oowncode = Accountaddressdetail.Oowncode(+) ");
                     lcBuilder.Append("       and Ldfibs.firmnumber = tblClientuccdetail.cfirmnumber(+) ");
@@ -140,7 +140,7 @@ namespace TelteZa
                     mytable = new DataTable();
                     lcBuilder.Append("select cBankcode ");
                     lcBuilder.Append("  from tblBankBranchReq tblBankBranchReq ");
-                    lcBuilder.Append(" where tblBankBranchReq.Cfirmnumber = '" + EscapeSqlLiteral(lcFirmNumber) + "' ");
+                    lcBuilder.Append(" where tblBankBranchReq.Cfirmnumber = '" + EscapeSqlValue(lcFirmNumber) + "' ");
                     lcBuilder.AppendFormat("   and tblBankBranchReq.cBankbranchcode='H.O.'");
                     mytable = oConn.Ld_Datatable(lcBuilder.ToString());
                     lcErrormsg = oConn.gcErrormessage;
@@ -355,7 +355,7 @@ namespace TelteZa
                 {
                     #region "Initial Check"
                     lcQuery = "select tblpayrequest.crequestprocessed from tblpayrequest ";
-                    lcQuery = lcQuery + "where tblpayrequest.cclientcode ='" + EscapeSqlLiteral(lcClientcode) + "' ";
+                    lcQuery = lcQuery + "where tblpayrequest.cclientcode ='" + EscapeSqlValue(lcClientcode) + "' ";
                     lcQuery = lcQuery + "and tblpayrequest.drequestdate = to_date('" + lcRequestDate + "' ,'dd/MM/YYYY') ";
                     lcQuery += "and tblpayrequest.crequestprocessed = 'N'";
 
@@ -420,8 +420,8 @@ namespace TelteZa
                     lcBuilder.Append("                Tblproduct.Cproductdescription as ProdDesc,");
                     lcBuilder.Append("                Tblproduct.NPRODUCTCODE as ProdCd");
                     lcBuilder.Append("  From Exgroup, Contract, Tblproduct");
-                    lcBuilder.Append(" where Contract.Firmnumber = '" + EscapeSqlLiteral(lcFirmNumber) + "' ");
-                    lcBuilder.Append("   and Contract.Code = '" + EscapeSqlLiteral(lcClientCode) + "' ");
+                    lcBuilder.Append(" where Contract.Firmnumber = '" + EscapeSqlValue(lcFirmNumber) + "' ");
+                    lcBuilder.Append("   and Contract.Code = '" + EscapeSqlValue(lcClientCode) + "' ");
                     lcBuilder.Append("   and Contract.Contractdate >= to_date('" + ldStartDate.ToString("dd/MMM/yyyy") + "', 'dd/mm/yyyy')");
                     lcBuilder.Append("   and Contract.Contractdate <= to_date('" + ldEnddate.ToString("dd/MMM/yyyy") + "', 'dd/mm/yyyy')");
                     lcBuilder.Append("   and Tblproduct.cFirmnumber = Contract.Firmnumber");
@@ -483,8 +483,8 @@ namespace TelteZa
                 string lcQuery = "";
                 lcQuery = "select clemaildetail.email ";
                 lcQuery += "from clemaildetail ";
-                lcQuery = lcQuery + "Where clemaildetail.firmnumber = '" + EscapeSqlLiteral(lcFirmNumber) + "' ";
-                lcQuery = lcQuery + "and trim(clemaildetail.oowncode) = '" + EscapeSqlLiteral(lcClientCode.Trim()) + "'";
+                lcQuery = lcQuery + "Where clemaildetail.firmnumber = '" + EscapeSqlValue(lcFirmNumber) + "' ";
+                lcQuery = lcQuery + "and trim(clemaildetail.oowncode) = '" + EscapeSqlValue(lcClientCode.Trim()) + "'";
                 dt = oConn.Ld_Datatable(lcQuery);
 
                 if (Convert.ToBoolean(oConn.gcErrormessage.Substring(0, 2) == "99"))
