@@ -138,12 +138,12 @@ namespace TelteZa
                         }
                         else
                         {
-                            LorriVia = new UserObject() { UserName = (userId), Password = (password), ConnectTo = (lcConnectionString) };
+                            LdDigital = new UserObject() { UserName = (userId), Password = (password), ConnectTo = (lcConnectionString) };
                             ConnectDatabase objconn;
 
                             try
                             {
-                                objconn = new ConnectDatabase(LorriVia);
+                                objconn = new ConnectDatabase(LdDigital);
                             }
                             catch (Exception)
                             {

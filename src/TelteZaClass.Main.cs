@@ -26,7 +26,6 @@ namespace TelteZa
         public string lcPaymentRequest, lcUseUnlockAccount, lcUseSingleLogin, lcImageFile, lcMenuNames;
         public string lcProxyIP, lcProxyUserName, lcProxyUserPassword;
         public int lnProxyPort;
-        public UserObject LorriVia;
         private static readonly Random RandomNumber = new Random();
 
         /// <summary>
