@@ -6,7 +6,6 @@ using System.IO;
 using Oracle.ManagedDataAccess.Client;
 using System.Linq;
 using System.Security.Cryptography;
-using libarayJSON = Newtonsoft.Json;
 using System.Linq.Expressions;
 using System.Reflection;
 using Ionic.Zip;
