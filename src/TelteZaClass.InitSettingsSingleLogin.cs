@@ -76,8 +76,7 @@ namespace TelteZa
                 lcNSDLString = lcLDNSDLDataString + "~" + lcLdNSDLUserName + "~" + lcLdNSDLPassword;                
             }
             System.Data.DataTable oTb = null;
-            string lcOut = string.Empty;
-            string lcOut1 = string.Empty;
+            string lcDpFirmList = string.Empty;
             System.IO.StringWriter errMessage = new System.IO.StringWriter();
             System.IO.StringWriter errCDSLMessage = new System.IO.StringWriter();
             System.IO.StringWriter errNSDLMessage = new System.IO.StringWriter();
@@ -158,14 +157,14 @@ namespace TelteZa
 
                             gcMultipleDP = "N";
 
-                            for (int _Loop = 0; _Loop <= oTb2.Rows.Count - 1; _Loop++)
+                            for (int lnRow = 0; lnRow <= oTb2.Rows.Count - 1; lnRow++)
                             {
-                                if (oTb2.Rows[_Loop]["cmultipledp"].ToString() == "Y")
+                                if (oTb2.Rows[lnRow]["cmultipledp"].ToString() == "Y")
                                 {
                                     gcMultipleDP = "Y";
-                                    string Line;
-                                    Line = "select tblcompany.ndpid, tblcompany.nfirmnumber from tblcompany order by nfirmnumber";
-                                    MyDataReader = Conn.GetDataReader(Line);
+                                    string lcQuery;
+                                    lcQuery = "select tblcompany.ndpid, tblcompany.nfirmnumber from tblcompany order by nfirmnumber";
+                                    MyDataReader = Conn.GetDataReader(lcQuery);
                                     if (MyDataReader.HasRows)
                                     {
                                         while (MyDataReader.Read())
@@ -173,9 +172,9 @@ namespace TelteZa
                                             for (int i = 0; i <= MyDataReader.FieldCount - 1; i++)
                                             {
                                                 string sep = (i == MyDataReader.FieldCount - 1) ? "" : "~";
-                                                lcOut1 = lcOut1 + MyDataReader[i].ToString() + sep;
+                                                lcDpFirmList = lcDpFirmList + MyDataReader[i].ToString() + sep;
                                             }
-                                            lcOut1 = lcOut1 + "*";
+                                            lcDpFirmList = lcDpFirmList + "*";
                                         }
                                     }
                                     break;
@@ -196,7 +195,7 @@ namespace TelteZa
                 }
                 catch (Exception ox)
                 {
-                    lcLDCDSLDataString = "Er" + ox.Message.ToString() + ox.StackTrace.ToString();
+                    lcLDCDSLDataString = "Er" + ox.Message + ox.StackTrace;
                 }                
                 string lcCreateLoginMob = "";
                 try
@@ -243,7 +242,7 @@ namespace TelteZa
             }
             catch (Exception ex)
             {
-                return "01~Error : " + ex.Message.ToString() + Environment.NewLine + ex.StackTrace.ToString();
+                return "01~Error : " + ex.Message + Environment.NewLine + ex.StackTrace;
             }
             bool lcNonLd = true;
             if (lcNonLd)
@@ -255,8 +254,7 @@ namespace TelteZa
                 }
             }
             Kill(oConn);
-            lcOut = lcURL + "|" + lcLDString + "|" + lcCDSLString + "|" + lcNSDLString + "|" + lcDate + "||" + errMessage.ToString() + "|*NSDL*|" + errNSDLMessage.ToString() + "|*CDSL*|" + errCDSLMessage.ToString() + "|" + lcFirstTimeLoginPrompt + "|" + lcRakshakString + "|" + lcLdMobileVersion + "|" + lcLDContact + "|" + lcLDEmail + "|" + lcPaymentRequest + "|" + lcUseUnlockAccount + "|" + lcUseSingleLogin + "|" + lcImageFile + "|" + lcMenuNames + "|" + lcCCMDataString;
-            return lcOut;
+            return lcURL + "|" + lcLDString + "|" + lcCDSLString + "|" + lcNSDLString + "|" + lcDate + "||" + errMessage.ToString() + "|*NSDL*|" + errNSDLMessage.ToString() + "|*CDSL*|" + errCDSLMessage.ToString() + "|" + lcFirstTimeLoginPrompt + "|" + lcRakshakString + "|" + lcLdMobileVersion + "|" + lcLDContact + "|" + lcLDEmail + "|" + lcPaymentRequest + "|" + lcUseUnlockAccount + "|" + lcUseSingleLogin + "|" + lcImageFile + "|" + lcMenuNames + "|" + lcCCMDataString;
         }
 
         
@@ -265,8 +263,8 @@ namespace TelteZa
             string lcParameters = lcFirmNumber + "," + lcUserId + "," + "*****" + "," + lcConnectTo + "," + p_sql + "," + isFingerPrint;
             WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Parameters : " + lcParameters + Environment.NewLine);
             string lcOut = "";
-            string lcOut1 = "";
-            string _Out3 = "";
+            string lcLoginCheck = "";
+            string lcLdOut = "";
             System.Text.StringBuilder lcSql = new System.Text.StringBuilder();
             string lcQuery = "";
             System.Data.Common.DbDataReader MyReader = null;
@@ -293,20 +291,20 @@ namespace TelteZa
                     if (MyReader.HasRows)
                     {
                         MyReader.Read();
-                        _Out3 = MyReader[0].ToString();
-                        if (_Out3 == "0")
+                        lcLdOut = MyReader[0].ToString();
+                        if (lcLdOut == "0")
                         {
-                            _Out3 = "01~Invalid User ID";
-                            return _Out3;
+                            lcLdOut = "01~Invalid User ID";
+                            return lcLdOut;
                         }
                         if (!isFingerPrint)
                         {
-                            _Out3 = CheckAccountStatus(lcUserId, lcPassword, true, lcFirmNumber);
-                            if (_Out3.Substring(0, 2) == "01")
+                            lcLdOut = CheckAccountStatus(lcUserId, lcPassword, true, lcFirmNumber);
+                            if (lcLdOut.Substring(0, 2) == "01")
                             {
-                                return _Out3;
+                                return lcLdOut;
                             }
-                            else if (_Out3.Substring(0, 2) == "98")
+                            else if (lcLdOut.Substring(0, 2) == "98")
                             {
                                 lcQuery = "select tblmobilelogin.nattemptsleft from tblmobilelogin ";
                                 lcQuery = lcQuery + "where tblmobilelogin.cclientcode= '" + EscapeSqlValue(lcUserId) + "' ";
@@ -322,17 +320,17 @@ namespace TelteZa
                                         {
                                             Conn.ExecuteQuery(lcQuery);
                                         }
-                                        catch (Exception _Exc)
+                                        catch (Exception ex)
                                         {
-                                            string lcError = "01~Exception :" + _Exc.Message.ToString() + "~" + _Exc.StackTrace.ToString();
+                                            string lcError = "01~Exception :" + ex.Message + "~" + ex.StackTrace;
                                             WriteMessageLog(lcError + Environment.NewLine + "Euery : " + lcQuery);
                                             return lcError;
                                         }
                                     }
                                     else if (Convert.ToInt16(MyReader[0].ToString()) - 1 < 0)
                                     {
-                                        _Out3 = "01~You have reached your maximum login limit, due to security reason your account has been blocked. You can try to login tomorrow with your password. If you want to unblock your account, kindly verify your identity in Unblock my account section.";
-                                        return _Out3;
+                                        lcLdOut = "01~You have reached your maximum login limit, due to security reason your account has been blocked. You can try to login tomorrow with your password. If you want to unblock your account, kindly verify your identity in Unblock my account section.";
+                                        return lcLdOut;
                                     }
                                     lcQuery = "Update tblmobilelogin Set nattemptsleft = nattemptsleft - 1 WHERE cclientcode = '" + EscapeSqlValue(lcUserId) + "' ";
                                     try
@@ -340,38 +338,37 @@ namespace TelteZa
                                         Conn.ExecuteQuery(lcQuery);
                                         if (Convert.ToInt16(MyReader[0].ToString()) - 1 != 0)
                                         {
-                                            _Out3 = "01~Invalid Password, Attempts Left " + Convert.ToString(Convert.ToInt16(MyReader[0].ToString()) - 1);
+                                            lcLdOut = "01~Invalid Password, Attempts Left " + Convert.ToString(Convert.ToInt16(MyReader[0].ToString()) - 1);
                                         }
                                         else
                                         {
-                                            _Out3 = "01~You have reached your maximum login limit, due to security reason your account has been blocked. You can try to login tomorrow with your password. If you want to unblock your account, kindly verify your identity in Unblock my account section.";
+                                            lcLdOut = "01~You have reached your maximum login limit, due to security reason your account has been blocked. You can try to login tomorrow with your password. If you want to unblock your account, kindly verify your identity in Unblock my account section.";
                                         }
-                                        return _Out3;
+                                        return lcLdOut;
                                     }
-                                    catch (Exception _Exc)
+                                    catch (Exception ex)
                                     {
-                                        string lcError = "01~Exception :" + _Exc.Message.ToString() + "~" + _Exc.StackTrace.ToString();
+                                        string lcError = "01~Exception :" + ex.Message + "~" + ex.StackTrace;
                                         WriteMessageLog(lcError + Environment.NewLine + "Euery : " + lcQuery);
                                         return lcError;
                                     }
                                 }
                             }
-                            else if (_Out3.Substring(0, 2) == "99")
+                            else if (lcLdOut.Substring(0, 2) == "99")
                             {
                                 lcQuery = "Update tblmobilelogin Set NPASSWORDATTEMPT=0, nattemptsleft = 5 WHERE cclientcode = '" + EscapeSqlValue(lcUserId) + "' ";
                                 try
                                 {
                                     Conn.ExecuteQuery(lcQuery);
                                 }
-                                catch (Exception _Exc)
+                                catch (Exception ex)
                                 {
-                                    _Out3 = "01~Message : Could Not Update New Password ... ~" + Environment.NewLine + "Exception :" + _Exc.Message.ToString() + "~" + _Exc.StackTrace.ToString();
-                                    WriteMessageLog(_Out3);
+                                    lcLdOut = "01~Message : Could Not Update New Password ... ~" + Environment.NewLine + "Exception :" + ex.Message + "~" + ex.StackTrace;
+                                    WriteMessageLog(lcLdOut);
                                 }
                             }
                         }                       
                     }                    
-                    lcQuery = "";                    
                     lcQuery = "select tblfirmcreation.cfirmname,tblfirmcreation.cfirmcode,tblsetupparameters.cfayear from tblfirmcreation,tblsetupparameters ";
                     lcQuery += "where tblfirmcreation.cuserfirmcode=tblsetupparameters.cfirmnumber ";
                     lcQuery = lcQuery + "and tblsetupparameters.cfirmnumber = '" + EscapeSqlValue(lcFirmNumber) + "'";
@@ -379,10 +376,9 @@ namespace TelteZa
                     if (MyReader.HasRows)
                     {
                         MyReader.Read();
-                        _Out3 = "99" + "|" + MyReader[0].ToString().Trim() + "~" + MyReader[1].ToString().Trim() + "~" + MyReader[2].ToString().Trim() + "|";
-                        WriteMessageLog("Firm Creattion String : " + _Out3);
+                        lcLdOut = "99" + "|" + MyReader[0].ToString().Trim() + "~" + MyReader[1].ToString().Trim() + "~" + MyReader[2].ToString().Trim() + "|";
+                        WriteMessageLog("Firm Creattion String : " + lcLdOut);
                     }                    
-                    lcQuery = "";                    
                     lcQuery = "select ldfibs.ctermcode ";
                     lcQuery += "from ldfibs ";
                     lcQuery = lcQuery + "where ldfibs.oowncode = '" + EscapeSqlValue(lcUserId) + "' ";
@@ -392,35 +388,35 @@ namespace TelteZa
                     {
                         MyReader.Read();
                         string lcTermCode = string.Empty;
-                        _Out3 = _Out3 + MyReader[0].ToString().Trim() + "~" + lcUserId + "|";
+                        lcLdOut = lcLdOut + MyReader[0].ToString().Trim() + "~" + lcUserId + "|";
                     }
                     MyReader = null;
                 }
                 else
                 {
-                    _Out3 = "01~Could not Connect to LD Database";
+                    lcLdOut = "01~Could not Connect to LD Database";
                 }
             }
             catch (Exception ex)
             {
-                lcOut1 = "01~Error : " + ex.Message.ToString() + " Trace : " + ex.StackTrace.ToString();
-                WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Exception Message : " + ex.Message.ToString() + Environment.NewLine + "Exception Trace : " + ex.StackTrace.ToString());
-                return lcOut1;
+                lcLoginCheck = "01~Error : " + ex.Message + " Trace : " + ex.StackTrace;
+                WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Exception Message : " + ex.Message + Environment.NewLine + "Exception Trace : " + ex.StackTrace);
+                return lcLoginCheck;
             }            
-                lcOut1 = LD_LoginCheck(p_sql);
-                if (lcOut1.Substring(0, 2) == "01")
+                lcLoginCheck = LD_LoginCheck(p_sql);
+                if (lcLoginCheck.Substring(0, 2) == "01")
                 {
-                    return lcOut1;
+                    return lcLoginCheck;
                 }                
                 //CDSL COdeing START FOR NEW PROCESS
                 System.Text.StringBuilder sql; 
-                string lcFirmNumber1 = "";
+                string lcCdslRow = "";
                 string lcCdslOut = "";
-                string lcFirmDPID1 = "";
+                string lcCdslMessage = "";
                 string lcClientBOIDs = "";
                 string lcMultipleDP = "";
-                System.Data.DataTable lcTb = new System.Data.DataTable();
-                System.Data.DataTable lcTb1 = new System.Data.DataTable();                
+                System.Data.DataTable dtCdslFirm = new System.Data.DataTable();
+                System.Data.DataTable dtCdslClient = new System.Data.DataTable();                
                 try
                 {
                     //Checking LDCDSL Connect String If not found return Message
@@ -433,17 +429,16 @@ namespace TelteZa
                         ConnectDatabase Conn = new ConnectDatabase(objUser);
                         if (Conn.ConnectToDatabase())
                         {
-                            lcQuery = "";                            
                             lcQuery = "select tblclmast.nfirmnumber,tblclmast.cclientboid, tblclmast.cclientname ";
                             lcQuery += "from tblclmast ";
                             lcQuery += "where tblclmast.cclientstatus ='A' ";
                             lcQuery = lcQuery + "and tblclmast.cldclientcode = '" + EscapeSqlValue(lcUserId) + "'";
 
-                            lcTb1 = Conn.GetData(lcQuery.ToString());
-                            for (int _Loop = 0; _Loop < lcTb1.Rows.Count; _Loop++)
+                            dtCdslClient = Conn.GetData(lcQuery);
+                            for (int lnRow = 0; lnRow < dtCdslClient.Rows.Count; lnRow++)
                             {
-                                string sep1 = (_Loop == lcTb1.Rows.Count - 1) ? "" : "*";
-                                lcClientBOIDs = lcClientBOIDs + lcTb1.Rows[_Loop][1].ToString() + sep1; //Gets Client BO ID of logged in user
+                                string sep1 = (lnRow == dtCdslClient.Rows.Count - 1) ? "" : "*";
+                                lcClientBOIDs = lcClientBOIDs + dtCdslClient.Rows[lnRow][1].ToString() + sep1; //Gets Client BO ID of logged in user
                             }
                             sql = new System.Text.StringBuilder();
                             sql.AppendFormat("select tempfirm.nfirmnumber, tblcompany.ndpid, tblcompany.ccompanyname, tempfirm.cmultipledp ");
@@ -453,37 +448,37 @@ namespace TelteZa
                             sql.AppendFormat("where nvl(t.cmultipledp, 'N') = ");
                             sql.AppendFormat("(select max(nvl(m.cmultipledp, 'N')) as cmultipledp from tblparameter m)) tempfirm ");
                             sql.AppendFormat("where tblcompany.nfirmnumber = tempfirm.nfirmnumber ");
-                            lcTb = Conn.GetData(sql.ToString());
-                            lcTb.TableName = "CdslFirmdetail";
-                            for (int _Loop = 0; _Loop < lcTb.Rows.Count; _Loop++)
+                            dtCdslFirm = Conn.GetData(sql.ToString());
+                            dtCdslFirm.TableName = "CdslFirmdetail";
+                            for (int lnRow = 0; lnRow < dtCdslFirm.Rows.Count; lnRow++)
                             {
-                                lcFirmNumber1 = "";
-                                for (int i = 0; i <= lcTb.Columns.Count - 1; i++)
+                                lcCdslRow = "";
+                                for (int i = 0; i <= dtCdslFirm.Columns.Count - 1; i++)
                                 {
-                                    string sep = (i == lcTb.Columns.Count - 1) ? "" : "~";
-                                    lcFirmNumber1 = lcFirmNumber1 + lcTb.Rows[_Loop][i].ToString() + sep;
+                                    string sep = (i == dtCdslFirm.Columns.Count - 1) ? "" : "~";
+                                    lcCdslRow = lcCdslRow + dtCdslFirm.Rows[lnRow][i].ToString() + sep;
 
                                 }
-                                string sep1 = (_Loop == lcTb.Rows.Count - 1) ? "" : "|";
-                                lcCdslOut = lcCdslOut + lcFirmNumber1 + "~" + lcClientBOIDs + "~" + lcMultipleDP + sep1;
+                                string sep1 = (lnRow == dtCdslFirm.Rows.Count - 1) ? "" : "|";
+                                lcCdslOut = lcCdslOut + lcCdslRow + "~" + lcClientBOIDs + "~" + lcMultipleDP + sep1;
                             }                            
                         }
                         else
                         {
-                            lcFirmDPID1 = "Message : Could not connect to DPCDSL DatabaseCDSL Connect String : " + lcLDCDSLDataString;
-                            WriteMessageLog(lcFirmDPID1);
+                            lcCdslMessage = "Message : Could not connect to DPCDSL DatabaseCDSL Connect String : " + lcLDCDSLDataString;
+                            WriteMessageLog(lcCdslMessage);
                         }
                     }
                     else
                     {
-                        lcFirmDPID1 = "Message : CDSL Connect String is missing ";
-                        WriteMessageLog(lcFirmDPID1);
+                        lcCdslMessage = "Message : CDSL Connect String is missing ";
+                        WriteMessageLog(lcCdslMessage);
                     }
                 }
                 catch (Exception ox)
                 {
-                    lcFirmDPID1 = "01~Method : SingleLoginAccess " + Environment.NewLine + "Message : " + ox.Message.ToString() + Environment.NewLine + "Error Trace : " + ox.StackTrace.ToString();
-                    WriteMessageLog(lcFirmDPID1);
+                    lcCdslMessage = "01~Method : SingleLoginAccess " + Environment.NewLine + "Message : " + ox.Message + Environment.NewLine + "Error Trace : " + ox.StackTrace;
+                    WriteMessageLog(lcCdslMessage);
                 }
                 //CDSL CODING END                
                 //NSDL CODING STARTED
@@ -491,9 +486,9 @@ namespace TelteZa
                 string lcNsdlMessage = "";
                 string lcFirmClientBOID = "";
                 string lcFirmClientName = "";
-                string _OutNsdl = "";
-                int _Client_Status = 1;
-                System.Data.DataTable lcTb2 = new System.Data.DataTable();
+                string lcNsdlOut = "";
+                int lnClientFirmNumber = 1;
+                System.Data.DataTable dtNsdlFirm = new System.Data.DataTable();
                 System.Data.DataTable lcTb3 = new System.Data.DataTable();
                 //Checking LDNSDL Connect String If not found return Message
                 try
@@ -508,7 +503,6 @@ namespace TelteZa
 
                         if (Conn.ConnectToDatabase())
                         {
-                            lcQuery = "";
                             lcQuery = "select tblclmast.nfirmnumber,tblclmast.cclientboid, tblclmast.cclientname ";
                             lcQuery += "from tblclmast ";
                             lcQuery += "where tblclmast.cclientstatus ='01' ";
@@ -517,26 +511,26 @@ namespace TelteZa
                             if (MyReader.HasRows)
                             {
                                 MyReader.Read();
-                                _Client_Status = Convert.ToInt16(MyReader[0].ToString().Trim());
+                                lnClientFirmNumber = Convert.ToInt16(MyReader[0].ToString().Trim());
                                 lcFirmClientBOID = MyReader[1].ToString().Trim();
                                 lcFirmClientName = MyReader[2].ToString().Trim();
                             }
                             System.Text.StringBuilder sql_mssql = new System.Text.StringBuilder();
                             sql_mssql.AppendFormat("select tblcompany.nfirmnumber, tblcompany.cdpid, tblcompany.ccompanyname  ");
                             sql_mssql.AppendFormat("from tblcompany ");
-                            lcTb2 = Conn.GetData(sql_mssql.ToString());
-                            lcTb2.TableName = "nsdlFirmdetail";
-                            for (int _Loop = 0; _Loop < lcTb2.Rows.Count; _Loop++)
+                            dtNsdlFirm = Conn.GetData(sql_mssql.ToString());
+                            dtNsdlFirm.TableName = "nsdlFirmdetail";
+                            for (int lnRow = 0; lnRow < dtNsdlFirm.Rows.Count; lnRow++)
                             {
                                 lcNsdlRow = "";
-                                for (int i = 0; i <= lcTb2.Columns.Count - 1; i++)
+                                for (int i = 0; i <= dtNsdlFirm.Columns.Count - 1; i++)
                                 {
-                                    string sep = (i == lcTb2.Columns.Count - 1) ? "" : "~";
-                                    lcNsdlRow = lcNsdlRow + lcTb2.Rows[_Loop][i].ToString() + sep;
+                                    string sep = (i == dtNsdlFirm.Columns.Count - 1) ? "" : "~";
+                                    lcNsdlRow = lcNsdlRow + dtNsdlFirm.Rows[lnRow][i].ToString() + sep;
 
                                 }
-                                string sep1 = (_Loop == lcTb2.Rows.Count - 1) ? "" : "|";
-                                _OutNsdl = _OutNsdl + lcNsdlRow + "~" + lcFirmClientBOID + "~" + lcFirmClientName + sep1;
+                                string sep1 = (lnRow == dtNsdlFirm.Rows.Count - 1) ? "" : "|";
+                                lcNsdlOut = lcNsdlOut + lcNsdlRow + "~" + lcFirmClientBOID + "~" + lcFirmClientName + sep1;
                             }
                         }
                         else
@@ -553,12 +547,12 @@ namespace TelteZa
                 }
                 catch (Exception ox)
                 {
-                    lcNsdlMessage = "01~Method : SingleLoginAccess " + Environment.NewLine + "Message : " + ox.Message.ToString() + Environment.NewLine + "Error Trace : " + ox.StackTrace.ToString();
+                    lcNsdlMessage = "01~Method : SingleLoginAccess " + Environment.NewLine + "Message : " + ox.Message + Environment.NewLine + "Error Trace : " + ox.StackTrace;
                     WriteMessageLog(lcNsdlMessage);
                 }
                 //NSDL CODING ENDED                
                 Kill(oConn);
-                lcOut = _Out3 + lcOut1 + "|*CDSL*|" + lcCdslOut + "|*NSDL*|" + _OutNsdl;
+                lcOut = lcLdOut + lcLoginCheck + "|*CDSL*|" + lcCdslOut + "|*NSDL*|" + lcNsdlOut;
                 return lcOut;            
         }
 
@@ -569,7 +563,6 @@ namespace TelteZa
             string lcOut = "";
             string lcQuery = "";
             System.Data.Common.DbDataReader MyReader = null;
-            lcQuery = "";
             lcQuery = "select ldfibs.oowncode ";
             lcQuery += "from ldfibs ";
             lcQuery = lcQuery + "where trim(ldfibs.ctermcode) = '" + EscapeSqlValue(lcUserId) + "' ";
@@ -581,14 +574,13 @@ namespace TelteZa
                 lcUserId = MyReader[0].ToString().Trim();
                 if (p_sql != "")
                 {
-                    string[] lcArr1 = p_sql.Split('|');
-                    p_sql = lcArr1[0] + "|" + lcUserId + "|" + lcArr1[2] + "|" + lcArr1[3] + "|" + lcArr1[4] + "|" + lcArr1[5];
+                    string[] lcLoginParts = p_sql.Split('|');
+                    p_sql = lcLoginParts[0] + "|" + lcUserId + "|" + lcLoginParts[2] + "|" + lcLoginParts[3] + "|" + lcLoginParts[4] + "|" + lcLoginParts[5];
                 }
             }
             else
             {
 
-                lcQuery = "";
                 lcQuery = "select ldfibs.ctermcode ";
                 lcQuery += "from ldfibs ";
                 lcQuery = lcQuery + "where ldfibs.oowncode = '" + EscapeSqlValue(lcUserId) + "' ";

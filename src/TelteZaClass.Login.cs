@@ -26,9 +26,9 @@ namespace TelteZa
             string lcReturn = "";
             System.Text.StringBuilder loSb = new StringBuilder();
             string lcQuery = "";
-            string lcWhereClause = "";
+            string lcLoginCheck = "";
             string lcAshorePrefix = "";
-            string[] lcFirmYear = p_SQL.Split('|');
+            string[] lcLoginParts = p_SQL.Split('|');
             string lcCompanyCode = "";
             string lcFolder = "";
             System.Data.Common.DbDataReader loReader = null;
@@ -48,7 +48,7 @@ namespace TelteZa
                     objUser = new UserObject();
                     objUser.UserName = lcLDUserName;
                     objUser.Password = lcLDPassword;
-                    objUser.ConnectTo = lcFirmYear[3];
+                    objUser.ConnectTo = lcLoginParts[3];
                     ConnectDatabase loConnectDatabase = new ConnectDatabase(objUser);
                     DataTable loDataTable = null;
                     if (loConnectDatabase.ConnectToDatabase())
@@ -97,7 +97,7 @@ namespace TelteZa
                                             }
                                             catch (Exception ex)
                                             {
-                                                lcReturn = "01~Exception :" + ex.Message.ToString() + "~" + ex.StackTrace.ToString();
+                                                lcReturn = "01~Exception :" + ex.Message + "~" + ex.StackTrace;
                                                 WriteMessageLog(lcReturn + System.Environment.NewLine + "Euery : " + lcQuery);
                                                 Kill(oConn);
                                                 return lcReturn;
@@ -126,7 +126,7 @@ namespace TelteZa
                                         }
                                         catch (Exception ex)
                                         {
-                                            lcReturn = "01~Exception :" + ex.Message.ToString() + "~" + ex.StackTrace.ToString();
+                                            lcReturn = "01~Exception :" + ex.Message + "~" + ex.StackTrace;
                                             WriteMessageLog(lcReturn + System.Environment.NewLine + "Euery : " + lcQuery);
                                             Kill(oConn);
                                             return lcReturn;
@@ -142,13 +142,12 @@ namespace TelteZa
                                     }
                                     catch (Exception ex)
                                     {
-                                        lcReturn = "01~Message : Could Not Update New Password ... ~" + Environment.NewLine + "Exception :" + ex.Message.ToString() + "~" + ex.StackTrace.ToString();
+                                        lcReturn = "01~Message : Could Not Update New Password ... ~" + Environment.NewLine + "Exception :" + ex.Message + "~" + ex.StackTrace;
                                         WriteMessageLog(lcReturn);
                                     }
                                 }
                             }
                         }
-                        lcQuery = "";
                         lcQuery = "select tblfirmcreation.cfirmname,tblfirmcreation.cfirmcode,tblsetupparameters.cfayear from tblfirmcreation,tblsetupparameters ";
                         lcQuery += "where tblfirmcreation.cuserfirmcode=tblsetupparameters.cfirmnumber ";
                         lcQuery = lcQuery + "and tblsetupparameters.cfirmnumber = '" + EscapeSqlValue(lcFirmNumber) + "'";
@@ -162,7 +161,6 @@ namespace TelteZa
                                         "|" + lcAshorePrefix +
                                         "|";
                         }
-                        lcQuery = "";
                         lcQuery = "select ldfibs.ctermcode ";
                         lcQuery += "from ldfibs ";
                         lcQuery = lcQuery + "where ldfibs.oowncode = '" + EscapeSqlValue(lcUserId) + "' ";
@@ -181,11 +179,11 @@ namespace TelteZa
                         lcReturn = "01~Could not Connect to LD Database";
                     }
                     loConnectDatabase = null;
-                    lcWhereClause = LD_LoginCheck(p_SQL);
-                    if (lcWhereClause.Substring(0, 2) == "01")
+                    lcLoginCheck = LD_LoginCheck(p_SQL);
+                    if (lcLoginCheck.Substring(0, 2) == "01")
                     {
                         Kill(oConn);
-                        return lcWhereClause;
+                        return lcLoginCheck;
                     }
                 }
                 else if (lcSoftware.Contains("NSDL"))
@@ -217,7 +215,6 @@ namespace TelteZa
                             lcQuery += "from tblclbackoffdetails ";
                             lcQuery = lcQuery + "where tblclbackoffdetails.nfirmnumber= " + lnFirmNumber + " ";
                             lcQuery = lcQuery + "and tblclbackoffdetails.cclientboid='" + EscapeSqlValue(lcUserId) + "'";
-                            loReader = null;
                             loReader = loConnectDatabase.GetDataReader(lcQuery);
                             if (loReader.HasRows)
                             {
@@ -339,10 +336,10 @@ namespace TelteZa
             }
             catch (Exception ex)
             {
-                lcReturn = "01~Error : " + ex.Message.ToString() + " Trace : " + ex.StackTrace.ToString();
+                lcReturn = "01~Error : " + ex.Message + " Trace : " + ex.StackTrace;
             }
             Kill(oConn);
-            return (lcReturn + lcWhereClause + lcFolder);
+            return (lcReturn + lcLoginCheck + lcFolder);
         }
 
 
@@ -362,15 +359,15 @@ namespace TelteZa
             try
             {
                 string[] lcSplitString = p_SQL.Split('|');
-                lcReturn = Initconnection(lcSplitString[0].ToString(), lcSplitString[4].ToString(), "", lcSplitString[3].ToString());
+                lcReturn = Initconnection(lcSplitString[0], lcSplitString[4], "", lcSplitString[3]);
                 if (lcReturn.Substring(0, 2) == "99")
                 {
                     string lcSql;
-                    lcSql = "select trim(initcap(acname.prefix)) || ' ' || trim(ldfibs.Fibsacct)||'~'||trim(ldfibs.ctermcode)||'~'||trim(ldfibs.brcode) from ldfibs ldfibs,clemaildetail clemaildetail, accountaddressdetail acname where ldfibs.firmnumber='" + EscapeSqlValue(lcSplitString[0].ToString()) + "' ";
-                    lcSql = lcSql + "and ldfibs.oowncode='" + EscapeSqlValue(lcSplitString[1].ToString()) + "' ";
+                    lcSql = "select trim(initcap(acname.prefix)) || ' ' || trim(ldfibs.Fibsacct)||'~'||trim(ldfibs.ctermcode)||'~'||trim(ldfibs.brcode) from ldfibs ldfibs,clemaildetail clemaildetail, accountaddressdetail acname where ldfibs.firmnumber='" + EscapeSqlValue(lcSplitString[0]) + "' ";
+                    lcSql = lcSql + "and ldfibs.oowncode='" + EscapeSqlValue(lcSplitString[1]) + "' ";
                     lcSql += "and ldfibs.oowncode=clemaildetail.oowncode (+) and ldfibs.firmnumber=clemaildetail.firmnumber (+) ";
                     lcSql += "and ldfibs.oowncode=acname.oowncode and ldfibs.firmnumber=acname.firmnumber ";
-                    lcSql = lcSql + "and ldfibs.firmnumber = '" + EscapeSqlValue(lcSplitString[0].ToString()) + "'";
+                    lcSql = lcSql + "and ldfibs.firmnumber = '" + EscapeSqlValue(lcSplitString[0]) + "'";
                     loDataTable = oConn.Ld_Datatable(lcSql);
                     lcReturn = oConn.gcErrormessage;
                     if (lcReturn.Substring(0, 2) == "99")
@@ -387,8 +384,7 @@ namespace TelteZa
                                 else
                                 {
                                     lcSql = "Select to_char(tblmobilelogin.dLogindate,'DD-MM-YYYY HH:MI:SSPM'), tblmobilelogin.cLastlogin from tblmobilelogin where ";
-                                    lcSql = lcSql + "trim(tblmobilelogin.cclientcode)='" + EscapeSqlValue(lcSplitString[1].ToString().Trim()) + "' ";
-                                    loDataTable = null;
+                                    lcSql = lcSql + "trim(tblmobilelogin.cclientcode)='" + EscapeSqlValue(lcSplitString[1].Trim()) + "' ";
                                     loDataTable = oConn.Ld_Datatable(lcSql);
                                     lcReturn = oConn.gcErrormessage;
                                     if (lcReturn.Substring(0, 2) == "99")
@@ -402,20 +398,18 @@ namespace TelteZa
                                                 {
                                                     lcProcstring = "This is Your First Login|" + lcReturnString + "|";
                                                     lcSql = "Update tblmobilelogin set cLastlogin = 'Y', dLogindate=sysdate where trim(cclientcode)='" + EscapeSqlValue(lcSplitString[1]) + "'";
-                                                    loDataTable = null;
                                                     loDataTable = oConn.Ld_Datatable(lcSql);
                                                 }
                                                 else
                                                 {
                                                     lcProcstring = "Last Login as on : " + loDataTable.Rows[0][0].ToString() + "|" + lcReturnString + "|";
                                                     lcSql = "Update tblmobilelogin set dLogindate=sysdate where trim(cclientcode)='" + EscapeSqlValue(lcSplitString[1].Trim()) + "'";
-                                                    loDataTable = null;
                                                     loDataTable = oConn.Ld_Datatable(lcSql);
                                                 }
                                             }
                                             else
                                             {
-                                                lcProcstring = SetPassword(lcSplitString[0].ToString(), lcSplitString[1].Trim(), lcSplitString[2].Trim(), lcReturnString);
+                                                lcProcstring = SetPassword(lcSplitString[0], lcSplitString[1].Trim(), lcSplitString[2].Trim(), lcReturnString);
                                                 if (lcProcstring.Substring(0, 2) == "01")
                                                 {
                                                     Kill(oConn);
@@ -425,7 +419,7 @@ namespace TelteZa
                                         }
                                         else
                                         {
-                                            lcProcstring = SetPassword(lcSplitString[0].ToString(), lcSplitString[1].Trim(), lcSplitString[2].Trim(), lcReturnString);
+                                            lcProcstring = SetPassword(lcSplitString[0], lcSplitString[1].Trim(), lcSplitString[2].Trim(), lcReturnString);
                                             if (lcProcstring.Substring(0, 2) == "01")
                                             {
                                                 Kill(oConn);
@@ -434,10 +428,9 @@ namespace TelteZa
                                         }
                                     }
                                 }
-                                lcReturn = Initconnection(lcSplitString[0].ToString(), lcSplitString[4].ToString(), "", lcSplitString[3].ToString());
+                                lcReturn = Initconnection(lcSplitString[0], lcSplitString[4], "", lcSplitString[3]);
                                 WriteMessageLog("LD Login Check Query Result init : " + oConn.gcErrormessage + " = " + lcReturn);
-                                lcSql = "select trim(cAddress1)||'~'||trim(cAddress2)||'~'||trim(cAddress3)||'~'||trim(cTelephonenumber)||'~'||trim(cFaxnumber)||'~'||trim(cEmailid)||'~'||trim(cRegaddress1)||'~'||trim(cRegaddress2)||'~'||trim(cRegaddress3)||'~'||trim(cTechTelNumber)||'~'||trim(cTechEmailid)||'~'||trim(cCusttelNumber)||'~'||trim(cCustemailid)||'~'||trim(cComplianceofficer)||'~'||trim(cComplianceemailid)||'~'||trim(cCompliancecontact) as STR1 from tblfirmcreation where trim(Cuserfirmcode)='" + EscapeSqlValue(lcSplitString[0].ToString().Trim()) + "'";
-                                loDataTable = null;
+                                lcSql = "select trim(cAddress1)||'~'||trim(cAddress2)||'~'||trim(cAddress3)||'~'||trim(cTelephonenumber)||'~'||trim(cFaxnumber)||'~'||trim(cEmailid)||'~'||trim(cRegaddress1)||'~'||trim(cRegaddress2)||'~'||trim(cRegaddress3)||'~'||trim(cTechTelNumber)||'~'||trim(cTechEmailid)||'~'||trim(cCusttelNumber)||'~'||trim(cCustemailid)||'~'||trim(cComplianceofficer)||'~'||trim(cComplianceemailid)||'~'||trim(cCompliancecontact) as STR1 from tblfirmcreation where trim(Cuserfirmcode)='" + EscapeSqlValue(lcSplitString[0].Trim()) + "'";
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99" && loDataTable != null)
                                 {
@@ -449,17 +442,15 @@ namespace TelteZa
                                 }
 
 
-                                lcSql = "select trim(Address1)||'~'||trim(Address2)||'~'||trim(Address3)||'~'||trim(Tel1) as STR1 from branch where firmnumber='" + EscapeSqlValue(lcSplitString[0].ToString()) + "' and Branchcode='" + EscapeSqlValue(lcReturnString.Split('~').GetValue(2).ToString()) + "'";
+                                lcSql = "select trim(Address1)||'~'||trim(Address2)||'~'||trim(Address3)||'~'||trim(Tel1) as STR1 from branch where firmnumber='" + EscapeSqlValue(lcSplitString[0]) + "' and Branchcode='" + EscapeSqlValue(lcReturnString.Split('~').GetValue(2).ToString()) + "'";
 
 
-                                loDataTable = null;
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99" && loDataTable != null && loDataTable.Rows.Count > 0)
                                 {
                                     lcFirmAddress = lcFirmAddress + "~" + loDataTable.Rows[0][0].ToString().Replace(",,", "");
                                 }
-                                lcSql = "select trim(ADDRESS1)||'  ,'||trim(ADDRESS2)||'  ,'||trim(ADDRESS3) from branch where firmnumber='" + EscapeSqlValue(lcSplitString[0].ToString()) + "' and Branchcode='H.O.'";
-                                loDataTable = null;
+                                lcSql = "select trim(ADDRESS1)||'  ,'||trim(ADDRESS2)||'  ,'||trim(ADDRESS3) from branch where firmnumber='" + EscapeSqlValue(lcSplitString[0]) + "' and Branchcode='H.O.'";
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99")
                                 {
@@ -472,8 +463,7 @@ namespace TelteZa
                                 lcProcstring = lcProcstring + "|";
 
                                 lcSql = "Select to_char(dldstartdate,'dd/MM/yyyy')||'~'||to_char(dldenddate,'dd/MM/yyyy')||'~'||to_char(dfinancialstartdate,'dd/MM/yyyy')||'~'||to_char(dfinancialenddate,'dd/MM/yyyy')||'~'||to_char(dglobalstartdate,'dd/MM/yyyy')||'~'||to_char(dglobalenddate,'dd/MM/yyyy') ";
-                                lcSql += "from tblSetupparameters where  cfayear='" + EscapeSqlValue(lcSplitString[4].ToString()) + "' and  cFirmnumber='" + EscapeSqlValue(lcSplitString[0].ToString()) + "'";
-                                loDataTable = null;
+                                lcSql += "from tblSetupparameters where  cfayear='" + EscapeSqlValue(lcSplitString[4]) + "' and  cFirmnumber='" + EscapeSqlValue(lcSplitString[0]) + "'";
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99")
                                 {
@@ -489,11 +479,10 @@ namespace TelteZa
                                 lcProcstring = "Invalid Username and Password 1";
                             }
 
-                            lcSql = "Select to_char(TBLCLIENTUCCDETAIL.DDATEOFBIRTH,'dd/MM/yyyy') from TBLCLIENTUCCDETAIL where TBLCLIENTUCCDETAIL.CFIRMNUMBER = '" + EscapeSqlValue(lcSplitString[0].ToString()) + "' and TBLCLIENTUCCDETAIL.CCLIENTCODE = '" + EscapeSqlValue(lcSplitString[1].Trim()) + "'";
+                            lcSql = "Select to_char(TBLCLIENTUCCDETAIL.DDATEOFBIRTH,'dd/MM/yyyy') from TBLCLIENTUCCDETAIL where TBLCLIENTUCCDETAIL.CFIRMNUMBER = '" + EscapeSqlValue(lcSplitString[0]) + "' and TBLCLIENTUCCDETAIL.CCLIENTCODE = '" + EscapeSqlValue(lcSplitString[1].Trim()) + "'";
 
                             try
                             {
-                                loDataTable = null;
                                 loDataTable = oConn.Ld_Datatable(lcSql);
                                 if (lcReturn.Substring(0, 2) == "99")
                                 {
@@ -511,8 +500,8 @@ namespace TelteZa
                                                 if (loDataTable.Rows[0][0].ToString().Substring(0, 2) == lcLastlogin.Substring(0, 2)
                                                     && loDataTable.Rows[0][0].ToString().Substring(3, 2) == lcLastlogin.Substring(3, 2))
                                                 {
-                                                    OptionHistory(lcSplitString[0].ToString(), lcSplitString[1].ToString(), "Query Data",
-                                                                "Date Of Birth Details", "0", "5", "", lcSplitString[3].ToString(), lcSplitString[4].ToString(), "");
+                                                    OptionHistory(lcSplitString[0], lcSplitString[1], "Query Data",
+                                                                "Date Of Birth Details", "0", "5", "", lcSplitString[3], lcSplitString[4], "");
                                                 }
                                             }
                                         }
@@ -522,7 +511,7 @@ namespace TelteZa
                             }
                             catch (Exception ex)
                             {
-                                lcProcstring = "01~Method Check Access , Exception in selecting DOB : ~" + Environment.NewLine + "Exception : " + ex.Message.ToString() + "~" + ex.StackTrace.ToString();
+                                lcProcstring = "01~Method Check Access , Exception in selecting DOB : ~" + Environment.NewLine + "Exception : " + ex.Message + "~" + ex.StackTrace;
                                 WriteMessageLog(lcProcstring);
                                 Kill(oConn);
                                 return lcProcstring;
@@ -558,7 +547,7 @@ namespace TelteZa
             catch (Exception ex)
             {
                 lcReturn = "01~Exception Raised~Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcLogWhenError
-                            + Environment.NewLine + "Message : " + ex.Message.ToString() + Environment.NewLine + "Trace : " + ex.StackTrace.ToString() + Environment.NewLine;
+                            + Environment.NewLine + "Message : " + ex.Message + Environment.NewLine + "Trace : " + ex.StackTrace + Environment.NewLine;
                 WriteMessageLog(lcReturn);
                 Kill(oConn);
                 return lcReturn;
