@@ -57,24 +57,24 @@ namespace TelteZa
             return dt;
         }
 
-        private DataSet GetNullFilledDataSetForXML(DataSet dtSource)
+        private DataSet GetNullFilledDataSetForXML(DataSet dsSource)
         {
             DataSet dsSingle = new DataSet();
 
-            foreach (DataTable dt_ in dtSource.Tables)
+            foreach (DataTable dtSource in dsSource.Tables)
             {
-                DataTable dt = dt_.Clone();
+                DataTable dt = dtSource.Clone();
                 foreach (DataColumn dc in dt.Columns)
                     dc.DataType = typeof(string);
 
                 int count = dt.Columns.Count;
 
-                foreach (DataRow row in dt_.Rows)
+                foreach (DataRow row in dtSource.Rows)
                 {
                     DataRow dr = dt.NewRow();
                     dr.ItemArray = row.ItemArray;
                     for (int i = 0; i < count; i++)
-                        if (dr[i] == DBNull.Value || string.IsNullOrWhiteSpace(dt_.Columns[i].ToString()) || string.IsNullOrEmpty(dt_.Columns[i].ToString()))
+                        if (dr[i] == DBNull.Value || string.IsNullOrWhiteSpace(dtSource.Columns[i].ToString()) || string.IsNullOrEmpty(dtSource.Columns[i].ToString()))
                             dr[i] = string.Empty;
                     dt.Rows.Add(dr);
 

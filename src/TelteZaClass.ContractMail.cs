@@ -47,7 +47,7 @@ namespace TelteZa
                                  lcBranchId + "," + lcFinancialYear + "," + lcDataString + "," + lcSelctedList + ","
                                  + lcConnectionString;
 
-            string lcHistoryResult = "";
+            string lcHistoryResult;
             // The request is recorded in the option history before any lookup, so a failed send
             // still leaves a history entry.
             lcHistoryResult = OptionHistory(lcFirmNumber, lcClientCode, "Query Data", "Send Digital Contract", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
@@ -56,7 +56,7 @@ namespace TelteZa
 
             try
             {
-                string lcEmailResult = "";
+                string lcEmailResult;
                 lcEmailResult = getEmailId(lcFirmNumber, lcFinancialYear, lcBranchId, lcClientCode, lcDataString);// DB call
 
 
@@ -76,7 +76,7 @@ namespace TelteZa
                         // file name, field 4 is the label reported back to the caller, and field 5
                         // is the trade date as dd/MM/yyyy.
                         string[] lcRecord = lcClientData[i].Split('~');
-                        DateTime lcstartdate = DateTime.ParseExact(lcRecord[5], "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
+                        DateTime ldStartDate = DateTime.ParseExact(lcRecord[5], "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
 
                         // Single quotes are doubled so the values stay inside the SQL string
                         // literals built below.
@@ -94,13 +94,13 @@ namespace TelteZa
                         // 15/02/2024, client C1 and record R9 give "CN_20240215_C1_R9%". The other
                         // patterns also cover merged notes named by client or terminal code, and
                         // commodity merged notes.
-                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' or ", Convert.ToDateTime(lcstartdate).ToString("yyyyMMdd"), lcSafeClientCode, lcSafeRecordCode);
-                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", Convert.ToDateTime(lcstartdate).ToString("yyyyMMdd"), lcSafeClientCode);
-                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", Convert.ToDateTime(lcstartdate).ToString("yyyyMMdd"), lcSafeTerminalCode);
-                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", Convert.ToDateTime(lcstartdate).ToString("yyyyMMdd"), lcSafeClientCode);
-                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", Convert.ToDateTime(lcstartdate).ToString("yyyyMMdd"), lcSafeTerminalCode);
-                        sbFileName.AppendFormat("  cFilename like 'CN_{1}_{0}_{2}%' Or ", Convert.ToDateTime(lcstartdate).ToString("yyyyMMdd"), lcSafeClientCode, lcSafeRecordCode);
-                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' ", Convert.ToDateTime(lcstartdate).ToString("yyyyMMdd"), lcSafeClientCode, lcSafeRecordCode);
+                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' or ", ldStartDate.ToString("yyyyMMdd"), lcSafeClientCode, lcSafeRecordCode);
+                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", ldStartDate.ToString("yyyyMMdd"), lcSafeClientCode);
+                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", ldStartDate.ToString("yyyyMMdd"), lcSafeTerminalCode);
+                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", ldStartDate.ToString("yyyyMMdd"), lcSafeClientCode);
+                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", ldStartDate.ToString("yyyyMMdd"), lcSafeTerminalCode);
+                        sbFileName.AppendFormat("  cFilename like 'CN_{1}_{0}_{2}%' Or ", ldStartDate.ToString("yyyyMMdd"), lcSafeClientCode, lcSafeRecordCode);
+                        sbFileName.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' ", ldStartDate.ToString("yyyyMMdd"), lcSafeClientCode, lcSafeRecordCode);
                         sbFileName.AppendFormat("  ) ");
 
                         // A trade date in January to March belongs to the financial year that
@@ -138,7 +138,7 @@ namespace TelteZa
                         }
                         else
                         {
-                            LdDigital = new UserObject() { UserName = (userId), Password = (password), ConnectTo = (lcConnectionString) };
+                            LdDigital = new UserObject() { UserName = userId, Password = password, ConnectTo = lcConnectionString };
                             ConnectDatabase objconn;
 
                             try
@@ -159,14 +159,14 @@ namespace TelteZa
                                 WriteMessageLog("Query : " + sbFileName.ToString());
                                 // Success is read from oConn.gcErrormessage, where a "99" prefix
                                 // means the query ran without error.
-                                if (Convert.ToBoolean(oConn.gcErrormessage.Substring(0, 2) == "99"))
+                                if (oConn.gcErrormessage.Substring(0, 2) == "99")
                                 {
                                     lbResult = false;
                                     // An empty result adds the record's label to the not-found
                                     // list. The pass still ends with lbResult set to false.
                                     if (dtContractNote != null && dtContractNote.Rows.Count == 0)
                                     {
-                                        lcNotFoundFile = lcNotFoundFile == "" ? lcRecord[4].ToString() : lcNotFoundFile + "," + lcRecord[4].ToString();
+                                        lcNotFoundFile = lcNotFoundFile == "" ? lcRecord[4] : lcNotFoundFile + "," + lcRecord[4];
                                         WriteMessageLog(lcResult);
                                         lcResult = "01~Contract Note Not Found in Database";
                                     }
@@ -188,14 +188,14 @@ namespace TelteZa
                                             fs.Write(fileBytes, 0, fileBytes.Length);
                                             fs.Close();
                                             fs = null;
-                                            lcFileName = lcFileName == "" ? lcRecord[4].ToString() : lcFileName + "," + lcRecord[4].ToString();
+                                            lcFileName = lcFileName == "" ? lcRecord[4] : lcFileName + "," + lcRecord[4];
                                             lcResult = "99~Contract Note Generated successfully";
                                         }
                                         else
                                         {
-                                            lcNotFoundFile = lcNotFoundFile == "" ? lcRecord[4].ToString() : lcNotFoundFile + "," + lcRecord[4].ToString();
+                                            lcNotFoundFile = lcNotFoundFile == "" ? lcRecord[4] : lcNotFoundFile + "," + lcRecord[4];
                                             WriteMessageLog(lcResult);
-                                            lcResult = lcResult = "01~Contract Note Could not be generated";
+                                            lcResult = "01~Contract Note Could not be generated";
                                         }
                                     }
                                 }
@@ -219,7 +219,7 @@ namespace TelteZa
                 // On any exception the connection is closed and the full parameters and stack
                 // trace are returned to the caller.
                 oConnDisconnnect();
-                lcResult = "01~" + "Exception Raised" + "~" + "Method : " + MethodBase.GetCurrentMethod().Name + "~" + System.Environment.NewLine + "Parameters : " + lcLogParameters + System.Environment.NewLine + "Message : " + ex.Message.ToString() + System.Environment.NewLine + "Trace : " + ex.StackTrace.ToString() + System.Environment.NewLine;
+                lcResult = "01~" + "Exception Raised" + "~" + "Method : " + MethodBase.GetCurrentMethod().Name + "~" + System.Environment.NewLine + "Parameters : " + lcLogParameters + System.Environment.NewLine + "Message : " + ex.Message + System.Environment.NewLine + "Trace : " + ex.StackTrace + System.Environment.NewLine;
                 WriteMessageLog(lcResult);
                 Kill(oConn);
                 return lcResult;
@@ -295,23 +295,23 @@ namespace TelteZa
                 WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + System.Environment.NewLine
                                         + "Parameters : " + lcLogParameters + System.Environment.NewLine);
 
-            string lcResult = "";
+            string lcResult;
 
             lcResult = OptionHistory(lcFirmNumber, lcClientcode, "Query Data", "Send Form 10 DB", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
 
-            string lcEmailid = getEmailId(lcFirmNumber, lcFinancialYear, lcBranchId, lcClientcode, lcDataString);
+            string lcEmailResult = getEmailId(lcFirmNumber, lcFinancialYear, lcBranchId, lcClientcode, lcDataString);
   
             // Mail is attempted only when the address lookup reports "99". Otherwise the lookup's
             // failure is returned.
-            if (lcEmailid.Substring(0,2) == "99")
+            if (lcEmailResult.Substring(0,2) == "99")
             {
                 WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + System.Environment.NewLine
-                                        + "Email ID : " + lcEmailid);
-                lcResult = SendEmail(lcEmailid.Substring(3), "",lcFileName);
+                                        + "Email ID : " + lcEmailResult);
+                lcResult = SendEmail(lcEmailResult.Substring(3), "",lcFileName);
             }
             else
             {
-                lcResult = lcEmailid;
+                lcResult = lcEmailResult;
             }
 
             WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + System.Environment.NewLine
@@ -348,7 +348,7 @@ namespace TelteZa
 
             try
             {
-                Configuration configurationFile = null;
+                Configuration configurationFile;
 
                 configurationFile = WebConfigurationManager.OpenWebConfiguration("~/web.config");
                 // The SMTP settings are taken from the first section of the first group under
@@ -542,7 +542,7 @@ namespace TelteZa
                             }
                             catch (Exception exFile)
                             {
-                                WriteMessageLog("Exception While Unzipping Files :" + System.Environment.NewLine + "Message : " + exFile.Message.ToString() + System.Environment.NewLine + "Trace : " + exFile.StackTrace.ToString() + System.Environment.NewLine +
+                                WriteMessageLog("Exception While Unzipping Files :" + System.Environment.NewLine + "Message : " + exFile.Message + System.Environment.NewLine + "Trace : " + exFile.StackTrace + System.Environment.NewLine +
                                     lcFileName + " " + lcFileNamepdf + " " + lcFileNameHtm + " " + lcFileNameHtmhtm + " " + lcFileNameHtml + " " + lcFileNameHtmlhtml + " " + lcStoreFileNameUpdated + " " + lcZipEntryName + " " + lcZipFileNameTmp + " Zip File : " + lcZipFileName);
                             }
                         }
@@ -634,7 +634,7 @@ namespace TelteZa
                     }
                 }
 
-                lcResult = "01~Exception in method SenEmail ERROR : " + ex.Message.ToString() + " Trace : " + ex.StackTrace.ToString() + lcFileName + " " + lcFileNamepdf + " " + lcFileNameHtm + " " + lcFileNameHtmhtm + " " + lcFileNameHtml + " " + lcFileNameHtmlhtml + " " + lcStoreFileNameUpdated + " " + lcZipEntryName + " " + lcZipFileNameTmp;
+                lcResult = "01~Exception in method SenEmail ERROR : " + ex.Message + " Trace : " + ex.StackTrace + lcFileName + " " + lcFileNamepdf + " " + lcFileNameHtm + " " + lcFileNameHtmhtm + " " + lcFileNameHtml + " " + lcFileNameHtmlhtml + " " + lcStoreFileNameUpdated + " " + lcZipEntryName + " " + lcZipFileNameTmp;
                 WriteMessageLog(lcResult);
             }
             Kill(oConn);

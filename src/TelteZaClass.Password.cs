@@ -49,14 +49,14 @@ namespace TelteZa
                 objUser.UserName = lcLDUserName;
                 objUser.Password = lcLDPassword; ;
                 objUser.ConnectTo = lcLDDataString;
-                ConnectDatabase abc = new ConnectDatabase(objUser);
-                if (abc.ConnectToDatabase())
+                ConnectDatabase loConnectDatabase = new ConnectDatabase(objUser);
+                if (loConnectDatabase.ConnectToDatabase())
                 {
                     lcSMSURL = "";
                     lcQuery = "select * from tblsmsprovider where nsmsprovider in (select nsmsprovider from tblsetupparameters where cfirmnumber='" + EscapeSqlValue(lcFirmNumber) + "')";
                     try
                     {
-                        loOraDR = abc.GetDataReader(lcQuery);
+                        loOraDR = loConnectDatabase.GetDataReader(lcQuery);
                         if (!loOraDR.HasRows)
                         {
                             loOraDR.Close();
@@ -182,7 +182,7 @@ namespace TelteZa
                             }
                             catch (Exception ex)
                             {
-                                lcResult = "01~" + ex.StackTrace.ToString().Trim() + ex.Message.ToString() + " SMS String : " + MaskSecrets(lcSMSURL, lcSMSUserPwd, lcNewPassword);
+                                lcResult = "01~" + ex.StackTrace.Trim() + ex.Message + " SMS String : " + MaskSecrets(lcSMSURL, lcSMSUserPwd, lcNewPassword);
                                 WriteMessageLog(lcResult);
                                 Kill(oConn);
                                 return lcResult;
@@ -194,7 +194,7 @@ namespace TelteZa
                     {
                         if (loOraDR != null)
                             loOraDR.Close();
-                        lcResult = "01~Error in fetching SMS Provider Details~" + ex.Message.ToString() + "~" + ex.StackTrace.ToString() + " SMS String : " + MaskSecrets(lcSMSURL, lcSMSUserPwd, lcNewPassword);
+                        lcResult = "01~Error in fetching SMS Provider Details~" + ex.Message + "~" + ex.StackTrace + " SMS String : " + MaskSecrets(lcSMSURL, lcSMSUserPwd, lcNewPassword);
                         WriteMessageLog(lcResult);
                         Kill(oConn);
                         return lcResult;
@@ -206,7 +206,7 @@ namespace TelteZa
                     return "01~Could not Connect to Database, Sending SMS Failed...";
                 }
                 Kill(oConn);
-                return lcResult = "99~Password Sent Successfully... ";
+                return "99~Password Sent Successfully... ";
             }
             else if (lcSendPwdVia == "EMAIL")
             {
@@ -216,7 +216,7 @@ namespace TelteZa
                 try
                 {
                     // Get the current configuration file.
-                    System.Configuration.Configuration config = null;
+                    System.Configuration.Configuration config;
                     config = WebConfigurationManager.OpenWebConfiguration("~/web.config");
                     section = (SmtpSection)config.GetSectionGroup("system.net").SectionGroups[0].Sections[0];
                     section.From = ConfigurationManager.AppSettings["From"];
@@ -264,7 +264,7 @@ namespace TelteZa
                     }
                     else
                     {
-                        enableEmailSsl = ConfigurationManager.AppSettings["EnableSsl"].ToLower() == "true" ? true : false;
+                        enableEmailSsl = ConfigurationManager.AppSettings["EnableSsl"].ToLower() == "true";
                     }
                     SmtpClient smtp = new SmtpClient
                     {
@@ -277,32 +277,32 @@ namespace TelteZa
                     msg.DeliveryNotificationOptions = DeliveryNotificationOptions.OnFailure;
                     smtp.Send(msg);
                     Kill(oConn);
-                    return lcResult = "99~Email Sent Successfully... ";
+                    return "99~Email Sent Successfully... ";
                 }
                 catch (SmtpFailedRecipientsException ex)
                 {
-                    lcResult = "01 - SmtpFailedRecipientsException~" + ex.StackTrace.ToString().Trim() + " " + ex.Message.ToString() + " " + (section != null ? section.Network.UserName : "");
+                    lcResult = "01 - SmtpFailedRecipientsException~" + ex.StackTrace.Trim() + " " + ex.Message + " " + (section != null ? section.Network.UserName : "");
                     WriteMessageLog(lcResult);
                     Kill(oConn);
                     return lcResult;
                 }
                 catch (SmtpFailedRecipientException ex)
                 {
-                    lcResult = "01 - SmtpFailedRecipientException~" + ex.StackTrace.ToString().Trim() + " " + ex.Message.ToString() + " " + (section != null ? section.Network.UserName : "");
+                    lcResult = "01 - SmtpFailedRecipientException~" + ex.StackTrace.Trim() + " " + ex.Message + " " + (section != null ? section.Network.UserName : "");
                     WriteMessageLog(lcResult);
                     Kill(oConn);
                     return lcResult;
                 }
                 catch (SmtpException ex)
                 {
-                    lcResult = "01 - SmtpException~" + ex.StackTrace.ToString().Trim() + " " + ex.Message.ToString() + " " + (section != null ? section.Network.UserName : "");
+                    lcResult = "01 - SmtpException~" + ex.StackTrace.Trim() + " " + ex.Message + " " + (section != null ? section.Network.UserName : "");
                     WriteMessageLog(lcResult);
                     Kill(oConn);
                     return lcResult;
                 }
                 catch (Exception ex)
                 {
-                    lcResult = "01 - Exception~" + ex.StackTrace.ToString().Trim() + " " + ex.Message.ToString() + " " + (section != null ? section.Network.UserName : "");
+                    lcResult = "01 - Exception~" + ex.StackTrace.Trim() + " " + ex.Message + " " + (section != null ? section.Network.UserName : "");
                     WriteMessageLog(lcResult);
                     Kill(oConn);
                     return lcResult;
@@ -319,7 +319,7 @@ namespace TelteZa
         private string CheckAccountStatus(string lcClientCode, string lcPassword = "", bool lbCheckPassGenStatus = true, string lcFirmNumber = "")
         {
             string lcInputParms = lcFirmNumber + "," + lcClientCode + "," + (string.IsNullOrEmpty(lcPassword) ? "" : "****") + "," + lbCheckPassGenStatus;
-            string result = "";
+            string lcQuery = "";
             string lcReason = "";
             DbDataReader loOraDR = null;
             try
@@ -328,13 +328,13 @@ namespace TelteZa
                 objUser.UserName = lcLDUserName;
                 objUser.Password = lcLDPassword; ;
                 objUser.ConnectTo = lcLDDataString;
-                ConnectDatabase abc = new ConnectDatabase(objUser);
-                if (abc.ConnectToDatabase())
+                ConnectDatabase loConnectDatabase = new ConnectDatabase(objUser);
+                if (loConnectDatabase.ConnectToDatabase())
                 {
-                    result = "select tblmobilelogin.NPASSWORDATTEMPT, tblmobilelogin.CMOBILEPASSWORD ";
-                    result += "from tblmobilelogin ";
-                    result += "where tblmobilelogin.CCLIENTCODE = rpad('" + EscapeSqlValue(lcClientCode) + "',10,' ') ";
-                    loOraDR = abc.GetDataReader(result);
+                    lcQuery = "select tblmobilelogin.NPASSWORDATTEMPT, tblmobilelogin.CMOBILEPASSWORD ";
+                    lcQuery += "from tblmobilelogin ";
+                    lcQuery += "where tblmobilelogin.CCLIENTCODE = rpad('" + EscapeSqlValue(lcClientCode) + "',10,' ') ";
+                    loOraDR = loConnectDatabase.GetDataReader(lcQuery);
                     if (loOraDR.HasRows)
                     {
                         loOraDR.Read();
@@ -357,10 +357,10 @@ namespace TelteZa
                             //Check the Password Generation flag - if set the password will not work
                             if (lbCheckPassGenStatus)
                             {
-                                result = "select tblmobilelogin.NPASSWORDATTEMPT, tblmobilelogin.nattemptsleft from tblmobilelogin ";
-                                result += "where trim(tblmobilelogin.cclientcode)= '" + EscapeSqlValue(lcClientCode) + "' ";
-                                result += "and trim(tblmobilelogin.cmobilepassword)= '" + EscapeSqlValue(lcPassword) + "'";
-                                loOraDR = abc.GetDataReader(result);
+                                lcQuery = "select tblmobilelogin.NPASSWORDATTEMPT, tblmobilelogin.nattemptsleft from tblmobilelogin ";
+                                lcQuery += "where trim(tblmobilelogin.cclientcode)= '" + EscapeSqlValue(lcClientCode) + "' ";
+                                lcQuery += "and trim(tblmobilelogin.cmobilepassword)= '" + EscapeSqlValue(lcPassword) + "'";
+                                loOraDR = loConnectDatabase.GetDataReader(lcQuery);
                                 if (loOraDR.HasRows)
                                 {
                                     loOraDR.Read();
@@ -414,7 +414,7 @@ namespace TelteZa
         private string chkBlankNullPassword(string lcClientCode, string lcPassword = "", bool lbCheckPassGenStatus = true, string lcFirmNumber = "")
         {
             string lcInputParms = lcFirmNumber + "," + lcClientCode + "," + (string.IsNullOrEmpty(lcPassword) ? "" : "****") + "," + lbCheckPassGenStatus;
-            DbDataReader loDT = null;
+            DbDataReader loOraDR = null;
             string lcQuery = "";
             string lcCountQry = "";
             string lcInsertInMobileLogin = "";
@@ -426,32 +426,30 @@ namespace TelteZa
                 objUser.UserName = lcLDUserName;
                 objUser.Password = lcLDPassword; ;
                 objUser.ConnectTo = lcLDDataString;
-                ConnectDatabase abc = new ConnectDatabase(objUser);
-                if (abc.ConnectToDatabase())
+                ConnectDatabase loConnectDatabase = new ConnectDatabase(objUser);
+                if (loConnectDatabase.ConnectToDatabase())
                 {
-                    var _dtbl_obj = new DataTable();
+                    var dtInsert = new DataTable();
                     string dbpwd = "";
-                    loDT = null;
                     lcQuery = "select trim(clemaildetail.cclientlevelpassword) from clemaildetail ";
                     lcQuery += "where clemaildetail.oowncode='" + EscapeSqlValue(lcClientCode) + "' ";
                     lcQuery += "and FIRMNUMBER = '" + EscapeSqlValue(lcFirmNumber) + "'";
-                    loDT = abc.GetDataReader(lcQuery);
-                    if (loDT.HasRows)
+                    loOraDR = loConnectDatabase.GetDataReader(lcQuery);
+                    if (loOraDR.HasRows)
                     {
-                        loDT.Read();
-                        dbpwd = loDT[0].ToString();
+                        loOraDR.Read();
+                        dbpwd = loOraDR[0].ToString();
                         if (dbpwd == "")
                         {
                             try
                             {
-                                loDT = null;
                                 lcCountQry = "select count(*) from tblmobilelogin ";
                                 lcCountQry += "where tblmobilelogin.cclientcode='" + EscapeSqlValue(lcClientCode) + "' ";
-                                loDT = abc.GetDataReader(lcCountQry);
-                                if (loDT.HasRows)
+                                loOraDR = loConnectDatabase.GetDataReader(lcCountQry);
+                                if (loOraDR.HasRows)
                                 {
-                                    loDT.Read();
-                                    if (loDT[0].ToString() != "0")
+                                    loOraDR.Read();
+                                    if (loOraDR[0].ToString() != "0")
                                     {
                                         result = "02";
                                         Kill(oConn);
@@ -463,7 +461,7 @@ namespace TelteZa
                                 {
                                     lcInsertInMobileLogin = "Insert into tblmobilelogin (cclientcode,dLogindate,cLastlogin,nattemptsleft,npasswordattempt,CMOBILEPASSWORD) values";
                                     lcInsertInMobileLogin += "('" + EscapeSqlValue(lcClientCode) + "',sysdate,'Y',5,0,'')";
-                                    _dtbl_obj = oConn.Ld_Datatable(lcInsertInMobileLogin);
+                                    dtInsert = oConn.Ld_Datatable(lcInsertInMobileLogin);
                                     result = "01~Message : Password Not Set, Set Your Password using Change Password Option";
                                 }
                                 else
@@ -476,7 +474,7 @@ namespace TelteZa
                             }
                             catch (Exception ex)
                             {
-                                result = "01" + ex.Message.ToString();
+                                result = "01" + ex.Message;
                                 Kill(oConn);
                                 return result;
                             }
@@ -506,7 +504,7 @@ namespace TelteZa
             string lcQuery = string.Empty;
             string lcResult = string.Empty;
             string lcDBPwd = "";
-            string lcScheme = string.Empty;
+            string lcAccountStatus = string.Empty;
             string pcTerminalCode = lcClientCode;
             string lcInputParms = lcFirmNumber + "," + lcClientCode + "," + (string.IsNullOrEmpty(lcCurPassword) ? "" : "****") + "," + (string.IsNullOrEmpty(lcNewPassword) ? "" : "****") + "," + lcSoftware + "," + lcConnectTo;
             DbDataReader loOraDR = null;
@@ -520,13 +518,13 @@ namespace TelteZa
                     objUser.UserName = lcLDUserName;
                     objUser.Password = lcLDPassword; ;
                     objUser.ConnectTo = lcLDDataString;
-                    ConnectDatabase abc = new ConnectDatabase(objUser);
-                    if (abc.ConnectToDatabase())
+                    ConnectDatabase loConnectDatabase = new ConnectDatabase(objUser);
+                    if (loConnectDatabase.ConnectToDatabase())
                     {
                         if (!string.IsNullOrWhiteSpace(lcNewPassword))
                         {
                             string lcBranchCode = "";
-                            lcResult = GetUserId(lcFirmNumber, ref lcClientCode, ref lcBranchCode, abc);
+                            lcResult = GetUserId(lcFirmNumber, ref lcClientCode, ref lcBranchCode, loConnectDatabase);
                             WriteMessageLog("Terminal Code : " + pcTerminalCode + " LD Client Code : " + lcClientCode + "Result  " + lcResult);
                             if (lcResult != "99")
                             {
@@ -535,17 +533,17 @@ namespace TelteZa
                             }
                             if (!string.IsNullOrWhiteSpace(lcCurPassword))
                             {
-                                lcScheme = CheckAccountStatus(lcClientCode, "", false, lcFirmNumber);
-                                WriteMessageLog("Account Status " + lcScheme);
-                                if (lcScheme != "99")
+                                lcAccountStatus = CheckAccountStatus(lcClientCode, "", false, lcFirmNumber);
+                                WriteMessageLog("Account Status " + lcAccountStatus);
+                                if (lcAccountStatus != "99")
                                 {
                                     Kill(oConn);
-                                    return lcScheme;
+                                    return lcAccountStatus;
                                 }
                                 lcQuery = "select tblmobilelogin.cmobilepassword from tblmobilelogin where tblmobilelogin.cclientcode = '" + EscapeSqlValue(lcClientCode) + "' and tblmobilelogin.cmobilepassword  = '" + EscapeSqlValue(lcCurPassword) + "' ";
                                 try
                                 {
-                                    loOraDR = abc.GetDataReader(lcQuery);
+                                    loOraDR = loConnectDatabase.GetDataReader(lcQuery);
                                     if (loOraDR.HasRows == false)
                                     {
                                         loOraDR.Close();
@@ -559,32 +557,32 @@ namespace TelteZa
                                     lcDBPwd = loOraDR[0].ToString().Trim();
                                     loOraDR.Close();
                                     lcQuery = "Update tblmobilelogin Set cmobilepassword = '" + EscapeSqlValue(lcNewPassword) + "', NPASSWORDATTEMPT=0, nattemptsleft=5 WHERE cclientcode = '" + EscapeSqlValue(lcClientCode) + "' ";
-                                    abc.ExecuteQuery(lcQuery);
+                                    loConnectDatabase.ExecuteQuery(lcQuery);
 
                                     if (lcSamePwdforCLandMobile == "Y")
                                     {
                                         lcQuery = "Update clemaildetail Set clemaildetail.cclientlevelpassword = '" + EscapeSqlValue(lcNewPassword) + "' WHERE trim(clemaildetail.oowncode) = '" + EscapeSqlValue(lcClientCode) + "' ";
-                                        abc.ExecuteQuery(lcQuery);
+                                        loConnectDatabase.ExecuteQuery(lcQuery);
                                     }
                                 }
                                 catch (Exception ex)
                                 {
                                     if (loOraDR != null)
                                         loOraDR.Close();
-                                    lcResult = "01~Change Password Failed... ~" + ex.Message.ToString() + "~" + ex.StackTrace.ToString();
-                                    WriteMessageLog("Error in Change Password : " + ex.Message.ToString() + Environment.NewLine + ex.StackTrace.ToString() + Environment.NewLine + "Result : " + lcResult);
+                                    lcResult = "01~Change Password Failed... ~" + ex.Message + "~" + ex.StackTrace;
+                                    WriteMessageLog("Error in Change Password : " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine + "Result : " + lcResult);
                                     throw;
                                 }
                             }
                             else
                             {
                                 lcQuery = "Update tblmobilelogin Set cmobilepassword = '" + EscapeSqlValue(lcNewPassword) + "', NPASSWORDATTEMPT=0, nattemptsleft=5 WHERE trim(cclientcode) = '" + EscapeSqlValue(lcClientCode) + "' ";
-                                abc.ExecuteQuery(lcQuery);
+                                loConnectDatabase.ExecuteQuery(lcQuery);
 
                                 if (lcSamePwdforCLandMobile == "Y")
                                 {
                                     lcQuery = "Update clemaildetail Set clemaildetail.cclientlevelpassword = '" + EscapeSqlValue(lcNewPassword) + "' WHERE trim(clemaildetail.oowncode) = '" + EscapeSqlValue(lcClientCode) + "' ";
-                                    abc.ExecuteQuery(lcQuery);
+                                    loConnectDatabase.ExecuteQuery(lcQuery);
                                 }
                             }
                             lcResult = "99~Password Changed Successfully... Please login with your New Password";
@@ -602,8 +600,8 @@ namespace TelteZa
             }
             catch (Exception ex)
             {
-                lcResult = "01~Change Password Failed... ~" + ex.Message.ToString() + "~" + ex.StackTrace.ToString();
-                WriteMessageLog("Error in Change Password : " + ex.Message.ToString() + Environment.NewLine + ex.StackTrace.ToString() + Environment.NewLine + "Result : " + lcResult);
+                lcResult = "01~Change Password Failed... ~" + ex.Message + "~" + ex.StackTrace;
+                WriteMessageLog("Error in Change Password : " + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine + "Result : " + lcResult);
             }
             Kill(oConn);
             return lcResult;
