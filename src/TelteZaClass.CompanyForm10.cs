@@ -28,10 +28,10 @@ namespace TelteZa
         {
             string result = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
 
-            string s = @" Select pContractLogoImage as pContractLogoImage, 
+            string lcLogoSql = @" Select pContractLogoImage as pContractLogoImage, 
                         cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmNumber) + "'";
 
-            DataTable loview = oConn.Ld_Datatable(s);
+            DataTable loLogoview = oConn.Ld_Datatable(lcLogoSql);
             // gcErrormessage is read as a status string: its first two characters are a code,
             // where "99" means the last call succeeded, and the text after the three-character
             // prefix is the message. Anything else throws, so a database failure is raised here
@@ -44,11 +44,11 @@ namespace TelteZa
                 this.WriteMessageLog(lcErrorMessage);
                 throw new Exception(lcErrorMessage);
             }
-            if (loview != null && loview.Rows.Count > 0)
+            if (loLogoview != null && loLogoview.Rows.Count > 0)
             {
                 // A database NULL arrives as DBNull, which the "as" cast turns into null instead
                 // of throwing.
-                byte[] loLogodata = loview.Rows[0]["PCONTRACTLOGOIMAGE"] as byte[];
+                byte[] loLogodata = loLogoview.Rows[0]["PCONTRACTLOGOIMAGE"] as byte[];
                 if (loLogodata != null && loLogodata.Length > 0)
                 {
                     // The stream is returned with its position at the end of the written bytes, so
@@ -143,20 +143,10 @@ namespace TelteZa
                 this.WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + Environment.NewLine +
                                             "Parameters : " + lcMethodParameter + Environment.NewLine);
 
-                loDataSet = null;
-                loEsetup = null;
-                loclient = null;
-                loSTT = null;
-                loLogoview = null;
-                loCompany = null;
-                loMembershipCode = null;
                 tcDLLError = "";
                 tcMemberCode = "";
                 loLogo = null;
                 loCompanyDetails = null;
-                lcErrormsg = "";
-                lcSql = string.Empty;
-                loSelQuery = new StringBuilder();
                 // Dates must be exactly dd/MM/yyyy, for example "05/04/2023". These calls sit
                 // outside the try block, so a badly formatted date throws to the caller instead of
                 // being turned into an error string.
@@ -216,9 +206,9 @@ namespace TelteZa
                         // The membership code is looked up for the exchange operation, and the
                         // first row's CMEMBERCODE becomes tcMemberCode. When no rows come back, it
                         // stays an empty string.
-                        string lcMemberCode = getMemberShipCode(lcExchangeOperation, lcFirmNumber);
+                        string lcMemberCodeSql = getMemberShipCode(lcExchangeOperation, lcFirmNumber);
 
-                            loMembershipCode = this.oConn.Ld_Datatable(lcMemberCode);
+                            loMembershipCode = this.oConn.Ld_Datatable(lcMemberCodeSql);
                             lcErrormsg = this.oConn.gcErrormessage;
 
                             if (this.oConn.gcErrormessage.Substring(0, 2) != "99")
@@ -266,7 +256,7 @@ namespace TelteZa
                     string loLogoSql = @" Select pContractLogoImage as pContractLogoImage, 
                         cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmNumber) + "'";
 
-                    loLogoview = oConn.Ld_Datatable(loLogoSql.ToString());
+                    loLogoview = oConn.Ld_Datatable(loLogoSql);
                     lcErrormsg = this.oConn.gcErrormessage;
                     // A failure of the logo query leaves loLogo and loCompanyDetails null but
                     // still writes the XML file.
@@ -339,17 +329,17 @@ namespace TelteZa
                     // The relation adds a foreign-key constraint, so every STT row's CCLIENTCODE
                     // must exist in Client. Orphaned rows make Add throw, and the catch block
                     // turns that into an error string.
-                    DataRelation d_r1 = new DataRelation("loMainRelation",
+                    DataRelation loMainRelation = new DataRelation("loMainRelation",
                                                                           loDataSet.Tables[0].Columns["CCLIENTCODE"],
                                                                           loDataSet.Tables[1].Columns["CCLIENTCODE"]);
 
-                    loDataSet.Relations.Add(d_r1);
+                    loDataSet.Relations.Add(loMainRelation);
 
                     // A GUID file name keeps concurrent requests from overwriting each other's
                     // files. The Download folder has to exist already, because WriteXml does not
                     // create it.
-                    string filepath = "STT_" + Guid.NewGuid().ToString() + ".xml";
-                    string sPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"Download",filepath);
+                    string lcFileName = "STT_" + Guid.NewGuid().ToString() + ".xml";
+                    string sPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory,"Download",lcFileName);
                     // WriteSchema embeds the schema, so column types and the relation survive when
                     // the file is read back.
                     loDataSet.WriteXml(sPath, XmlWriteMode.WriteSchema);
@@ -369,7 +359,7 @@ namespace TelteZa
                     // The error text begins with "01~", matching the status convention, which lets
                     // callers tell it apart from a path. It also carries the message, the stack
                     // trace, the last status and the call parameters.
-                    lcErrormsg = "01~Exception Error" + ex.Message.ToString() + " " + ex.StackTrace.ToString()+ " " +lcErrormsg + System.Environment.NewLine +
+                    lcErrormsg = "01~Exception Error" + ex.Message + " " + ex.StackTrace+ " " +lcErrormsg + System.Environment.NewLine +
                                  "Parameters : " + lcMethodParameter;
                     this.WriteMessageLog("Form 10 DB Exception : " + lcErrormsg);
                     Kill(oConn);
@@ -385,8 +375,8 @@ namespace TelteZa
         public string getShortLongDetails(string lcFirmNumber, string lcFinancialYear, string lcBranchId, string lcClientcode,
             string lcLoginDate, string lcStartdate, string lcEnddate, int tnIncludeCharges,string lcDataString, out MemoryStream loLogo, out string loCompanyDetails ,out string tcDLLError)
         {
-            DataTable ldtrecords = null;            
-            DataTable loclient = null;
+            DataTable dtRecords = null;            
+            DataTable loEsetup = null;
             DataTable loLogoview = null;
             DataTable loCompany = null;
 
@@ -438,7 +428,7 @@ namespace TelteZa
 
                 lcResult = OptionHistory(lcFirmNumber, lcClientcode, "Query Data", "Short Term/Long Term - PDF", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
                
-                ldtrecords = newoConn.geteachtranprofitloss(tnIscrp, tctablename, tlOsl, tcRecord, tnstt,
+                dtRecords = newoConn.geteachtranprofitloss(tnIscrp, tctablename, tlOsl, tcRecord, tnstt,
                                                                                  tnrec, fdtrd, ltdtrd, tnSettType, tnIchq, tlsave, tcType,
                                                                                  lcClientcode, lcRecords, tcSeries, oConn, tcwhereclause,
                                                                                  tnMain, ltdtld, tluptomaxinterim);
@@ -478,14 +468,14 @@ namespace TelteZa
                     // The setup table is loaded only to test the status, since its contents are
                     // never written. The XML therefore depends only on the setup query succeeding;
                     // a failure returns the query's error status.
-                    loclient = oConn.Ld_Datatable(loSelQuery.ToString());
+                    loEsetup = oConn.Ld_Datatable(loSelQuery.ToString());
                     lcErrorMessage = this.oConn.gcErrormessage;
                     if (this.oConn.gcErrormessage.Substring(0, 2) == "99")
                     {
                         string loLogoSql = @" Select pContractLogoImage as pContractLogoImage, 
                         cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmNumber) + "'";
 
-                        loLogoview = oConn.Ld_Datatable(loLogoSql.ToString());
+                        loLogoview = oConn.Ld_Datatable(loLogoSql);
                         lcErrorMessage = this.oConn.gcErrormessage;
                         // A failure of the logo or company query leaves the matching out parameter
                         // null, but the tblSL file is still written.
@@ -532,12 +522,12 @@ namespace TelteZa
                     }
                         // If geteachtranprofitloss returned null while reporting success, this
                         // line throws, and the catch block turns that into an error string.
-                        ldtrecords.TableName = "tblSL";
+                        dtRecords.TableName = "tblSL";
 
-                        string filepath = "ShortTerm_" + Guid.NewGuid().ToString() + ".xml";
-                        string sPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", filepath);
+                        string lcFileName = "ShortTerm_" + Guid.NewGuid().ToString() + ".xml";
+                        string sPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName);
 
-                        ldtrecords.WriteXml(sPath, XmlWriteMode.WriteSchema);
+                        dtRecords.WriteXml(sPath, XmlWriteMode.WriteSchema);
 
                         // Unlike getForm10DBDetails, no path here calls Kill(oConn). Only the
                         // catch block disconnects.
@@ -550,11 +540,11 @@ namespace TelteZa
                 }
 
             }
-            catch (Exception fex)
+            catch (Exception ex)
             {
                 this.oConnDisconnnect();
 
-                lcErrorMessage = "01~Exception Error" + fex.Message.ToString() + " " + fex.StackTrace.ToString() + " " + lcErrorMessage;
+                lcErrorMessage = "01~Exception Error" + ex.Message + " " + ex.StackTrace + " " + lcErrorMessage;
                 this.WriteMessageLog("Exception ERROR : " + lcErrorMessage);
                 return lcErrorMessage;
             }

@@ -35,14 +35,13 @@ namespace TelteZa
     {
         public string getFinancialStmt(string tdStartdate, string tdEnddate, string tcClientcode, string lcFirmnumber, string lcFinancialYear, string lcBranchId, string lcDataString, string lcMenuName, string lcExchangeCode, string lcIncludeMargin, string lcSegment, out MemoryStream loLogo, out string loCompanyDetails, out string tcCINNumber, out string tcSEBINumber, out string tcDLLError)
         {
-            #region
             // Out parameters are set before any work begins, so every return path hands back
             // defined values.
             tcCINNumber = string.Empty;
             tcSEBINumber = string.Empty;
 
             DataTable dtsetupparameters = null;
-            DataTable dt_logoCompanyDetail = null;
+            DataTable dt_ClientSegment = null;
             DataTable dt_CompanyDetail = null;
 
             tcDLLError = "";
@@ -218,7 +217,6 @@ namespace TelteZa
 
                 if (lcIncludeMargin == "Y")
                 {
-                    gcSqlCommand = "";
                     gcSqlCommand = "Select t.Clifomarac ";
                     gcSqlCommand += "From Accountgensub t ";
                     gcSqlCommand = gcSqlCommand + "Where t.firmnumber = '" + sqlValue(lcFirmnumber) + "' ";
@@ -233,11 +231,11 @@ namespace TelteZa
                         ConnectTo = lcLDDataString,
                     };
 
-                    ConnectDatabase loObj = new ConnectDatabase(objUser);
+                    ConnectDatabase loConnectDatabase = new ConnectDatabase(objUser);
 
-                    if (loObj.ConnectToDatabase())
+                    if (loConnectDatabase.ConnectToDatabase())
                     {
-                        loDataReader = loObj.GetDataReader(gcSqlCommand);
+                        loDataReader = loConnectDatabase.GetDataReader(gcSqlCommand);
                         // Only the single column Clifomarac is selected, and each read overwrites
                         // lcMarginAccount. When several rows match, the value from the last row
                         // read is kept.
@@ -363,13 +361,13 @@ namespace TelteZa
                     }
                 }
                 //Get Segment Details
-                int lnUnused1 = 2;
+                int lnSegmentOption = 2;
                 // Filters the segment activation rows to this one client, which the second
                 // relation then links through the client code.
                 string lcFirmwhere1 = " and ( tblClientactivate.cClientcode = '" + sqlValue(tcClientcode) + "') ", lcQuote1 = "";
 
 
-                dt_logoCompanyDetail = newoConn.getClientsegactivate(lnUnused1, 0, " ", lcFirmwhere1, "", "Oracle", oConn, ldStartDate, ldEndDate, 0, lcQuote1, 0, 0, 0);
+                dt_ClientSegment = newoConn.getClientsegactivate(lnSegmentOption, 0, " ", lcFirmwhere1, "", "Oracle", oConn, ldStartDate, ldEndDate, 0, lcQuote1, 0, 0, 0);
                 lcMessage = oConn.gcErrormessage;
                 if (lcMessage.Substring(0, 2) != "99")
                 {
@@ -385,7 +383,7 @@ namespace TelteZa
                 // relations below rely on. Reordering them would rename the wrong tables.
                 dsClientFin.Tables.Add(dt);
                 dsClientFin.Tables.Add(dtFinancialstatement);
-                dsClientFin.Tables.Add(dt_logoCompanyDetail);
+                dsClientFin.Tables.Add(dt_ClientSegment);
                 dsClientFin.Tables.Add(loBranchDetails);
                 dsClientFin.Tables.Add(loSegmentDetails);
 
@@ -410,7 +408,7 @@ namespace TelteZa
 
                 //Binding Data into DataSet Ended>>>>>>
 
-                #region  "Ganerate XML "                    
+                #region "Firm details and XML"                    
 
                 lcRetvalue = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
 
@@ -451,7 +449,7 @@ namespace TelteZa
                     string gcSqlCommand1 = " Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + sqlValue(lcFirmnumber) + "'";
 
                     // Only the first tblhtmlimage row for the firm is used as the logo.
-                    dt_logoHTMLImage = oConn.Ld_Datatable(gcSqlCommand1.ToString());
+                    dt_logoHTMLImage = oConn.Ld_Datatable(gcSqlCommand1);
                     lcMessage = oConn.gcErrormessage;
                     if (oConn.gcErrormessage.Substring(0, 2) == "99")
                     {
@@ -474,7 +472,7 @@ namespace TelteZa
 
                         #endregion
 
-                        //3.CompanyDetail with Authorised
+                        //CompanyDetail with Authorised
                         loStrB = new StringBuilder();
 
                         // Trimmed values are joined with '|' in one column so the caller can split
@@ -516,13 +514,13 @@ namespace TelteZa
                         }
                     }
 
-                    #region "//Generate XML"
+                    #region "Generate XML"
 
                     // A GUID in the file name keeps concurrent requests from overwriting each
                     // other's XML. The Download folder under the application base directory has to
                     // exist already, or WriteXml throws.
-                    string lcGuid = "FinLed_" + System.Guid.NewGuid().ToString()+ ".xml";
-                    string lcPath = Path.Combine((AppDomain.CurrentDomain.BaseDirectory), @"Download", lcGuid);
+                    string lcFileName = "FinLed_" + System.Guid.NewGuid().ToString()+ ".xml";
+                    string lcPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Download", lcFileName);
                     // WriteSchema embeds the table and relation schema, so column types survive
                     // when the file is read back.
                     dsClientFin.WriteXml(lcPath, XmlWriteMode.WriteSchema);
@@ -552,11 +550,10 @@ namespace TelteZa
                 oConnDisconnnect();
                 // Error results start with "01~" so callers can tell them from a file path. The
                 // trailing lcMessage keeps the last status reported by the connection.
-                lcMessage = "01~Exception Error" + loError.Message.ToString() + " " + loError.StackTrace.ToString() + " " + lcMessage;
+                lcMessage = "01~Exception Error" + loError.Message + " " + loError.StackTrace + " " + lcMessage;
                 WriteMessageLog("Exception ERROR : " + lcMessage);
                 return lcMessage;
             }
-            #endregion
         }
 
     }

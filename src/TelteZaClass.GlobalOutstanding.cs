@@ -8,7 +8,7 @@ namespace TelteZa
     public partial class TelteZaClass
     {
 
-        #region USER COMMON FUNCTIONS
+        #region Global outstanding
 
         public string getGlobalOutstanding(int lnEntireExch, string lcExchangecode, int lnEntireBookType, string lcBookTypeCode,
                                                     int lnStartSettlement, int lnEndSettlement, string ldStartdate, string ldEnddate, int lnIgnoreFirmnumber,
@@ -25,10 +25,10 @@ namespace TelteZa
                                     "," + lbIgnorebroughtfowrward + "," + lcChargeSelection + "," + lcMenuName + "," + lcFinancialYear + "," + lcFirmnumber;
             WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParameter);
 
-            DataTable dtPap = null;
+            DataTable dtCompanyDetails = null;
             DataTable dtData = null;
             DataTable dtFirmBroker = null;
-            DataTable dtSetup = null;
+            DataTable dtClient = null;
             DataTable dtLogo = null;
             tcDLLError = "";
             loLogo = null;
@@ -40,17 +40,15 @@ namespace TelteZa
             DateTime ldStartdateNew = new DateTime();
             DateTime ldEnddateNew = new DateTime();
 
-            string lcSubQuery = "";
 
             int lnYear = 0;
             string lcDbfName = "";
             string lcProdGroupCode = "";
             string lcProductGroupCode = "";
-            int lcYear = 0;
+            int lnSecondYear = 0;
 
             int lnGMethodType = 0;
             bool tbAvgCashPosition = false;
-            lcSubQuery = lcSubString;
 
             ldPosdate = DateTime.ParseExact(ldEnddate, "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
             ldStartdateNew = DateTime.ParseExact(ldStartdate, "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
@@ -68,7 +66,7 @@ namespace TelteZa
 
                 error = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
 
-                dtSetup = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + EscapeSqlValue(lcClientcode) + "'", 1, 0, 0);
+                dtClient = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + EscapeSqlValue(lcClientcode) + "'", 1, 0, 0);
                 error = oConn.gcErrormessage;
 
                 if (error.Substring(0, 2) != "99")
@@ -79,10 +77,10 @@ namespace TelteZa
                     return error;
                 }
 
-                if (dtSetup.Rows.Count > 0)
+                if (dtClient.Rows.Count > 0)
                 {
-                    lcClientName = dtSetup.Rows[0]["CCLIENTNAME"].ToString();
-                    lcTerminalCode = dtSetup.Rows[0]["CTERMCODE"].ToString();
+                    lcClientName = dtClient.Rows[0]["CCLIENTNAME"].ToString();
+                    lcTerminalCode = dtClient.Rows[0]["CTERMCODE"].ToString();
                 }
 
                 error = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
@@ -162,14 +160,14 @@ namespace TelteZa
                     if (lcMethodType == "Cost-Basis" || lcMethodType == "Cost-Basis Include Charges")
                     {
                         dtData = newoConn.geteachtranprofitloss(lnEntireExch, lcExchangecode, lnEntireBookType, lcBookTypeCode, lnStartSettlement, lnEndSettlement, ldStartdateNew,
-                            ldEnddateNew, lnIgnoreFirmnumber, lnGMethodType, lnDatasessionid, lcBackend, lcClientcode, lcSubQuery, lcHavingfilter, oConn, lcFirmnumber,
-                            lcYear, ldPosdate, tbAvgCashPosition);
+                            ldEnddateNew, lnIgnoreFirmnumber, lnGMethodType, lnDatasessionid, lcBackend, lcClientcode, lcSubString, lcHavingfilter, oConn, lcFirmnumber,
+                            lnSecondYear, ldPosdate, tbAvgCashPosition);
                     }
                     else
                     {
                         dtData = newoConn.globalnetoutstandingposition(lnEntireExch, lcExchangecode, lnEntireBookType, lcBookTypeCode, lnStartSettlement, lnEndSettlement,
                                                     ldStartdateNew, ldEnddateNew, lnIgnoreFirmnumber, lnGMethodType, lnDatasessionid, lcBackend, lcDbfName, lcSubString,
-                                                    lnIgnoreExchange, lcHavingfilter, lcTransactionType, lbIgnorebroughtfowrward, lcClientcode, lnYear, lcYear,
+                                                    lnIgnoreExchange, lcHavingfilter, lcTransactionType, lbIgnorebroughtfowrward, lcClientcode, lnYear, lnSecondYear,
                                                     ldPosdate, lcFirmnumber, oConn, lcProdGroupCode, lcProductGroupCode);
                     }
                 }
@@ -178,14 +176,14 @@ namespace TelteZa
                     if (lcMethodType == "Cost-Basis" || lcMethodType == "Cost-Basis Include Charges")
                     {
                         dtData = newoConn.geteachtranprofitloss(lnEntireExch, lcExchangecode, lnEntireBookType, lcBookTypeCode, lnStartSettlement, lnEndSettlement, ldStartdateNew,
-                            ldEnddateNew, lnIgnoreFirmnumber, lnGMethodType, lnDatasessionid, lcBackend, lcClientcode, lcSubQuery, lcHavingfilter, oConn, lcFirmnumber,
-                            lcYear, ldPosdate, tbAvgCashPosition);
+                            ldEnddateNew, lnIgnoreFirmnumber, lnGMethodType, lnDatasessionid, lcBackend, lcClientcode, lcSubString, lcHavingfilter, oConn, lcFirmnumber,
+                            lnSecondYear, ldPosdate, tbAvgCashPosition);
                     }
                     else
                     {
                         dtData = newoConn.globalnetoutstandingposition_incl(lnEntireExch, lcExchangecode, lnEntireBookType, lcBookTypeCode, lnStartSettlement, lnEndSettlement,
                                                     ldStartdateNew, ldEnddateNew, lnIgnoreFirmnumber, lnGMethodType, lnDatasessionid, lcBackend, lcDbfName, lcSubString,
-                                                    lnIgnoreExchange, lcHavingfilter, lcTransactionType, lbIgnorebroughtfowrward, lcClientcode, lnYear, lcYear,
+                                                    lnIgnoreExchange, lcHavingfilter, lcTransactionType, lbIgnorebroughtfowrward, lcClientcode, lnYear, lnSecondYear,
                                                     ldPosdate, lcFirmnumber, oConn, lcProdGroupCode, lcProductGroupCode);
                     }
                 }
@@ -223,7 +221,7 @@ namespace TelteZa
                 {
 
                     string lcSQLImage = " Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmnumber) + "'";
-                    dtLogo = oConn.Ld_Datatable(lcSQLImage.ToString());
+                    dtLogo = oConn.Ld_Datatable(lcSQLImage);
                     error = oConn.gcErrormessage;
                     if (oConn.gcErrormessage.Substring(0, 2) == "99")
                     {
@@ -255,12 +253,12 @@ namespace TelteZa
                         lcQuery.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlValue(lcFinancialYear));
                         lcQuery.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlValue(lcFinancialYear));
 
-                        dtPap = oConn.Ld_Datatable(lcQuery.ToString());
+                        dtCompanyDetails = oConn.Ld_Datatable(lcQuery.ToString());
                         error = oConn.gcErrormessage;
                         if (oConn.gcErrormessage.Substring(0, 2) == "99")
                         {
-                            if (dtPap != null && dtPap.Rows.Count > 0)
-                                loCompanyDetails = dtPap.Rows[0][0].ToString();
+                            if (dtCompanyDetails != null && dtCompanyDetails.Rows.Count > 0)
+                                loCompanyDetails = dtCompanyDetails.Rows[0][0].ToString();
                             else
                                 loCompanyDetails = "|||||||||||||||||||||";
                         }
@@ -279,7 +277,7 @@ namespace TelteZa
             catch (Exception ex)
             {
                 oConnDisconnnect();
-                error = "01~Exception Error" + ex.Message.ToString() + " " + ex.StackTrace.ToString() + " " + error;
+                error = "01~Exception Error" + ex.Message + " " + ex.StackTrace + " " + error;
                 WriteMessageLog("Exception ERROR : " + error);
                 lcClientName = "";
                 lcTerminalCode = "";
