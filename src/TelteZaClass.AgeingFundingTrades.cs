@@ -28,7 +28,7 @@ namespace TelteZa
 {
     public partial class TelteZaClass
     {
-        #region "AGEING ACROSS THE YEAR<><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><>" 
+        #region "AGEING ACROSS THE YEAR AND NBFC FUNDING<><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><>" 
 
         /// <summary>
         /// Records the query in option history, reads the firm's NTPLUS2AGEING flag to pick the
@@ -43,7 +43,7 @@ namespace TelteZa
             string MyDocPath;
             string lcMsg = "";
             string tableData = "";
-            string strDbTable = "";
+            string lcFileName = "";
             DataTable dt = new DataTable();
             string lcQry;
             string lcShowNtsDate;
@@ -141,15 +141,15 @@ namespace TelteZa
 
                         // The random suffix gives each call its own file in the shared Download
                         // folder, so concurrent requests do not overwrite each other.
-                        strDbTable = "AgeingAcrossYear" + GetRandomFileName();
-                        MyDocPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", strDbTable + ".xml");
+                        lcFileName = "AgeingAcrossYear" + GetRandomFileName();
+                        MyDocPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName + ".xml");
                         // WriteXml needs a table name. The fixed name gives every download the
                         // same root element.
                         dt.TableName = "Ldtbl";
                         dt.WriteXml(MyDocPath, XmlWriteMode.WriteSchema);
-                        fnZipData(strDbTable);
+                        fnZipData(lcFileName);
 
-                        lcMsg = "99~" + strDbTable + "~" + tableData + "~" + lcSwitch + "~" + lcSAudit + "~" + lcPrint + "~" + lcShowNtsDate + "~";
+                        lcMsg = "99~" + lcFileName + "~" + tableData + "~" + lcSwitch + "~" + lcSAudit + "~" + lcPrint + "~" + lcShowNtsDate + "~";
 
 
                         WriteMessageLog(lcMsg + Environment.NewLine + "Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParam + Environment.NewLine);
@@ -178,7 +178,7 @@ namespace TelteZa
             }
             catch (Exception ex)
             {
-                lcMsg = "01~Exception Raised~Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParam + Environment.NewLine + "Message : " + ex.Message.ToString() + Environment.NewLine + "Trace : " + ex.StackTrace.ToString() + Environment.NewLine;
+                lcMsg = "01~Exception Raised~Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParam + Environment.NewLine + "Message : " + ex.Message + Environment.NewLine + "Trace : " + ex.StackTrace + Environment.NewLine;
 
                 WriteMessageLog(lcMsg);
                 Kill(oConn);
@@ -212,7 +212,7 @@ namespace TelteZa
             catch (Exception ex)
             {
 
-                WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParam + Environment.NewLine + "Error : " + (lcMsg.Length > 3 ? lcMsg.Substring(3) : lcMsg) + Environment.NewLine + "Message : " + ex.Message.ToString() + Environment.NewLine + "Trace : " + ex.StackTrace.ToString());
+                WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParam + Environment.NewLine + "Error : " + (lcMsg.Length > 3 ? lcMsg.Substring(3) : lcMsg) + Environment.NewLine + "Message : " + ex.Message + Environment.NewLine + "Trace : " + ex.StackTrace);
                 Kill(oConn);
                 return "01~" + ex.Message;
             }
@@ -233,17 +233,17 @@ namespace TelteZa
             string lcParam = lcFirmNumber + "," + lcTodaysDate + "," + lcClientcode + "," + lcBranchId + "," + lcFinancialYear + "," + lcDataString;            
             string MyDocPath;
             string lcMsg = "";
-            string lcResult = "";
+            string lcResult;
             string tableData = "";
-            string strDbTable = "";
+            string lcFileName = "";
             DataTable dt = new DataTable();
                        
-            int lcLitrA_76 = 0;
-            int lcLitrB_176 = 0;
-            string lcLitrD_38_5 = "";
+            int lnArg1 = 0;
+            int lnArg2 = 0;
+            string lcArg3 = "";
 
             DateTime VDATE = DateTime.ParseExact(lcTodaysDate, "dd/MM/yyyy", new CultureInfo("en-US"));
-            int lnNBFCSum_1 = 1;
+            int lnNBFCSum = 1;
             DateTime ldFromDate = DateTime.ParseExact(lcTodaysDate, "dd/MM/yyyy", new CultureInfo("en-US"));
             DateTime ldToDate = DateTime.ParseExact(lcTodaysDate, "dd/MM/yyyy", new CultureInfo("en-US"));
 
@@ -261,10 +261,10 @@ namespace TelteZa
                 // pass still runs.
                 if (lcMsg.Substring(0, 2) == "99")
                 {
-                    lnNBFCSum_1 = 1;
+                    lnNBFCSum = 1;
                     // Both passes use the same zero literals and a single date for value, from and
-                    // to dates. Only lnNBFCSum_1 differs between them.
-                    dt = newoConn.Nbfcctrl(lcLitrA_76, lcLitrB_176, lcLitrD_38_5, VDATE, lnNBFCSum_1, ldFromDate, ldToDate, oConn, lnClickStatus, lcClientcode);
+                    // to dates. Only lnNBFCSum differs between them.
+                    dt = newoConn.Nbfcctrl(lnArg1, lnArg2, lcArg3, VDATE, lnNBFCSum, ldFromDate, ldToDate, oConn, lnClickStatus, lcClientcode);
                     lcMsg = oConn.gcErrormessage;
                     if (lcMsg.Substring(0, 2) == "99")
                     {
@@ -272,13 +272,13 @@ namespace TelteZa
                         tableData = tableData.Replace("~", "");
 
                         // The "_1" and "_2" prefixes tell the summary and detail downloads apart.
-                        strDbTable = "NBFCFunding_1" + GetRandomFileName();
-                        MyDocPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", strDbTable + ".xml");
+                        lcFileName = "NBFCFunding_1" + GetRandomFileName();
+                        MyDocPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName + ".xml");
 
                         dt.TableName = "Ldtbl";
                         dt.WriteXml(MyDocPath, XmlWriteMode.WriteSchema);
-                        fnZipData(strDbTable);
-                        lcResult = lcResult + strDbTable + "~" + tableData;
+                        fnZipData(lcFileName);
+                        lcResult = lcResult + lcFileName + "~" + tableData;
                     }
                     else
                     {
@@ -293,21 +293,21 @@ namespace TelteZa
                 lcMsg = OptionHistory(lcFirmNumber, lcClientcode, "Query Data", "NBFC Funding - Funds Detail", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
                 if (lcMsg.Substring(0, 2) == "99")
                 {
-                    lnNBFCSum_1 = 2;
-                    dt = newoConn.Nbfcctrl(lcLitrA_76, lcLitrB_176, lcLitrD_38_5, VDATE, lnNBFCSum_1, ldFromDate, ldToDate, oConn, lnClickStatus, lcClientcode);
+                    lnNBFCSum = 2;
+                    dt = newoConn.Nbfcctrl(lnArg1, lnArg2, lcArg3, VDATE, lnNBFCSum, ldFromDate, ldToDate, oConn, lnClickStatus, lcClientcode);
                     lcMsg = oConn.gcErrormessage;
                     if (lcMsg.Substring(0, 2) == "99")
                     {
                         tableData = DataTableToJSONWithJSONNet(dt, null);
                         tableData = tableData.Replace("~", "");
 
-                        strDbTable = "NBFCFunding_2" + GetRandomFileName();
-                        MyDocPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", strDbTable + ".xml");
+                        lcFileName = "NBFCFunding_2" + GetRandomFileName();
+                        MyDocPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName + ".xml");
 
                         dt.TableName = "Ldtbl";
                         dt.WriteXml(MyDocPath, XmlWriteMode.WriteSchema);
-                        fnZipData(strDbTable);
-                        lcResult = lcResult + "~" + strDbTable + "~" + tableData + "~";
+                        fnZipData(lcFileName);
+                        lcResult = lcResult + "~" + lcFileName + "~" + tableData + "~";
                     }
                     else
                     {
@@ -330,7 +330,7 @@ namespace TelteZa
             }
             catch (Exception ex)
             {
-                lcMsg = "01~Exception Raised~Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParam + Environment.NewLine + "Message : " + ex.Message.ToString() + Environment.NewLine + "Trace : " + ex.StackTrace.ToString() + Environment.NewLine;
+                lcMsg = "01~Exception Raised~Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcParam + Environment.NewLine + "Message : " + ex.Message + Environment.NewLine + "Trace : " + ex.StackTrace + Environment.NewLine;
                 WriteMessageLog(lcMsg);
 
                 Kill(oConn);
@@ -343,7 +343,7 @@ namespace TelteZa
 
         #endregion
 
-        #region "BlockPurchase<><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><>"
+        #region "CASH AND DERIVATIVE TRADES<><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><><>"
 
         /// <summary>
         /// Returns the day's cash or derivative trades for a client as "99~file~json". The caller
@@ -362,23 +362,23 @@ namespace TelteZa
             StringWriter MemStr = new StringWriter();
             string lcMsg;
             DateTime ldTransactionDate = DateTime.ParseExact(lcTransactionDate, "dd/MM/yyyy", new CultureInfo("en-US"));
-            string sqlStatement = "";
+            string lcOptionName = "";
             DataTable dt = new DataTable();
 
-            string strClientCode;
+            string lcFileName;
             
             try
             {
                 if (lcMenuName == "Cash")
                 {
-                    sqlStatement = "Cash Transactions for date : " + lcTransactionDate;
+                    lcOptionName = "Cash Transactions for date : " + lcTransactionDate;
                 }
                 else if (lcMenuName == "Derivative")
                 {
-                    sqlStatement = "Derivatives Transaction for date : " + lcTransactionDate;
+                    lcOptionName = "Derivatives Transaction for date : " + lcTransactionDate;
                 }
             
-                lcMsg = OptionHistory(lcFirmNumber, lcClientcode, "Query Data", sqlStatement, "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
+                lcMsg = OptionHistory(lcFirmNumber, lcClientcode, "Query Data", lcOptionName, "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
 
                 if (lcMsg.Substring(0, 2) == "99")
                 {
@@ -413,8 +413,8 @@ namespace TelteZa
                         // table as the query returned it. Only the XML file gets the filled copy.
                         string tableData = DataTableToJSONWithJSONNet(dt, null);
                         dt = GetNullFilledDataTableForXML(dt);
-                        strClientCode = lcTable + GetRandomFileName();
-                        string MyDocPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", strClientCode + ".xml");
+                        lcFileName = lcTable + GetRandomFileName();
+                        string MyDocPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName + ".xml");
                         dt.TableName = "Trades";
                         // Unlike the ageing and NBFC files, this XML is written without a schema
                         // and under the table name "Trades".
@@ -430,17 +430,17 @@ namespace TelteZa
                         // JSON, so the download may be missing while the JSON is intact.
                         try
                         {                                                        
-                            fnZipData(strClientCode);
+                            fnZipData(lcFileName);
 
                         }
                         catch (Exception ex)
                         {
                             oConnDisconnnect();
-                            WriteMessageLog(ex.StackTrace.ToString() + Environment.NewLine + ex.Message.ToString());
+                            WriteMessageLog(ex.StackTrace + Environment.NewLine + ex.Message);
                             
                         }
                         Kill(oConn);
-                        return MyResult + "~" + strClientCode + "~" + tableData;
+                        return MyResult + "~" + lcFileName + "~" + tableData;
 
                     }
                     else

@@ -120,7 +120,7 @@ namespace TelteZa
                 lcLogOption = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                 // This is the same logo and special-message lookup used by the notional report.
                 lcSql = " Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmnumber) + "'";
-                ldt_Logo = oConn.Ld_Datatable(lcSql.ToString());
+                ldt_Logo = oConn.Ld_Datatable(lcSql);
                 lcErrorMessage = oConn.gcErrormessage;
                 if (oConn.gcErrormessage.Substring(0, 2) == "99")
                 {
@@ -185,8 +185,8 @@ namespace TelteZa
                     // A GUID name keeps concurrent requests from overwriting each other's files in
                     // the Download folder. That folder must already exist, or WriteXml throws and
                     // the catch returns an "01~" message.
-                    string guid = "FinLed_" + Guid.NewGuid().ToString() + ".xml";
-                    string fname = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", guid);
+                    string lcFileName = "FinLed_" + Guid.NewGuid().ToString() + ".xml";
+                    string fname = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName);
                     ldt_Dataset.WriteXml(fname, XmlWriteMode.WriteSchema);
                     // On success the method returns a full file path. Every failure path returns a
                     // status string, so callers tell the two apart by the "99"/"01" prefix
@@ -205,7 +205,7 @@ namespace TelteZa
                 oConnDisconnnect();
                 // Exception results always begin with "01~", so they fall on the failure side of
                 // the "99" check.
-                lcErrorMessage = "01~Exception Error" + e.Message.ToString() + " " + e.StackTrace.ToString() + " " + lcErrorMessage;
+                lcErrorMessage = "01~Exception Error" + e.Message + " " + e.StackTrace + " " + lcErrorMessage;
                 WriteMessageLog("Exception ERROR : " + lcErrorMessage);
                 return lcErrorMessage;
 
@@ -255,8 +255,8 @@ namespace TelteZa
             string lcErrorMessage = "";
             string lcLogOption;
 
-            string cbse_sql = "";
-            string cfo_sql = "";
+            string lcCashWhere = "";
+            string lcFoWhere = "";
 
             StringBuilder lcSqlStatement = new StringBuilder();
             string lcSql = "";
@@ -275,7 +275,7 @@ namespace TelteZa
                 {
                     lcLogOption = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                     lcSql = " Select Oowncode as cClientCode, Fibsacct as cClientName, BrCode as cBranch, cTermCode as cTerminal from Ldfibs Ldfibs Where FirmNumber ='" + EscapeSqlValue(lcFirmnumber) + "' and Oowncode = '" + EscapeSqlValue(lcClientcode) + "'";
-                    ldtClient = oConn.Ld_Datatable(lcSql.ToString());
+                    ldtClient = oConn.Ld_Datatable(lcSql);
                     lcErrorMessage = oConn.gcErrormessage;
                     // If the client lookup finds no row, the three out values stay empty strings
                     // rather than null.
@@ -288,10 +288,10 @@ namespace TelteZa
                 }
                 else return lcLogOption;
 
-                int aniusagetype = 9;
+                int lnUsageType = 9;
                 // Settlements are fetched as of the start date. Each row becomes one OR-term
                 // filtering trades by exchange, group and settlement number.
-                ldt_Settlements = newoConn.getSettlementmaster(0,aniusagetype, "", "", 0, ptodate, oConn);
+                ldt_Settlements = newoConn.getSettlementmaster(0,lnUsageType, "", "", 0, ptodate, oConn);
                 lcErrorMessage = oConn.gcErrormessage;
                 if (lcErrorMessage.Substring(0, 2) != "99")
                 {
@@ -310,12 +310,12 @@ namespace TelteZa
                             dr["GROUPCODE"].ToString().Trim().ToUpperInvariant() == "YE" ||
                             dr["GROUPCODE"].ToString().Trim().ToUpperInvariant() == "FB")
                         {
-                            cfo_sql += string.Format(" ( FOSauda.Exchcode = '{0}' and FOSauda.Egroup = '{1}' and FOSauda.Vallan = {2} ) or ",
+                            lcFoWhere += string.Format(" ( FOSauda.Exchcode = '{0}' and FOSauda.Egroup = '{1}' and FOSauda.Vallan = {2} ) or ",
                                 dr["EXCHCODE"].ToString(), dr["GROUPCODE"].ToString(), dr["VALLAN"].ToString());
                         }
                         else
                         {
-                            cbse_sql += string.Format(" ( Sauda.Exchcode = '{0}' and Sauda.Egroup = '{1}' and Sauda.Vallan = {2} ) or ",
+                            lcCashWhere += string.Format(" ( Sauda.Exchcode = '{0}' and Sauda.Egroup = '{1}' and Sauda.Vallan = {2} ) or ",
                                 dr["EXCHCODE"].ToString(), dr["GROUPCODE"].ToString(), dr["VALLAN"].ToString());
 
                         }
@@ -326,18 +326,18 @@ namespace TelteZa
                     // characters leaves a well-formed OR list wrapped as " and (...) ". For
                     // example, "(A) or (B) or " becomes " and ((A) or (B)) ". A segment with no
                     // settlement that day keeps its empty clause.
-                    if (cbse_sql != "") cbse_sql = string.Format(" and ({0}) ", cbse_sql.Substring(0, cbse_sql.Length - 4));
-                    if (cfo_sql != "") cfo_sql = string.Format(" and ({0}) ", cfo_sql.Substring(0, cfo_sql.Length - 4));
+                    if (lcCashWhere != "") lcCashWhere = string.Format(" and ({0}) ", lcCashWhere.Substring(0, lcCashWhere.Length - 4));
+                    if (lcFoWhere != "") lcFoWhere = string.Format(" and ({0}) ", lcFoWhere.Substring(0, lcFoWhere.Length - 4));
                 }
 
                 // The menu name picks the segment. Blanking one clause drops that segment's filter
                 // for the position call, and any other menu name keeps both.
                 if (lcMenuName == "LD Notional Cash Segment")
-                    cfo_sql = "";
+                    lcFoWhere = "";
                 else if (lcMenuName == "LD Notional Derivative Segment")
-                    cbse_sql = "";
+                    lcCashWhere = "";
                 bool lbIgnoreBf = true;
-                ldt_Dataset = newoConn.cashplusfonetoutstandingposition(lnAngleselection, lcClientcode, "", "", "", "", "", cbse_sql, cfo_sql, oConn," ",lbIgnoreBf);
+                ldt_Dataset = newoConn.cashplusfonetoutstandingposition(lnAngleselection, lcClientcode, "", "", "", "", "", lcCashWhere, lcFoWhere, oConn," ",lbIgnoreBf);
                 lcErrorMessage = oConn.gcErrormessage;
 
                 // When the position query fails, the message goes out through tcDLLError and the
@@ -351,7 +351,7 @@ namespace TelteZa
                 {
                     lcLogOption = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                     lcSql = " Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmnumber) + "'";
-                    ldt_Logo = oConn.Ld_Datatable(lcSql.ToString());
+                    ldt_Logo = oConn.Ld_Datatable(lcSql);
                     lcErrorMessage = oConn.gcErrormessage;
                     // A failed logo query skips the logo and the company details but still writes
                     // the report file below. Here loLogo and loCompanyDetails stay null.
@@ -398,8 +398,8 @@ namespace TelteZa
 
 
                     ldt_Dataset.TableName = "Notional";
-                    string guid = "Notional_" + Guid.NewGuid().ToString() + ".xml";
-                    string fname = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", guid);
+                    string lcFileName = "Notional_" + Guid.NewGuid().ToString() + ".xml";
+                    string fname = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName);
                     ldt_Dataset.WriteXml(fname, XmlWriteMode.WriteSchema);
                     return fname;
 
@@ -411,7 +411,7 @@ namespace TelteZa
             catch (Exception e)
             {
                 oConnDisconnnect();
-                lcErrorMessage = "01~Exception Error" + e.Message.ToString() + " " + e.StackTrace.ToString() + " " + lcErrorMessage;
+                lcErrorMessage = "01~Exception Error" + e.Message + " " + e.StackTrace + " " + lcErrorMessage;
                 WriteMessageLog("Exception ERROR : " + lcErrorMessage);
                 return lcErrorMessage;
 
@@ -446,13 +446,13 @@ namespace TelteZa
         public string getClientSpanMargin(string lcFromDate, int lnAngleselection, string lcClientCode, string lcMenuName, string lcBranchId,string p_sql)
         {
             string lcErrorMsg = "";
-            string lcExceptionError = "";
+            string lcTableJson = "";
             string lcFirmNumber = "";
             string lcFinancialyear = "";
             string lcDataString = "";
             DateTime ptodate = DateTime.ParseExact(lcFromDate, "dd/MM/yyyy", new CultureInfo("en-US"));
             // The margin call takes both the requested date and the day before it.
-            DateTime lcYesterdaydate = ptodate.AddDays(-1);
+            DateTime ldYesterdayDate = ptodate.AddDays(-1);
             DataTable ldtDatatable;
             string lcparam = lcFromDate + "," + lnAngleselection + "," + lcClientCode + "," + lcMenuName;
             WriteMessageLog("Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + Environment.NewLine +
@@ -464,10 +464,10 @@ namespace TelteZa
                 // the catch. An empty p_sql leaves all three as empty strings.
                 if(p_sql !="")
                 {
-                    string[] lines = p_sql.Split('|');
-                    lcFirmNumber = lines[0];
-                    lcDataString = lines[3];
-                    lcFinancialyear = lines[4];
+                    string[] lcParts = p_sql.Split('|');
+                    lcFirmNumber = lcParts[0];
+                    lcDataString = lcParts[3];
+                    lcFinancialyear = lcParts[4];
                 }
                 
                 lcErrorMsg = OptionHistory(lcFirmNumber, lcClientCode, "Query Data", "Client SPAN Margin", "0", "5", "", lcDataString, lcFinancialyear, lcBranchId);
@@ -476,14 +476,14 @@ namespace TelteZa
                     clientlevel.Cliole tClientCoreDll = new clientlevel.Cliole();
                     clientlevel.Cliole tClientCoreRegDll = new clientlevel.Cliole();
                     clientlevel.Thinclientlevel.Clientlogin tClientThinDll = new clientlevel.Thinclientlevel.Clientlogin();
-                    ldtDatatable = tClientThinDll.getClientspanmargin(ptodate, lnAngleselection, lcClientCode, lcYesterdaydate, oConn);
+                    ldtDatatable = tClientThinDll.getClientspanmargin(ptodate, lnAngleselection, lcClientCode, ldYesterdayDate, oConn);
                     lcErrorMsg = oConn.gcErrormessage;
                     
                     if (lcErrorMsg.Substring(0, 2) == "99")
                     {
                         // "~" separates fields in the returned string, so it is stripped from the
                         // JSON to keep the reply splittable.
-                        lcExceptionError = DataTableToJSONWithJSONNet(ldtDatatable, null).ToString().Replace("~", "");
+                        lcTableJson = DataTableToJSONWithJSONNet(ldtDatatable, null).Replace("~", "");
                         ldtDatatable = GetNullFilledDataTableForXML(ldtDatatable);
                         string lcFileName = "SpanMarginBreakup" + GetRandomFileName();
                         string fname = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName + ".xml");
@@ -493,7 +493,7 @@ namespace TelteZa
                         ldtDatatable.WriteXml(fname);
                         ldtDatatable = null;
                         fnZipData(lcFileName);
-                        lcErrorMsg = "99~"+ lcFileName + "~"+ lcExceptionError+"~";
+                        lcErrorMsg = "99~"+ lcFileName + "~"+ lcTableJson+"~";
                         WriteMessageLog(lcErrorMsg + Environment.NewLine
                           + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name+"~" + Environment.NewLine
                           + "Parameters : " + lcparam + Environment.NewLine);
@@ -518,11 +518,11 @@ namespace TelteZa
                 }
 
             }
-            catch(Exception lcExc)
+            catch(Exception ex)
             {
                  
-                lcErrorMsg = "01~Exception Error Message :" + lcExc.Message.ToString() + Environment.NewLine +
-                                              "Stack : " + lcExc.StackTrace.ToString() + Environment.NewLine +
+                lcErrorMsg = "01~Exception Error Message :" + ex.Message + Environment.NewLine +
+                                              "Stack : " + ex.StackTrace + Environment.NewLine +
                                               "Parameters : " + lcparam;
                 WriteMessageLog("Get Client SPAN Margin Exception : " + lcErrorMsg);
                 Kill(oConn);
@@ -542,7 +542,7 @@ namespace TelteZa
         {
             string lcError = "";
             string lcReturns = "";
-            string lcLogs = "";
+            string lcTablesJson = "";
             string lcErrorMessage = "";
             string lcparams = ldStartdate + "," + ldEnddate + "," + lnAngleselection + "," + lcClientcode + "," + lcBranchId + "," + lcFinancialYear+","+lcMenuName;
             
@@ -553,9 +553,9 @@ namespace TelteZa
             DataTable ldtTable = new DataTable();
             // The count is always 0 here, because the DataSet was just created.
             WriteMessageLog("5Table Counts " + ldsGetPortfolio.Tables.Count.ToString());
-            DateTime ptodate = default(System.DateTime);
-            DateTime pTo = default(System.DateTime);
-            DateTime pFromDate = default(System.DateTime);
+            DateTime ptodate;
+            DateTime pTo;
+            DateTime pFromDate;
 
             ptodate = DateTime.ParseExact(ldStartdate, "dd/MM/yyyy", new CultureInfo("en-US"));
             pTo = DateTime.ParseExact(ldEnddate, "dd/MM/yyyy", new CultureInfo("en-US"));
@@ -571,22 +571,22 @@ namespace TelteZa
                     lcErrorMessage = oConn.gcErrormessage;
                     if (lcErrorMessage.Substring(0, 2) == "99")
                     {
-                        // Each portfolio table adds "~" plus its JSON, so lcLogs begins with "~".
+                        // Each portfolio table adds "~" plus its JSON, so lcTablesJson begins with "~".
                         // This is what places it straight after the file name in the reply.
                         for (int i = 0; i < ldsGetPortfolio.Tables.Count; i++)
                         {
-                            lcLogs += "~" + DataTableToJSONWithJSONNet(ldsGetPortfolio.Tables[i], null).ToString().Replace("~", "");
+                            lcTablesJson += "~" + DataTableToJSONWithJSONNet(ldsGetPortfolio.Tables[i], null).Replace("~", "");
                         }                        
                         lcError = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
                         // The two profit-and-loss calls differ only in the tenth argument, 2
                         // versus 4. Each is checked at once, so a failure throws before later data
                         // is fetched.
-                        var dataLogedit = newoConn.geteachtranprofitloss(1, "", 1, "", 1, 9999999, ptodate, pTo, 0, 2, 0, "Oracle",
+                        var dataCashProfitLoss = newoConn.geteachtranprofitloss(1, "", 1, "", 1, 9999999, ptodate, pTo, 0, 2, 0, "Oracle",
                                                       lcClientcode, "", "", oConn, lcFirmNumber, 0, DateTime.Today, true);
                         ErrorHandle(oConn.gcErrormessage);
 
                         lcError = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                        var dataLogLog = newoConn.geteachtranprofitloss(1, "", 1, "", 1, 9999999, ptodate, pTo, 0, 4, 0, "Oracle",
+                        var dataDerivativeProfitLoss = newoConn.geteachtranprofitloss(1, "", 1, "", 1, 9999999, ptodate, pTo, 0, 4, 0, "Oracle",
                                                       lcClientcode, "", "", oConn, lcFirmNumber, 0, DateTime.Today, true);
                         ErrorHandle(oConn.gcErrormessage);
                         lcError = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
@@ -604,9 +604,9 @@ namespace TelteZa
                         ErrorHandle(oConn.gcErrormessage);
                         // The reply follows "99~" + name + "~" + one JSON per portfolio table,
                         // then the four JSON blocks, then a closing "~". For example, with two
-                        // tables: 99~Portfolio<r>~t0~t1~edit~log~rp~jv~.
-                        lcReturns = lcLogs + "~" + DataTableToJSONWithJSONNet(dataLogedit, null) + "~" +
-                                    DataTableToJSONWithJSONNet(dataLogLog, null) + "~" + DataTableToJSONWithJSONNet(dataReceiptsPayments, null)+ "~" +
+                        // tables: 99~Portfolio<r>~t0~t1~cash~deriv~rp~jv~.
+                        lcReturns = lcTablesJson + "~" + DataTableToJSONWithJSONNet(dataCashProfitLoss, null) + "~" +
+                                    DataTableToJSONWithJSONNet(dataDerivativeProfitLoss, null) + "~" + DataTableToJSONWithJSONNet(dataReceiptsPayments, null)+ "~" +
                                    DataTableToJSONWithJSONNet(dataJVStatement, null);
 
                         var lcfilename = "Portfolio" + GetRandomFileName();
@@ -649,8 +649,8 @@ namespace TelteZa
                 lcErrorMessage = "01~Exception Raised~" +
                                  "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine
                                  + "Parameters : " + lcparams + Environment.NewLine
-                                 + "Message : " + e.Message.ToString() + Environment.NewLine
-                                 + "Trace : " + e.StackTrace.ToString() + Environment.NewLine;
+                                 + "Message : " + e.Message + Environment.NewLine
+                                 + "Trace : " + e.StackTrace + Environment.NewLine;
                 WriteMessageLog(lcErrorMessage);
                 // The connection is closed on the exception path as well, so every exit from this
                 // method ends with Kill.
