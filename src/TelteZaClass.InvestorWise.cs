@@ -60,23 +60,23 @@ namespace TelteZa
                 string lcClientCode = lcClientcode + "," + lcBranchId;
 
                 int nRetvalue = 9;
-                string lnPayRecTypes;
-                string lnTranTypes;
+                string lcPayRecTypes;
+                string lcTranTypes;
 
-                GetSettleMaster(nRetvalue, ldDate, LdUser, out lnPayRecTypes, out lnTranTypes, "ClientWise", 0, 0, "", "");
+                GetSettleMaster(nRetvalue, ldDate, LdUser, out lcPayRecTypes, out lcTranTypes, "ClientWise", 0, 0, "", "");
 
                 if (lcMenuName == "Cash")
                 {
-                    lnTranTypes = "";
+                    lcTranTypes = "";
                 }
                 else if (lcMenuName == "Derivative")
                 {
-                    lnPayRecTypes = "";
+                    lcPayRecTypes = "";
                 }
 
                 lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
                 Int32 lnDecimalFactor = 1;
-                oTradesDatatable = newoConn.cashplusfotransaction(lnAngleSelection, lcClientcode, "", "", "", "", "", lnPayRecTypes, lnTranTypes, this.oConn, 0, "", lcOrderType);
+                oTradesDatatable = newoConn.cashplusfotransaction(lnAngleSelection, lcClientcode, "", "", "", "", "", lcPayRecTypes, lcTranTypes, this.oConn, 0, "", lcOrderType);
                 lcMessages = oConn.gcErrormessage;
 
                 tcDLLError = oConn.gcErrormessage;
@@ -95,12 +95,12 @@ namespace TelteZa
                 {
                     if (oDatatable != null && oDatatable.Rows.Count > 0)
                     {
-                        byte[] lcFilebits = oDatatable.Rows[0]["PCONTRACTLOGOIMAGE"] as byte[];
+                        byte[] loFilebits = oDatatable.Rows[0]["PCONTRACTLOGOIMAGE"] as byte[];
 
-                        if (lcFilebits != null && lcFilebits.Length > 0)
+                        if (loFilebits != null && loFilebits.Length > 0)
                         {
                             System.IO.MemoryStream loMs = new System.IO.MemoryStream();
-                            loMs.Write(lcFilebits, 0, lcFilebits.Length);
+                            loMs.Write(loFilebits, 0, loFilebits.Length);
                             loLogo = loMs;
 
                         }
@@ -146,7 +146,7 @@ namespace TelteZa
             {
                 oConnDisconnnect();
 
-                lcMessages = "01~Exception Error" + lxErr.Message.ToString() + " " + lxErr.StackTrace.ToString() + " " + lcMessages;
+                lcMessages = "01~Exception Error" + lxErr.Message + " " + lxErr.StackTrace + " " + lcMessages;
 
                 WriteMessageLog("Exception ERROR : " + lcMessages);
                 return lcMessages;
@@ -220,42 +220,42 @@ namespace TelteZa
 
 
                     lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                    DataTable oDSDT = newoConn.geteachtranprofitloss(1, "", 1, "", 1, 9999999, ldEffDate, ldEffDateEnd, 0, 2, 0, "Oracle", lcClientcode, "", "", oConn,
+                    DataTable dtCashMktCostBasis = newoConn.geteachtranprofitloss(1, "", 1, "", 1, 9999999, ldEffDate, ldEffDateEnd, 0, 2, 0, "Oracle", lcClientcode, "", "", oConn,
                   lcFirmNumber, 0, DateTime.Today, true);
                     ErrorHandle(oConn.gcErrormessage);
 
                     lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                    DataTable oDSDT1 = newoConn.geteachtranprofitloss(1, "", 1, "", 1, 9999999, ldEffDate, ldEffDateEnd, 0, 4, 0, "Oracle", lcClientcode, "", "", oConn,
+                    DataTable dtDerMktCostBasis = newoConn.geteachtranprofitloss(1, "", 1, "", 1, 9999999, ldEffDate, ldEffDateEnd, 0, 4, 0, "Oracle", lcClientcode, "", "", oConn,
                     lcFirmNumber, 0, DateTime.Today, true);
                     ErrorHandle(oConn.gcErrormessage);
 
                     lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                    string ls = " and (Substr(Ledger.Voucher,1,2)='RE' or Substr(Ledger.Voucher,1,2)='PY')";
+                    string lcVoucherWhere = " and (Substr(Ledger.Voucher,1,2)='RE' or Substr(Ledger.Voucher,1,2)='PY')";
 
-                    DataTable oDSDT2 = newoConn.getFinancialstatement(ldEffDate, ldEffDateEnd, 0, 3, 0, "Oralce", lcClientcode, 0, 0, 0, "", lcFirmNumber, oConn, ls, true);
+                    DataTable dtPayRec = newoConn.getFinancialstatement(ldEffDate, ldEffDateEnd, 0, 3, 0, "Oralce", lcClientcode, 0, 0, 0, "", lcFirmNumber, oConn, lcVoucherWhere, true);
                     ErrorHandle(oConn.gcErrormessage);
 
                     lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                    ls = " and Substr(Ledger.Voucher,1,2)='JV' ";
+                    lcVoucherWhere = " and Substr(Ledger.Voucher,1,2)='JV' ";
 
-                    DataTable oDSDT3 = newoConn.getFinancialstatement(ldEffDate, ldEffDateEnd, 0, 3, 0, "Oralce", lcClientcode, 0, 0, 0, "", lcFirmNumber, oConn, ls, true);
+                    DataTable dtJv = newoConn.getFinancialstatement(ldEffDate, ldEffDateEnd, 0, 3, 0, "Oralce", lcClientcode, 0, 0, 0, "", lcFirmNumber, oConn, lcVoucherWhere, true);
                     ErrorHandle(oConn.gcErrormessage);
 
 
-                    oDSDT.TableName = "tblCashMktCostBasis";
-                    oDSDT1.TableName = "tblDerMktCostBasis";
-                    oDSDT2.TableName = "tblPayRec";
-                    oDSDT3.TableName = "tblJv";
+                    dtCashMktCostBasis.TableName = "tblCashMktCostBasis";
+                    dtDerMktCostBasis.TableName = "tblDerMktCostBasis";
+                    dtPayRec.TableName = "tblPayRec";
+                    dtJv.TableName = "tblJv";
 
-                    oDs.Tables.Add(oDSDT3);
-                    oDs.Tables.Add(oDSDT2);
-                    oDs.Tables.Add(oDSDT);
-                    oDs.Tables.Add(oDSDT1);
+                    oDs.Tables.Add(dtJv);
+                    oDs.Tables.Add(dtPayRec);
+                    oDs.Tables.Add(dtCashMktCostBasis);
+                    oDs.Tables.Add(dtDerMktCostBasis);
 
 
 
                     lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                    System.Data.DataTable oDdt = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + EscapeSqlValue(lcClientcode) + "'", 1, 0, 0);
+                    System.Data.DataTable dtClientInfo = newoConn.getClientprintinformation(oConn, "and Ldfibs.Oowncode = '" + EscapeSqlValue(lcClientcode) + "'", 1, 0, 0);
                     lcMessages = oConn.gcErrormessage;
 
                     if (lcMessages.Substring(0, 2) != "99")
@@ -266,9 +266,9 @@ namespace TelteZa
                     }
 
 
-                    if (oDdt.Rows.Count > 0)
+                    if (dtClientInfo.Rows.Count > 0)
                     {
-                        lcClientName = oDdt.Rows[0]["CCLIENTNAME"].ToString();
+                        lcClientName = dtClientInfo.Rows[0]["CCLIENTNAME"].ToString();
 
 
                     }
@@ -289,12 +289,12 @@ namespace TelteZa
                 {
                     if (oDatatable != null && oDatatable.Rows.Count > 0)
                     {
-                        byte[] lcFilebits = oDatatable.Rows[0]["PCONTRACTLOGOIMAGE"] as byte[];
+                        byte[] loFilebits = oDatatable.Rows[0]["PCONTRACTLOGOIMAGE"] as byte[];
 
-                        if (lcFilebits != null && lcFilebits.Length > 0)
+                        if (loFilebits != null && loFilebits.Length > 0)
                         {
                             System.IO.MemoryStream loMs = new System.IO.MemoryStream();
-                            loMs.Write(lcFilebits, 0, lcFilebits.Length);
+                            loMs.Write(loFilebits, 0, loFilebits.Length);
                             loLogo = loMs;
 
                         }
@@ -350,7 +350,7 @@ namespace TelteZa
             {
 
                 oConnDisconnnect();
-                lcMessages = "01~Exception Error" + lxErr.Message.ToString() + " " + lxErr.StackTrace.ToString() + " " + lcMessages;
+                lcMessages = "01~Exception Error" + lxErr.Message + " " + lxErr.StackTrace + " " + lcMessages;
 
                 WriteMessageLog("Exception ERROR : " + lcMessages);
                 return lcMessages;
@@ -377,9 +377,9 @@ namespace TelteZa
             string lcConnstr = "";
             string lcDataString = "";
             DateTime ldeffDate;
-            string lcEffDate1 = "";
+            string lcPrevDate = "";
             string[] lcArray;
-            DateTime ldEffDate2;
+            DateTime ldPrevDate;
             StringBuilder lcstring=new StringBuilder();
             string lcFlagString = "";
             ldeffDate = DateTime.ParseExact(lcFromDate, "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
@@ -410,14 +410,14 @@ namespace TelteZa
                 lcErrorMsg = oConn.gcErrormessage;
 
                 if (oConn.gcErrormessage.Substring(0, 2) == "99")
-                    lcEffDate1 = oDatatable.Rows[0][0].ToString();
+                    lcPrevDate = oDatatable.Rows[0][0].ToString();
 
 
-                ldEffDate2 = DateTime.ParseExact(lcEffDate1, "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
+                ldPrevDate = DateTime.ParseExact(lcPrevDate, "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
 
                 lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialyear, lcBranchId, lcDataString);
 
-                DataTable oDs = newoConn.getClientspanmargin(ldeffDate, lnAngleselection, lcClientCode, ldEffDate2, oConn);
+                DataTable dtSpanMargin = newoConn.getClientspanmargin(ldeffDate, lnAngleselection, lcClientCode, ldPrevDate, oConn);
                 lcErrorMsg = oConn.gcErrormessage;
                 tcDLLError = oConn.gcErrormessage;
 
@@ -431,12 +431,12 @@ namespace TelteZa
                 {
                     if (oDatatable != null && oDatatable.Rows.Count > 0)
                     {
-                        byte[] lcFilebits = oDatatable.Rows[0]["PCONTRACTLOGOIMAGE"] as byte[];
+                        byte[] loFilebits = oDatatable.Rows[0]["PCONTRACTLOGOIMAGE"] as byte[];
 
-                        if (lcFilebits != null && lcFilebits.Length > 0)
+                        if (loFilebits != null && loFilebits.Length > 0)
                         {
                             System.IO.MemoryStream loMs = new System.IO.MemoryStream();
-                            loMs.Write(lcFilebits, 0, lcFilebits.Length);
+                            loMs.Write(loFilebits, 0, loFilebits.Length);
                             loLogo = loMs;
 
                         }
@@ -466,13 +466,13 @@ namespace TelteZa
                         if (oDatatable1 != null && oDatatable1.Rows.Count > 0) loCompanyDetails = oDatatable1.Rows[0][0].ToString();
                         else loCompanyDetails = "|||||||||||||||||||||";
 
-                    oDs.TableName = "GT";
+                    dtSpanMargin.TableName = "GT";
 
                     string fileName = "SpanBrk_" + Guid.NewGuid().ToString() + ".xml";
 
                     string xmlPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", fileName);
 
-                    oDs.WriteXml(xmlPath, XmlWriteMode.WriteSchema);
+                    dtSpanMargin.WriteXml(xmlPath, XmlWriteMode.WriteSchema);
 
                     return xmlPath;
                 }
@@ -484,8 +484,8 @@ namespace TelteZa
             {
 
                 lcFlagString = "01~Exception Raised~Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + System.Environment.NewLine + "Parameters : " + lcParameters + System.Environment.NewLine
-                       + "Message : " + lxErr.Message.ToString() + System.Environment.NewLine
-                       + "Trace : " + lxErr.StackTrace.ToString() + System.Environment.NewLine;
+                       + "Message : " + lxErr.Message + System.Environment.NewLine
+                       + "Trace : " + lxErr.StackTrace + System.Environment.NewLine;
 
                 WriteMessageLog(lcFlagString);
 
@@ -525,7 +525,6 @@ namespace TelteZa
                      
                         if (lcMessage.Substring(0, 2) == "99")
                         {
-                            lcstring = null;
                             lcstring = new StringBuilder();
 
                             oDataSet = newoConn.Clientmaster(1, oConn, lcClientcode);
@@ -583,7 +582,7 @@ namespace TelteZa
             catch (Exception lxErr)
             {
 
-                lcMessage = "01~Exception in Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + System.Environment.NewLine + "Message : " + lxErr.Message.ToString() + "~Error Trace : " + lxErr.StackTrace.ToString();
+                lcMessage = "01~Exception in Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + System.Environment.NewLine + "Message : " + lxErr.Message + "~Error Trace : " + lxErr.StackTrace;
                 lcDataSet = lcMessage;
 
 

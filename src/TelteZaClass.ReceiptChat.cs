@@ -88,7 +88,7 @@ namespace TelteZa
             // missing or blank value returns a single space so the "~" field in the voucher detail
             // is never empty.
             if (!String.IsNullOrWhiteSpace(System.Configuration.ConfigurationManager.AppSettings["AtomRecNarr"+ NarrCode])) 
-                return Convert.ToString(System.Configuration.ConfigurationManager.AppSettings["AtomRecNarr"+ NarrCode ]);
+                return System.Configuration.ConfigurationManager.AppSettings["AtomRecNarr"+ NarrCode ];
             else return " ";
         }
 
@@ -169,7 +169,7 @@ namespace TelteZa
             {
 
                 strReturn = "01~Exception in Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine +
-                            "Message : " + ex.Message.ToString() + "~Error Trace : " + ex.StackTrace.ToString();
+                            "Message : " + ex.Message + "~Error Trace : " + ex.StackTrace;
 
                 // Both record strings are logged so the rejected voucher can be rebuilt; they are
                 // empty if the failure happened before they were built.
@@ -344,12 +344,12 @@ namespace TelteZa
                     {
                         if (!String.IsNullOrWhiteSpace(Convert.ToString(dr["cFilename"])))
                         {
-                            var lcBytes = dr["psenderimage"] as byte[];
-                            if (lcBytes != null && lcBytes.Length > 0)
+                            var loBytes = dr["psenderimage"] as byte[];
+                            if (loBytes != null && loBytes.Length > 0)
                             {
                                 file = GetFilePathInFolder(lcFilepath, Convert.ToString(dr["cFilename"]));
                                 System.IO.FileStream stream = new System.IO.FileStream(file, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
-                                stream.Write(lcBytes, 0, lcBytes.Length);
+                                stream.Write(loBytes, 0, loBytes.Length);
                                 stream.Close();
                                 stream = null;
 
@@ -400,11 +400,11 @@ namespace TelteZa
              try
             {
 
-                byte[] lcBytes = System.Convert.FromBase64String(lcBase64);
+                byte[] loBytes = System.Convert.FromBase64String(lcBase64);
 
                 // The name is resolved inside the Download folder, and any name pointing elsewhere
                 // throws, which ends in the "01~" reply.
-                System.IO.File.WriteAllBytes(GetFilePathInFolder(AppDomain.CurrentDomain.BaseDirectory + "Download", lcFileName), lcBytes);
+                System.IO.File.WriteAllBytes(GetFilePathInFolder(AppDomain.CurrentDomain.BaseDirectory + "Download", lcFileName), loBytes);
 
 
             }
@@ -426,11 +426,11 @@ namespace TelteZa
             try
             {
 
-                byte[] lcBytes = System.Convert.FromBase64String(lcBase64);
+                byte[] loBytes = System.Convert.FromBase64String(lcBase64);
 
                 // An invalid base64 string throws before anything is written, so no partial file
                 // is left.
-                System.IO.File.WriteAllBytes(GetFilePathInFolder(AppDomain.CurrentDomain.BaseDirectory + "Download", lcFileName), lcBytes);
+                System.IO.File.WriteAllBytes(GetFilePathInFolder(AppDomain.CurrentDomain.BaseDirectory + "Download", lcFileName), loBytes);
 
 
             }
@@ -457,7 +457,7 @@ namespace TelteZa
             {
                 WriteMessageLog("sendchatmsg start " + 1);
 
-                byte[] lcBytes = null;
+                byte[] loBytes = null;
 
 
                 string lcErrormessage = OptionHistory(lcFirmnumber, tcClientcode, "Daytoday    ", "Generate Token No for Chat", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
@@ -485,9 +485,9 @@ namespace TelteZa
                 if (!String.IsNullOrWhiteSpace(lcBase64) && !String.IsNullOrWhiteSpace(AttachmentUrl))
                 {
                     lcFileName = AttachmentUrl;
-                    lcBytes = System.Convert.FromBase64String(lcBase64);
+                    loBytes = System.Convert.FromBase64String(lcBase64);
 
-                    System.IO.File.WriteAllBytes(GetFilePathInFolder(AppDomain.CurrentDomain.BaseDirectory + "Download", AttachmentUrl), lcBytes);
+                    System.IO.File.WriteAllBytes(GetFilePathInFolder(AppDomain.CurrentDomain.BaseDirectory + "Download", AttachmentUrl), loBytes);
                 }
 
 
@@ -515,11 +515,11 @@ namespace TelteZa
                 olParam = new OracleParameter();
                 olParam.OracleDbType = OracleDbType.Blob;
                 olParam.ParameterName = "LBIMAGE";
-                olParam.Value = lcBytes;
+                olParam.Value = loBytes;
                 objCmd.Parameters.Add(olParam);
 
-                int lcSvc = objCmd.ExecuteNonQuery();
-                WriteMessageLog("sendchatmsg = " + lcSvc);
+                int lnRowCount = objCmd.ExecuteNonQuery();
+                WriteMessageLog("sendchatmsg = " + lnRowCount);
             }
             catch (Exception ex)
             {
