@@ -49,13 +49,13 @@ namespace TelteZa
 
                     int Printed = 0;
                     string lcExchCode = Exchange;
-                    int lcMainBranchCode = 0;
+                    int lnMainBranchCode = 0;
                     string lcBooktype = Booktype;
-                    int lcRowOption = Settlement;
+                    int lnRowOption = Settlement;
                     int fnSetl = Settlement;
                     int nRepType = 0;
                     int nRepOrder = 1;
-                    int lcPrintNetBrkg = 0;
+                    int lnPrintNetBrkg = 0;
                     string tcClientCodes = lcClientCode;
                     string tcBranchCode = "";
 
@@ -65,11 +65,11 @@ namespace TelteZa
                     string CrDrMarker = " And ( (Cbill.Exchcode='" + EscapeSqlValue(Exchange) + "'  And Cbill.Egroup='" + EscapeSqlValue(Booktype) + "' and Cbill.Vallan=" + Settlement + ")  )";
                     string CrDrMarker1 = " And ( (Focbill.Exchcode='" + EscapeSqlValue(Exchange) + "'  And Focbill.Egroup='" + EscapeSqlValue(Booktype) + "' and Focbill.Vallan=" + Settlement + ")  )";
 
-                    int lcContracte_Varified = 0;
+                    int lnContractVerified = 0;
                     DateTime fbclientcontractedatefrom = System.DateTime.ParseExact(TransactionDate, "dd/MM/yyyy", new CultureInfo("en-GB"));
                     DateTime fbclientcontractedateto = System.DateTime.ParseExact(TransactionDate, "dd/MM/yyyy", new CultureInfo("en-GB"));
                     Msg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                    dt = newoConn.getBilldata(Printed, lcExchCode, lcMainBranchCode, lcBooktype, lcRowOption, fnSetl, nRepType, nRepOrder, lcPrintNetBrkg, tcClientCodes, oConn, tcBranchCode, false, DrCrMarker, DrCrMarker1, CrDrMarker, CrDrMarker1, lcContracte_Varified, fbclientcontractedatefrom, fbclientcontractedateto);
+                    dt = newoConn.getBilldata(Printed, lcExchCode, lnMainBranchCode, lcBooktype, lnRowOption, fnSetl, nRepType, nRepOrder, lnPrintNetBrkg, tcClientCodes, oConn, tcBranchCode, false, DrCrMarker, DrCrMarker1, CrDrMarker, CrDrMarker1, lnContractVerified, fbclientcontractedatefrom, fbclientcontractedateto);
 
                     if (oConn.gcErrormessage.Substring(0, 2) != "99")
                         return oConn.gcErrormessage;
@@ -295,7 +295,7 @@ namespace TelteZa
             return minValue + (int)(value % (uint)(maxValue - minValue));
         }
 
-        #region DataTable to XML & JSON
+        #region DataTable to XML
 
         /// <summary>
         /// Create Xml file from DataTable
@@ -380,21 +380,20 @@ namespace TelteZa
         // Need to pass the tcClientcode and the following required filter info
         public string IPVStatus(string tcClientcode, string lcFirmnumber, string lcFinancialYear, string lcBranchId, string lcDataString)
         {
-            string res = string.Empty, mes, strSelect;
+            string res = string.Empty, lcStatus, strSelect;
             DataTable Dt;
             try
             {
 
-                mes = OptionHistory(lcFirmnumber, tcClientcode, "Daytoday", "Inperson Verification Status", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
-                if (mes.Substring(0, 2) != "99")
-                    return mes;
+                lcStatus = OptionHistory(lcFirmnumber, tcClientcode, "Daytoday", "Inperson Verification Status", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
+                if (lcStatus.Substring(0, 2) != "99")
+                    return lcStatus;
 
-                strSelect = string.Empty;
                 strSelect = "select tblipvdetails.cclientcode,tblipvdetails.cmobile,tblipvdetails.ddateofreceipt,tblipvdetails.ccheckername,tblipvdetails.ccheckerremarks,tblipvdetails.dcheckerdate,tblipvdetails.cstatus from tblipvdetails tblipvdetails where tblipvdetails.cfirmnumber='" + EscapeSqlValue(lcFirmnumber) + "' and tblipvdetails.cclientcode='" + EscapeSqlValue(tcClientcode.Trim()) + "'";
-                mes = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
+                lcStatus = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                 WriteMessageLog(strSelect);
-                if (mes.Substring(0, 2) != "99")
-                    return mes;
+                if (lcStatus.Substring(0, 2) != "99")
+                    return lcStatus;
                 Dt = oConn.Ld_Datatable(strSelect);
                 res = "99~" + DataTableToJSONWithJSONNet(Dt);
             }
@@ -409,21 +408,20 @@ namespace TelteZa
         // Need to pass the tcClientcode and the following required filter info
         public string IPVOtp(string tcClientcode, string lcFirmnumber, string lcFinancialYear, string lcBranchId, string lcDataString)
         {
-            string mes, strSelect;
+            string lcStatus, strSelect;
             DataTable Dt;
             string email, OTP, mob, SMSres, Emailres;
             try
             {
-                mes = OptionHistory(lcFirmnumber, tcClientcode, "Daytoday", "Inperson Verification OTP Request", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
-                if (mes.Substring(0, 2) != "99")
-                    return mes;
+                lcStatus = OptionHistory(lcFirmnumber, tcClientcode, "Daytoday", "Inperson Verification OTP Request", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
+                if (lcStatus.Substring(0, 2) != "99")
+                    return lcStatus;
 
-                strSelect = string.Empty;
                 strSelect = "select cStatus from tblipvdetails where cfirmnumber='" + EscapeSqlValue(lcFirmnumber) + "' and cClientcode='" + EscapeSqlValue(tcClientcode.Trim()) + "' and cStatus='PENDING'";
-                mes = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
+                lcStatus = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                 WriteMessageLog(strSelect);
-                if (mes.Substring(0, 2) != "99")
-                    return mes;
+                if (lcStatus.Substring(0, 2) != "99")
+                    return lcStatus;
                 Dt = oConn.Ld_Datatable(strSelect);
                 if (Dt != null && Dt.Rows.Count > 0)
                     return "01~You have already uploaded record. Please wait for Rejection or Acceptance for further Information";
@@ -438,10 +436,10 @@ namespace TelteZa
                 strSelect += "and trim(accountaddressdetail.oowncode) = trim(clemaildetail.oowncode) ";
                 strSelect += "and clemaildetail.firmnumber = '" + EscapeSqlValue(lcFirmnumber) + "' ";
                 strSelect += "and trim(clemaildetail.oowncode) = '" + EscapeSqlValue(tcClientcode.Trim()) + "'";
-                mes = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
+                lcStatus = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                 WriteMessageLog(strSelect);
-                if (mes.Substring(0, 2) != "99")
-                    return mes;
+                if (lcStatus.Substring(0, 2) != "99")
+                    return lcStatus;
                 Dt = oConn.Ld_Datatable(strSelect);
                 if (Dt != null && Dt.Rows.Count > 0 && Convert.ToString(Dt.Rows[0][2]) == "Y")
                     return "01~This option only for Inactive client to Active it thru IPV system";

@@ -26,8 +26,8 @@ namespace TelteZa
             string lcResult = string.Empty;
             try
             {
-                byte[] lbvedio = null;
-                byte[] luPloadoc = null;
+                byte[] loVideo = null;
+                byte[] loUploadedDoc = null;
                 string lcInitConn = OptionHistory(lcFirmnumber, tcClientcode, "Daytoday", "Inperson Verification Saved", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
                 // OptionHistory must answer with a "99" prefix before anything is written; any
                 // other answer is handed back unchanged. A result shorter than two characters
@@ -35,19 +35,19 @@ namespace TelteZa
                 if (lcInitConn.Substring(0, 2) != "99") return lcInitConn;
                 if (!string.IsNullOrWhiteSpace(pVedioclip) && !string.IsNullOrWhiteSpace(pVedioclipFileName))
                 {
-                    lbvedio = System.Convert.FromBase64String(pVedioclip);
+                    loVideo = System.Convert.FromBase64String(pVedioclip);
                     // The video file is written to disk before the database connection is opened,
                     // so a later connection or insert failure leaves the file behind with no row
                     // for it.
-                    File.WriteAllBytes(GetIPVDownloadFilePath(pVedioclipFileName), lbvedio);
+                    File.WriteAllBytes(GetIPVDownloadFilePath(pVedioclipFileName), loVideo);
                 }
                 if (!string.IsNullOrWhiteSpace(pUploadeddoc) && !string.IsNullOrWhiteSpace(pUploadeddocFileName))
                 {
-                    luPloadoc = System.Convert.FromBase64String(pUploadeddoc);
+                    loUploadedDoc = System.Convert.FromBase64String(pUploadeddoc);
                     // The document is saved under the client code followed by the supplied name,
                     // so two clients sending the same file name do not overwrite each other; the
                     // video name gets no such prefix.
-                    File.WriteAllBytes(GetIPVDownloadFilePath(tcClientcode + pUploadeddocFileName), luPloadoc);
+                    File.WriteAllBytes(GetIPVDownloadFilePath(tcClientcode + pUploadeddocFileName), loUploadedDoc);
                 }
                 lcInitConn = Initconnection(lcFirmnumber, lcFinancialYear, lcBranchId, lcDataString);
                 if (lcInitConn.Substring(0, 2) != "99") throw new System.Exception(lcInitConn);
@@ -77,19 +77,19 @@ namespace TelteZa
                 odParameter.ParameterName = "LBVEDIO";
                 // When no video was sent this stays null and the BLOB column is written as null;
                 // the same holds for the document below.
-                odParameter.Value = lbvedio;
+                odParameter.Value = loVideo;
                 odCommand.Parameters.Add(odParameter);
                 OracleParameter odParameter1 = null;
                 odParameter1 = new OracleParameter();
                 odParameter1.OracleDbType = OracleDbType.Blob;
                 odParameter1.ParameterName = "LBUPLOADDOC";
-                odParameter1.Value = luPloadoc;
+                odParameter1.Value = loUploadedDoc;
                 odCommand.Parameters.Add(odParameter1);
                 using (odCommand)
                 using (odParameter)
                 using (odParameter1)
                 {
-                    int x = odCommand.ExecuteNonQuery();
+                    int lnRows = odCommand.ExecuteNonQuery();
                 }
                 lcResult = "99~" + "IPV Request has been register successfully";
             }
@@ -137,7 +137,7 @@ namespace TelteZa
             objUser.Password = p_Password;
             objUser.ConnectTo = lcBELMERADataString;
             ConnectDatabase oConnect = new ConnectDatabase(objUser);
-            DbDataReader oResader = null;
+            DbDataReader loReader = null;
             if (oConnect.ConnectToDatabase())
             {
                 try
@@ -149,11 +149,11 @@ namespace TelteZa
                     // the string literal; the firm number is an int and needs no quoting.
                     lcSql += "and tblclholdingdatesnew.cclientboid = '" + EscapeSqlValue(p_cClientCode) + "'";
 
-                    oResader = oConnect.GetDataReader(lcSql);
-                    if (oResader.HasRows)
+                    loReader = oConnect.GetDataReader(lcSql);
+                    if (loReader.HasRows)
                     {
-                        oResader.Read();
-                        lcHoldingDate = oResader[0].ToString();
+                        loReader.Read();
+                        lcHoldingDate = loReader[0].ToString();
                         // max() over no matching rows still returns one row holding null, which
                         // ToString turns into an empty string, so the missing-date case is caught
                         // here rather than by HasRows.
@@ -170,12 +170,12 @@ namespace TelteZa
                     {
                         lcResult = "01~" + "Date Not Found";
                     }
-                    oResader.Close();
+                    loReader.Close();
 
                 }
                 catch (System.Exception exc)
                 {
-                    lcResult = "01~" + "Exception in Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Message : " + exc.Message.ToString() + "~" + "Error Trace : " + exc.StackTrace.ToString();
+                    lcResult = "01~" + "Exception in Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Message : " + exc.Message + "~" + "Error Trace : " + exc.StackTrace;
                     WriteMessageLog(lcResult);
                 }
             }
@@ -206,7 +206,7 @@ namespace TelteZa
             objUser.Password = Model.EncryptionUtility.Encrypt(p_Password);
             Model.Reports.HoldingSC objHolding = new Model.Reports.HoldingSC();
             DataSet loHoldingTable = new DataSet();
-            DbDataReader oResader = null;
+            DbDataReader loReader = null;
             DateTime lCompanyHoldingDate;
             lCompanyHoldingDate = new DateTime();
 
@@ -233,11 +233,11 @@ namespace TelteZa
                     lcSql += "from tblparameter ";
                     lcSql += "where tblparameter.nfirmnumber = " + p_nfirmnumber;
 
-                    oResader = oConnect.GetDataReader(lcSql);
-                    if (oResader.HasRows)
+                    loReader = oConnect.GetDataReader(lcSql);
+                    if (loReader.HasRows)
                     {
-                        oResader.Read();
-                        lcHoldingDate = oResader[0].ToString();
+                        loReader.Read();
+                        lcHoldingDate = loReader[0].ToString();
                         if (lcHoldingDate == "")
                         {
                             lcResult = "01~" + "Date Not Found";
@@ -245,7 +245,7 @@ namespace TelteZa
                         // An empty value is not parsed; the date is set from the caller's below.
                         else
                             lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
-                        oResader.Close();
+                        loReader.Close();
                     }
                     else
                     {
@@ -301,7 +301,7 @@ namespace TelteZa
             catch (System.Exception exc)
             {
                 lcResult = "01~" + "Error : " + exc.Message + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
-                WriteMessageLog("Exception : " + exc.StackTrace.ToString() + " " + exc.Message.ToString());
+                WriteMessageLog("Exception : " + exc.StackTrace + " " + exc.Message);
                 objHoldingReport = null;
                 // Callers receive null, not an error string, whenever anything inside the try
                 // fails.
@@ -335,7 +335,7 @@ namespace TelteZa
 
             Model.Reports.HoldingSC objHolding = new Model.Reports.HoldingSC();
             DataSet loHoldingTable = new DataSet();
-            DbDataReader oResader = null;
+            DbDataReader loReader = null;
             DateTime lCompanyHoldingDate;
             lCompanyHoldingDate = new DateTime();
             DateTime lHoldingDate;
@@ -359,18 +359,18 @@ namespace TelteZa
                     lcSql += "from tblparameter ";
                     lcSql += "where tblparameter.nfirmnumber = " + p_nfirmnumber;
 
-                    oResader = oConnect.GetDataReader(lcSql);
-                    if (oResader.HasRows)
+                    loReader = oConnect.GetDataReader(lcSql);
+                    if (loReader.HasRows)
                     {
-                        oResader.Read();
-                        lcHoldingDate = oResader[0].ToString();
+                        loReader.Read();
+                        lcHoldingDate = loReader[0].ToString();
                         if (lcHoldingDate == "")
                         {
                             lcResult = "01~" + "Date Not Found";
                         }
                         else
                             lCompanyHoldingDate = DateTime.ParseExact(lcHoldingDate, "dd/MM/yyyy", new CultureInfo("en-US"));
-                        oResader.Close();
+                        loReader.Close();
                     }
                     else
                     {
@@ -382,18 +382,18 @@ namespace TelteZa
 
                     //Now get the firm number
                     lcSql = "select tblcompany.nfirmnumber from tblcompany where tblcompany.ndpid = to_number(substr('" + EscapeSqlValue(p_cClientCode) + "',3,6))";
-                    oResader = oConnect.GetDataReader(lcSql);
-                    if (oResader.HasRows)
+                    loReader = oConnect.GetDataReader(lcSql);
+                    if (loReader.HasRows)
                     {
-                        oResader.Read();
+                        loReader.Read();
                         // Convert.ToInt16 throws when the firm number exceeds 32767, which also
                         // ends the method with null.
-                        lnfirmnumber = Convert.ToInt16(oResader[0].ToString());
+                        lnfirmnumber = Convert.ToInt16(loReader[0].ToString());
                         if (lnfirmnumber == 0)
                         {
                             lcResult = "01~" + "Date Not Found";
                         }
-                        oResader.Close();
+                        loReader.Close();
                     }
                     else
                     {
@@ -445,7 +445,7 @@ namespace TelteZa
                 // GetRandomFileName gives each request its own file name, so concurrent requests
                 // do not write to the same file.
                 string lcFileName = "ClHolding" + GetRandomFileName();
-                DataTable loHoldTable = new DataTable();
+                DataTable loHoldTable;
                 // The null-filled copy is used only to total NAMT; the XML below is written from
                 // the untouched dataset.
                 loHoldTable = GetNullFilledDataTableForXML(loHoldingTable.Tables[1]);
@@ -475,14 +475,14 @@ namespace TelteZa
             catch (Model.CustomException e)
             {
                 lcResult = "01~" + "DAL Error : " + e.FaultDetail.ExceptionStackTrace.ToString() + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
-                WriteMessageLog("Custom Exception : " + e.StackTrace.ToString() + " " + e.Message.ToString());
+                WriteMessageLog("Custom Exception : " + e.StackTrace + " " + e.Message);
                 objHoldingReport = null;
                 return null;
             }
             catch (System.Exception exc)
             {
                 lcResult = "01~" + "Error : " + exc.Message + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
-                WriteMessageLog("Exception : " + exc.StackTrace.ToString() + " " + exc.Message.ToString());
+                WriteMessageLog("Exception : " + exc.StackTrace + " " + exc.Message);
                 objHoldingReport = null;
                 return null;
             }
@@ -506,7 +506,7 @@ namespace TelteZa
 
             Model.Reports.TransactionSC objTran = new Model.Reports.TransactionSC();
             DataSet loTranTable = new DataSet();
-            DbDataReader oResader = null;
+            DbDataReader loReader = null;
             DateTime lTranFromDate;
             lTranFromDate = new DateTime();
             DateTime lTranToDate;
@@ -523,16 +523,16 @@ namespace TelteZa
             {
                 //Now get the firm number
                 String lcSql = "select tblcompany.nfirmnumber from tblcompany where tblcompany.ndpid = to_number(substr('" + EscapeSqlValue(p_cClientCode) + "',3,6))";
-                oResader = oConnect.GetDataReader(lcSql);
-                if (oResader.HasRows)
+                loReader = oConnect.GetDataReader(lcSql);
+                if (loReader.HasRows)
                 {
-                    oResader.Read();
-                    lnfirmnumber = Convert.ToInt16(oResader[0].ToString());
+                    loReader.Read();
+                    lnfirmnumber = Convert.ToInt16(loReader[0].ToString());
                     if (lnfirmnumber == 0)
                     {
                         lcResult = "01~" + "Date Not Found";
                     }
-                    oResader.Close();
+                    loReader.Close();
                 }
                 else
                 {
@@ -582,7 +582,7 @@ namespace TelteZa
                 loTranTable = objTranReport.GetClientTranStReport(objTran);
                 string lcJSON = DataTableToJSONWithJSONNet(loTranTable.Tables[1], null);
                 string lcFileName = "ClientTran" + GetRandomFileName();
-                DataTable loTranTB = new DataTable();
+                DataTable loTranTB;
                 // The null-filled table is built but not used afterwards; the file is written from
                 // the original dataset.
                 loTranTB = GetNullFilledDataTableForXML(loTranTable.Tables[1]);
@@ -597,14 +597,14 @@ namespace TelteZa
             catch (Model.CustomException e)
             {
                 lcResult = "01~" + "DAL Error : " + e.FaultDetail.ExceptionStackTrace.ToString() + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
-                WriteMessageLog(e.Message.ToString() + Environment.NewLine + e.StackTrace.ToString());
+                WriteMessageLog(e.Message + Environment.NewLine + e.StackTrace);
                 objTranReport = null;
                 return null;
             }
             catch (System.Exception exc)
             {
                 lcResult = "01~" + "Error : " + exc.Message + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
-                WriteMessageLog(exc.Message.ToString() + Environment.NewLine + exc.StackTrace.ToString() + Environment.NewLine + lcResult);
+                WriteMessageLog(exc.Message + Environment.NewLine + exc.StackTrace + Environment.NewLine + lcResult);
                 objTranReport = null;
                 return null;
             }
@@ -629,7 +629,7 @@ namespace TelteZa
 
             Model.Reports.FinancialSC objTran = new Model.Reports.FinancialSC();
             DataSet loTranTable = new DataSet();
-            DbDataReader oResader = null;
+            DbDataReader loReader = null;
             DateTime lTranFromDate;
             lTranFromDate = new DateTime();
             DateTime lTranToDate;
@@ -646,16 +646,16 @@ namespace TelteZa
             {
                 //Now get the firm number
                 String lcSql = "select tblcompany.nfirmnumber from tblcompany where tblcompany.ndpid = to_number(substr('" + EscapeSqlValue(p_cClientCode) + "',3,6))";
-                oResader = oConnect.GetDataReader(lcSql);
-                if (oResader.HasRows)
+                loReader = oConnect.GetDataReader(lcSql);
+                if (loReader.HasRows)
                 {
-                    oResader.Read();
-                    lnfirmnumber = Convert.ToInt16(oResader[0].ToString());
+                    loReader.Read();
+                    lnfirmnumber = Convert.ToInt16(loReader[0].ToString());
                     if (lnfirmnumber == 0)
                     {
                         lcResult = "01~" + "Date Not Found";
                     }
-                    oResader.Close();
+                    loReader.Close();
                 }
                 else
                 {
@@ -694,7 +694,7 @@ namespace TelteZa
                 loTranTable = objTranReport.GetClientFinancialStReport(objTran);
                 string lcJSON = DataTableToJSONWithJSONNet(loTranTable.Tables[1], null);
                 string lcFileName = "ClientFin" + GetRandomFileName();
-                DataTable loTranTB = new DataTable();
+                DataTable loTranTB;
                 loTranTB = GetNullFilledDataTableForXML(loTranTable.Tables[1]);
                 loTranTable.WriteXml(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName + ".xml"), XmlWriteMode.WriteSchema);
                 fnZipData(lcFileName);
@@ -707,14 +707,14 @@ namespace TelteZa
             catch (Model.CustomException e)
             {
                 lcResult = "01~" + "DAL Error : " + e.FaultDetail.ExceptionStackTrace.ToString() + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
-                WriteMessageLog(e.Message.ToString() + Environment.NewLine + e.StackTrace.ToString());
+                WriteMessageLog(e.Message + Environment.NewLine + e.StackTrace);
                 objTranReport = null;
                 return null;
             }
             catch (System.Exception exc)
             {
                 lcResult = "01~" + "Error : " + exc.Message + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name;
-                WriteMessageLog(exc.Message.ToString() + Environment.NewLine + exc.StackTrace.ToString() + Environment.NewLine + lcResult);
+                WriteMessageLog(exc.Message + Environment.NewLine + exc.StackTrace + Environment.NewLine + lcResult);
                 objTranReport = null;
                 return null;
             }
