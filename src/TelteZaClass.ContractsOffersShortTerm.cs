@@ -35,17 +35,16 @@ namespace TelteZa
             string lcDigitalPassword = ConfigurationManager.AppSettings["DigitalPassword"];
             string lcDigitalConnectionString = ConfigurationManager.AppSettings["DigitalConnectionString"];
             string[] tempConStr = lcDigitalConnectionString.Split('|');
-            string lcReturn = "", ldTempPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract");
-            string lcOraConnStr = "", lcFilePath = "", lcFileName = "", lcFileName1 = "", lcFileName2 = "", lcErrorMsg = "", lcParam = "", lcTempConName = "";
+            string lcReturn = "", lcContractPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract");
+            string lcOraConnStr = "", lcFilePath = "", lcFileName = "", lcPdfName = "", lcHtmName = "", lcErrorMsg = "", lcParam = "", lcTempConName = "";
             DataTable ldt = null;
             string[] lcAngle = lcSelctedList.Split('|');
             string[] lcTmp;
-            string lcOptionAccessResponse = "", lcTemp = "";
-            bool ldError = true;
+            string lcOptionAccessResponse = "", lcYearKey = "";
+            bool lbNotFound = true;
             int lnI;
             lcParam = lcFirmNumber + "," + lcClientCode + "," + lcContractDate + "," + lcTerminalCode + "," + lcBranchId + ","
                     + lcFinancialYear + "," + lcDataString + "," + lcSelctedList + "," + lcReturn;
-            lcOptionAccessResponse = ""; ldError = true;
             lcOptionAccessResponse = OptionHistory(lcFirmNumber, lcClientCode, "Query Data", "View Digital Contract", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
             
             try
@@ -58,34 +57,34 @@ namespace TelteZa
                     }
                     lcTmp = lcAngle[lnI].Split('~');
 
-                    DateTime dt1 = DateTime.ParseExact(lcTmp[5], "dd/MM/yyyy", new CultureInfo("en-US"));
+                    DateTime ldContractDate = DateTime.ParseExact(lcTmp[5], "dd/MM/yyyy", new CultureInfo("en-US"));
 
                     StringBuilder lcSql = new StringBuilder();
                     lcSql.AppendFormat(" select pscannedimage,cFilename from tblscannedimage where cClientcode='{0}' and ", EscapeSqlValue(lcClientCode));
                     lcSql.AppendFormat(" cFirmnumber='{0}' and ", EscapeSqlValue(lcFirmNumber));
                     lcSql.AppendFormat("  ( ");
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' or ",Convert.ToDateTime(dt1).ToString("yyyyMMdd"),EscapeSqlValue(lcClientCode),EscapeSqlValue(lcTmp[0]));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcTerminalCode));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcTerminalCode));
-                    lcSql.AppendFormat("  cFilename like 'CN_{1}_{0}_{2}%' Or ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode),EscapeSqlValue(lcTmp[0]));
-                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' ", Convert.ToDateTime(dt1).ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode), EscapeSqlValue(lcTmp[0]));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' or ",ldContractDate.ToString("yyyyMMdd"),EscapeSqlValue(lcClientCode),EscapeSqlValue(lcTmp[0]));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", ldContractDate.ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_MER%'  Or ", ldContractDate.ToString("yyyyMMdd"), EscapeSqlValue(lcTerminalCode));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", ldContractDate.ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_COMM_MER%'  Or ", ldContractDate.ToString("yyyyMMdd"), EscapeSqlValue(lcTerminalCode));
+                    lcSql.AppendFormat("  cFilename like 'CN_{1}_{0}_{2}%' Or ", ldContractDate.ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode),EscapeSqlValue(lcTmp[0]));
+                    lcSql.AppendFormat("  cFilename like 'CN_{0}_{1}_{2}%' ", ldContractDate.ToString("yyyyMMdd"), EscapeSqlValue(lcClientCode), EscapeSqlValue(lcTmp[0]));
                     lcSql.AppendFormat("  ) ");
 
                     if (Convert.ToInt16(lcTmp[5].Substring(3, 2)) >= 1 && Convert.ToInt16(lcTmp[5].Substring(3, 2)) <= 3)
                     {
-                        lcTemp = (Convert.ToInt16(lcTmp[5].Substring(8, 2)) - 1).ToString() + lcTmp[5].Substring(8, 2);
+                        lcYearKey = (Convert.ToInt16(lcTmp[5].Substring(8, 2)) - 1).ToString() + lcTmp[5].Substring(8, 2);
                     }
                     else
                     {
-                        lcTemp = lcTmp[5].Substring(8, 2) + (Convert.ToInt16(lcTmp[5].Substring(8, 2)) + 1).ToString();
+                        lcYearKey = lcTmp[5].Substring(8, 2) + (Convert.ToInt16(lcTmp[5].Substring(8, 2)) + 1).ToString();
                     }
 
                     lcOraConnStr = "";
                     for (int lnCount = 0; lnCount < tempConStr.Count(); lnCount++)
                     {
-                        if (tempConStr[lnCount].Contains(lcTemp))
+                        if (tempConStr[lnCount].Contains(lcYearKey))
                         {
                             lcTmp = tempConStr[lnCount].Split('*');
                             lcOraConnStr = lcTmp[1];
@@ -94,7 +93,7 @@ namespace TelteZa
 
                     if (lcOraConnStr == "" )
                     {
-                        WriteMessageLog("Method View Digital Contract, Database connection not found for  : " + lcTemp + "-" + lcTempConName);
+                        WriteMessageLog("Method View Digital Contract, Database connection not found for  : " + lcYearKey + "-" + lcTempConName);
                         continue;
                     }
 
@@ -121,20 +120,20 @@ namespace TelteZa
                         WriteMessageLog("Query : "+lcSql.ToString());
                         if (ldt != null && ldt.Rows.Count != 0)
                         {
-                            ldError = false;
+                            lbNotFound = false;
                             byte[] contractNote = ldt.Rows[0]["pscannedimage"] as byte[];
 
                             //save a file out
                             if (contractNote != null && contractNote.Length > 0 && !string.IsNullOrWhiteSpace(Convert.ToString(ldt.Rows[0]["cFilename"])))
                             {
-                                lcFilePath = ldTempPath + "\\" + Convert.ToString(ldt.Rows[0]["cFilename"]);
+                                lcFilePath = lcContractPath + "\\" + Convert.ToString(ldt.Rows[0]["cFilename"]);
                                 lcFileName = Convert.ToString(ldt.Rows[0]["cFilename"]);
-                                lcFileName1 = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".pdf";
-                                string lcFileName1a = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".pdf.pdf";
-                                lcFileName2 = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".htm";
-                                string lcFileName2a = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".htm.htm";
-                                string lcFileName2b = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".html";
-                                string lcFileName2c = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".html.html";
+                                lcPdfName = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".pdf";
+                                string lcPdfPdfName = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".pdf.pdf";
+                                lcHtmName = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".htm";
+                                string lcHtmHtmName = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".htm.htm";
+                                string lcHtmlName = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".html";
+                                string lcHtmlHtmlName = lcFileName.Substring(0, lcFileName.IndexOf(".")) + ".html.html";
                                 FileStream fs = new FileStream(lcFilePath, FileMode.Create, FileAccess.ReadWrite);
 
                                 fs.Write(contractNote, 0, contractNote.Length);
@@ -143,68 +142,68 @@ namespace TelteZa
                                 string lcZipFile;
                                 try
                                 {
-                                    string pdfFilePath, pdfFilePath2;
+                                    string lcExtractedPath, lcRenamedPath;
                                     string lcZipPathDownload = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract");
                                     lcZipFile = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFilePath);
                                     using (ZipFile zip = Ionic.Zip.ZipFile.Read(lcZipFile))
                                     {
-                                        if (zip.ContainsEntry(lcFileName1a))
+                                        if (zip.ContainsEntry(lcPdfPdfName))
                                         {
-                                            zip.ExtractSelectedEntries("name = "+ lcFileName1a,null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-                                            pdfFilePath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName1a);
-                                            lcFileName = lcFileName1a.Replace(".pdf.pdf", ".pdf");
+                                            zip.ExtractSelectedEntries("name = "+ lcPdfPdfName,null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                                            lcExtractedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcPdfPdfName);
+                                            lcFileName = lcPdfPdfName.Replace(".pdf.pdf", ".pdf");
                                             lcFileName = lcFileName.Substring(0, lcFileName.IndexOf(".")) + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".pdf";
-                                            pdfFilePath2 = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
-                                            System.IO.File.Move(pdfFilePath, pdfFilePath2);
+                                            lcRenamedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
+                                            System.IO.File.Move(lcExtractedPath, lcRenamedPath);
                                         }
-                                        if (zip.ContainsEntry(lcFileName1))
+                                        if (zip.ContainsEntry(lcPdfName))
                                         {
-                                            zip.ExtractSelectedEntries("name = " + lcFileName1, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-                                            pdfFilePath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName1);
-                                            lcFileName = lcFileName1.Substring(0, lcFileName1.IndexOf(".")) + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".pdf";
-                                            pdfFilePath2 = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
-                                            System.IO.File.Move(pdfFilePath, pdfFilePath2);
+                                            zip.ExtractSelectedEntries("name = " + lcPdfName, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                                            lcExtractedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcPdfName);
+                                            lcFileName = lcPdfName.Substring(0, lcPdfName.IndexOf(".")) + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".pdf";
+                                            lcRenamedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
+                                            System.IO.File.Move(lcExtractedPath, lcRenamedPath);
                                         }
-                                        if (zip.ContainsEntry(lcFileName2a))
+                                        if (zip.ContainsEntry(lcHtmHtmName))
                                         {
-                                            zip.ExtractSelectedEntries("name = " + lcFileName2a, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                                            zip.ExtractSelectedEntries("name = " + lcHtmHtmName, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
 
-                                            pdfFilePath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName2a);
-                                            lcFileName = lcFileName2a.Replace(".htm.htm", ".htm");
+                                            lcExtractedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcHtmHtmName);
+                                            lcFileName = lcHtmHtmName.Replace(".htm.htm", ".htm");
                                             lcFileName = lcFileName.Substring(0, lcFileName.IndexOf(".")) + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".htm";
-                                            pdfFilePath2 = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
+                                            lcRenamedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
 
-                                            System.IO.File.Move(pdfFilePath, pdfFilePath2);
+                                            System.IO.File.Move(lcExtractedPath, lcRenamedPath);
                                         }
-                                        if (zip.ContainsEntry(lcFileName2))
+                                        if (zip.ContainsEntry(lcHtmName))
                                         {
-                                            zip.ExtractSelectedEntries("name = " + lcFileName2, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                                            zip.ExtractSelectedEntries("name = " + lcHtmName, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
 
-                                            pdfFilePath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName2);
-                                            lcFileName = lcFileName2.Substring(0, lcFileName2.IndexOf(".")) + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".htm";
-                                            pdfFilePath2 = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
+                                            lcExtractedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcHtmName);
+                                            lcFileName = lcHtmName.Substring(0, lcHtmName.IndexOf(".")) + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".htm";
+                                            lcRenamedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
 
-                                            System.IO.File.Move(pdfFilePath, pdfFilePath2);
+                                            System.IO.File.Move(lcExtractedPath, lcRenamedPath);
                                         }
-                                        if (zip.ContainsEntry(lcFileName2c))
+                                        if (zip.ContainsEntry(lcHtmlHtmlName))
                                         {
-                                            zip.ExtractSelectedEntries("name = " + lcFileName2c, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                                            zip.ExtractSelectedEntries("name = " + lcHtmlHtmlName, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
 
-                                            pdfFilePath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName2c);
-                                            lcFileName = lcFileName2c.Replace(".html.html", ".html");
+                                            lcExtractedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcHtmlHtmlName);
+                                            lcFileName = lcHtmlHtmlName.Replace(".html.html", ".html");
                                             lcFileName = lcFileName.Substring(0, lcFileName.IndexOf(".")) + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".html";
-                                            pdfFilePath2 = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
+                                            lcRenamedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
 
-                                            System.IO.File.Move(pdfFilePath, pdfFilePath2);
+                                            System.IO.File.Move(lcExtractedPath, lcRenamedPath);
                                         }
-                                        if (zip.ContainsEntry(lcFileName2b))
+                                        if (zip.ContainsEntry(lcHtmlName))
                                         {
-                                            zip.ExtractSelectedEntries("name = " + lcFileName2b, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
-                                            pdfFilePath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName2b);
-                                            lcFileName = lcFileName2b.Substring(0, lcFileName2b.IndexOf(".")) + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".html";
-                                            pdfFilePath2 = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
+                                            zip.ExtractSelectedEntries("name = " + lcHtmlName, null, lcZipPathDownload, Ionic.Zip.ExtractExistingFileAction.OverwriteSilently);
+                                            lcExtractedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcHtmlName);
+                                            lcFileName = lcHtmlName.Substring(0, lcHtmlName.IndexOf(".")) + DateTime.Now.ToString("yyyyMMddHHmmssffffff") + ".html";
+                                            lcRenamedPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract", lcFileName);
 
-                                            System.IO.File.Move(pdfFilePath, pdfFilePath2);
+                                            System.IO.File.Move(lcExtractedPath, lcRenamedPath);
                                         }
                                     }
                                     System.IO.File.Delete(lcZipFile);
@@ -216,7 +215,7 @@ namespace TelteZa
                                 {
                                     Kill(oConn);
                                     oConnDisconnnect();
-                                    lcReturn = "01~" + ex.Message.ToString() + System.Environment.NewLine + ex.StackTrace.ToString();
+                                    lcReturn = "01~" + ex.Message + System.Environment.NewLine + ex.StackTrace;
                                     WriteMessageLog(lcReturn);
                                     return lcReturn;
                                 }
@@ -231,7 +230,7 @@ namespace TelteZa
                         {
                             if (oConn.gcErrormessage != null)
                             {
-                                lcReturn = "01~" + (oConn.gcErrormessage.Substring(2));
+                                lcReturn = "01~" + oConn.gcErrormessage.Substring(2);
                                 WriteMessageLog(lcReturn);
                             }
                             else
@@ -250,13 +249,13 @@ namespace TelteZa
             {
                 oConnDisconnnect();
                 lcReturn = "01~Exception Raised~" + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + System.Environment.NewLine + "Parameters : " + lcParam + 
-                    System.Environment.NewLine + "Message : " + ex.Message.ToString() + System.Environment.NewLine + "Trace : " + ex.StackTrace.ToString() + System.Environment.NewLine;
+                    System.Environment.NewLine + "Message : " + ex.Message + System.Environment.NewLine + "Trace : " + ex.StackTrace + System.Environment.NewLine;
                 WriteMessageLog(lcReturn);
                 Kill(oConn);
                 return lcReturn;
             }
             oConnDisconnnect();
-            if(ldError)
+            if(lbNotFound)
             {
                 lcReturn = "01~Digital Contract Note not found ";
             }
@@ -293,7 +292,7 @@ namespace TelteZa
             {
                 oConnDisconnnect();
                 lcReturn = "01~Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + System.Environment.NewLine
-                    + "Error Message : " + ex.Message.ToString() + System.Environment.NewLine + "Stack Trace : " + ex.StackTrace.ToString();
+                    + "Error Message : " + ex.Message + System.Environment.NewLine + "Stack Trace : " + ex.StackTrace;
                 WriteMessageLog(lcReturn);
                 Kill(oConn);
                 return lcReturn;
@@ -307,7 +306,6 @@ namespace TelteZa
             DataTable ldt = oConn.Ld_Datatable(lcSQL);
             if (ldt != null && ldt.Rows.Count > 0)
             {
-                ldt = new DataTable();
                 lcSQL = "select to_char(LDBO.fn_nexttradedate(to_char(sysdate, 'ddMonyyyy'), 1, 0),'dd/MM/yyyy') from dual";
                 ldt = oConn.Ld_Datatable(lcSQL);
                 if (ldt != null && ldt.Rows.Count > 0)
@@ -320,7 +318,6 @@ namespace TelteZa
             lcSQL = string.Format("select cDelrequestendtime,1,' ' from tblsetupparameters where cfirmnumber='{0}' and cFayear='{1}' " +
                   "union all Select to_char(Sysdate,'HH24:MI:SS') as cDate,2,to_char(LDBO.fn_nexttradedate(to_char(sysdate,'ddMonyyyy'),1,0),'dd/MM/yyyy')  From Dual order by 2", EscapeSqlValue(lcFirmNumber),
                   EscapeSqlValue(lcFinancialYear));
-            ldt = new DataTable();
             ldt = oConn.Ld_Datatable(lcSQL);
             if (ldt != null && ldt.Rows.Count > 1 && !string.IsNullOrWhiteSpace(Convert.ToString(ldt.Rows[0][0]))
                 && Convert.ToDateTime( ldt.Rows[1][0])> Convert.ToDateTime(ldt.Rows[0][0]))
@@ -378,7 +375,7 @@ namespace TelteZa
                 oConnDisconnnect();
                 lcReturn = "01~Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name +
                     System.Environment.NewLine
-                    + "Error Message : " + ex.Message.ToString() + System.Environment.NewLine + "Stack Trace : " + ex.StackTrace.ToString();
+                    + "Error Message : " + ex.Message + System.Environment.NewLine + "Stack Trace : " + ex.StackTrace;
                 WriteMessageLog(lcReturn);
             }
             oConnDisconnnect();
@@ -398,8 +395,7 @@ namespace TelteZa
             DataSet ldData = null;
             bool lbReturn = false;
             string lcFileName = AppDomain.CurrentDomain.BaseDirectory + "OfferForBuy" + GetRandomFileName() + ".xml";
-            string keys = "cClientcode~cScripcode~cDpcode~cDpid~cIsincode~cScripname~cBranchcode~nStkavailable~nRequestedQty~nStkpickup~cStatus";
-            string lcKey = keys;
+            string lcKey = "cClientcode~cScripcode~cDpcode~cDpid~cIsincode~cScripname~cBranchcode~nStkavailable~nRequestedQty~nStkpickup~cStatus";
             string[] arrKeys = lcKey.Split('~');
 
 
@@ -410,8 +406,6 @@ namespace TelteZa
                 if (lcReturn.Substring(0, 2) == "99")
                 {
                     ldt = new DataTable();
-                    ldt.Rows.Add();
-                    ldt = new DataTable();
                     for (int i = 0; i < arrKeys.Count(); i++)
                     {
                         switch (i)
@@ -419,17 +413,17 @@ namespace TelteZa
                             case 7:
                             case 8:
                             case 9:
-                                ldt.Columns.Add(arrKeys[i].ToString().Trim(), typeof(double));
+                                ldt.Columns.Add(arrKeys[i].Trim(), typeof(double));
                                 break;
                             default:
-                                ldt.Columns.Add(arrKeys[i].ToString().Trim());
+                                ldt.Columns.Add(arrKeys[i].Trim());
                                 break;
                         }
                     }
                     ldt.Rows.Add();
                     for (int i = 0; i < arrValues.Count(); i++)
                     {
-                        ldt.Rows[0][i] = arrValues[i].ToString().Trim();
+                        ldt.Rows[0][i] = arrValues[i].Trim();
                     }
                     ldt.TableName = "tblCstdTrdRq";
                     ldt.WriteXml(lcFileName, XmlWriteMode.WriteSchema);
@@ -452,7 +446,7 @@ namespace TelteZa
             {
                 lcReturn = "01~Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name +
                     System.Environment.NewLine
-                    + "Error Message : " + ex.Message.ToString() + System.Environment.NewLine + "Stack Trace : " + ex.StackTrace.ToString();
+                    + "Error Message : " + ex.Message + System.Environment.NewLine + "Stack Trace : " + ex.StackTrace;
                 WriteMessageLog(lcReturn);
             }
             oConnDisconnnect();
@@ -536,7 +530,7 @@ namespace TelteZa
                     if (lcReturn.Substring(0, 2) == "99")
                     {
                         string lcFileName = "ShortTermLongTerm" + GetRandomFileName();
-                        lcReturn = DataTableToJSONWithJSONNet(ldtable, null).ToString().Replace("~","");
+                        lcReturn = DataTableToJSONWithJSONNet(ldtable, null).Replace("~","");
                         ldtable = GetNullFilledDataTableForXML(ldtable);
                         string lcFileNameWithPath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Download", lcFileName + ".xml");
                         ldtable.TableName = "GT";
@@ -569,8 +563,8 @@ namespace TelteZa
             {
                 oConnDisconnnect();
                 lcReturn = "01~Exception Raised~" + "Method : " + System.Reflection.MethodBase.GetCurrentMethod().Name + "~" + System.Environment.NewLine +
-                    "Parameters : " + lcParam + System.Environment.NewLine + "Message : " + ex.Message.ToString() + System.Environment.NewLine + "Trace : "
-                    + ex.StackTrace.ToString() + System.Environment.NewLine;
+                    "Parameters : " + lcParam + System.Environment.NewLine + "Message : " + ex.Message + System.Environment.NewLine + "Trace : "
+                    + ex.StackTrace + System.Environment.NewLine;
                 WriteMessageLog(lcReturn);
 
                 Kill(oConn);

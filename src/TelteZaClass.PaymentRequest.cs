@@ -27,9 +27,9 @@ namespace TelteZa
             DataTable mytable = new DataTable();
             StringBuilder lcBuilder = new StringBuilder();
             int NoDaysAdd, NoAddDue;
-            String BulkContFrom = "";
+            String lcPayRequestData = "";
             DateTime ldLoginMinDate, ldBulkContFrom;
-            int d;
+            int lnDayOfWeek;
 
             lcInParameterList = lcFirmNumber + "," + lcFinancialYear + "," + lcBranchId + "," + lcClientcode + "," + lcLoginDate + "," + lcStartdate + "," + lcEnddate + "," + lcDataString;
             WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcInParameterList);
@@ -40,8 +40,6 @@ namespace TelteZa
             lcPayMode = "";
             lcBankCode = "";
 
-            mytable = new DataTable();
-            lcBuilder = new StringBuilder();
 
             try
             {
@@ -75,7 +73,6 @@ namespace TelteZa
                     #endregion
 
                     #region "Profile Details......"
-                    lcBuilder = null;
                     lcBuilder = new StringBuilder();
 
                     lcBuilder.Append("Select Ldfibs.cTermcode, Accountaddressdetail.ADDRESS1, Accountaddressdetail.ADDRESS2, Accountaddressdetail.ADDRESS3, ");
@@ -113,9 +110,7 @@ namespace TelteZa
                     #endregion
 
                     #region "Payment Mode Details......"
-                    lcBuilder = null;
                     lcBuilder = new StringBuilder();
-                    mytable = new DataTable();
                     lcBuilder.Append("select cacceptedmode as str1 ");
                     lcBuilder.Append(" from tblpaymodelookup tblpaymodelookup ");
                     lcBuilder.Append(" where tblpaymodelookup.nvisible = 1");
@@ -135,9 +130,7 @@ namespace TelteZa
                     #endregion
 
                     #region "Firm Branch Details......"
-                    lcBuilder = null;
                     lcBuilder = new StringBuilder();
-                    mytable = new DataTable();
                     lcBuilder.Append("select cBankcode ");
                     lcBuilder.Append("  from tblBankBranchReq tblBankBranchReq ");
                     lcBuilder.Append(" where tblBankBranchReq.Cfirmnumber = '" + EscapeSqlValue(lcFirmNumber) + "' ");
@@ -161,29 +154,29 @@ namespace TelteZa
                     #region "Payment Request........"
 
                     NoDaysAdd = 1; NoAddDue = 2;
-                    DateTime ld = DateTime.ParseExact(lcLoginDate, "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
-                    d = Convert.ToInt32(ld.DayOfWeek);
-                    if (d == 5) //Friday
+                    DateTime ldLoginDate = DateTime.ParseExact(lcLoginDate, "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
+                    lnDayOfWeek = Convert.ToInt32(ldLoginDate.DayOfWeek);
+                    if (lnDayOfWeek == 5) //Friday
                     {
                         NoDaysAdd = 1; NoAddDue = 4;
                     }
-                    else if (d == 6) //Saturday
+                    else if (lnDayOfWeek == 6) //Saturday
                     {
                         NoDaysAdd = 3; NoAddDue = 4;
                     }
-                    else if (d == 0) //Sunday
+                    else if (lnDayOfWeek == 0) //Sunday
                     {
                         NoDaysAdd = 2; NoAddDue = 3;
                     }
 
-                    ldLoginMinDate = ld.AddDays(NoDaysAdd);
-                    ldBulkContFrom = ld.AddDays(NoAddDue);
+                    ldLoginMinDate = ldLoginDate.AddDays(NoDaysAdd);
+                    ldBulkContFrom = ldLoginDate.AddDays(NoAddDue);
 
-                    mytable = newoConn.Paymentrequest(ld, ldLoginMinDate, ldBulkContFrom, oConn, lcClientcode);
+                    mytable = newoConn.Paymentrequest(ldLoginDate, ldLoginMinDate, ldBulkContFrom, oConn, lcClientcode);
 
                     if (oConn.gcErrormessage.Substring(0, 2) == "99")
                     {
-                        BulkContFrom = DataTableToJSONWithJSONNet(mytable, null);
+                        lcPayRequestData = DataTableToJSONWithJSONNet(mytable, null);
                     }
                     else
                     {
@@ -192,7 +185,7 @@ namespace TelteZa
                     }
                     #endregion
                     if (lcTokenNo == "")
-                        lcTokenNo = "99~" + lcBankData + "~" + BulkContFrom + "~" + lcProfileData + '~' + lcPayMode + "~" + lcBankCode;
+                        lcTokenNo = "99~" + lcBankData + "~" + lcPayRequestData + "~" + lcProfileData + '~' + lcPayMode + "~" + lcBankCode;
                 }
                 else
                 {
@@ -202,7 +195,7 @@ namespace TelteZa
             }
             catch (Exception ex)
             {
-                lcTokenNo = "01~Exception in Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Message : " + ex.Message.ToString() + "~Error Trace : " + ex.StackTrace.ToString();
+                lcTokenNo = "01~Exception in Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Message : " + ex.Message + "~Error Trace : " + ex.StackTrace;
                 WriteMessageLog(lcTokenNo);
             }
 
@@ -212,14 +205,14 @@ namespace TelteZa
         public string setPayementDetails(string lcFirmNumber, string lcFinancialYear, string lcBranchId, string lcDataString, string lcRecordString, string lcMenuName)
         {
             String lcQuery = null;
-            DataTable dtChargesMaster = null;
+            DataTable dtPayRequest = null;
 
             string[] lcSplitRecordString = (lcRecordString ?? "").Split(new string[] { "|" }, StringSplitOptions.None);
             String lcTokenNo = "", lcTokenNoNew = "";
             String lcInParameters = lcFirmNumber + " " + lcFinancialYear + " " + lcBranchId + " " + lcDataString + " " + lcRecordString;
             WriteMessageLog(MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcInParameters);
 
-            bool llxmlconverted = true;
+            bool lbSaved = true;
             string msg = "";
             if (string.IsNullOrEmpty(lcRecordString))
             {
@@ -260,8 +253,8 @@ namespace TelteZa
 
                         if (string.IsNullOrWhiteSpace(lcTokenNo))
                         {
-                            dtChargesMaster = new DataTable { TableName = "dtPymtReq" };
-                            dtChargesMaster.Columns.AddRange(new DataColumn[] {new DataColumn("Token", typeof(int)),
+                            dtPayRequest = new DataTable { TableName = "dtPymtReq" };
+                            dtPayRequest.Columns.AddRange(new DataColumn[] {new DataColumn("Token", typeof(int)),
                                                                              new DataColumn("BankCode", typeof(string)),
                                                                              new DataColumn("ClientCode", typeof(string)),
                                                                              new DataColumn("ReceivedAmt", typeof(double)),
@@ -271,36 +264,35 @@ namespace TelteZa
                                                                              new DataColumn("NIntraDay", typeof(int)),
                                                                              new DataColumn("cIfsccode", typeof(string)),
                                                                              new DataColumn("nSource", typeof(int))});
-                            DataRow drChargesMaster = dtChargesMaster.NewRow();
+                            DataRow drPayRequest = dtPayRequest.NewRow();
 
-                            drChargesMaster["Token"] = Convert.ToDouble(lcSplitRecordString[0]);
-                            drChargesMaster["BankCode"] = lcSplitRecordString[1];
-                            drChargesMaster["ClientCode"] = lcSplitRecordString[2];
-                            drChargesMaster["ReceivedAmt"] = lcSplitRecordString[3];
-                            drChargesMaster["FirmBank"] = lcSplitRecordString[7];
-                            drChargesMaster["PaymentMode"] = lcSplitRecordString[4];
-                            drChargesMaster["BankAccNumber"] = lcSplitRecordString[5];
-                            drChargesMaster["NIntraDay"] = 0;
-                            drChargesMaster["cIfsccode"] = lcSplitRecordString[8].ToString();
-                            drChargesMaster["nSource"] = 2;
-                            dtChargesMaster.Rows.Add(drChargesMaster);
+                            drPayRequest["Token"] = Convert.ToDouble(lcSplitRecordString[0]);
+                            drPayRequest["BankCode"] = lcSplitRecordString[1];
+                            drPayRequest["ClientCode"] = lcSplitRecordString[2];
+                            drPayRequest["ReceivedAmt"] = lcSplitRecordString[3];
+                            drPayRequest["FirmBank"] = lcSplitRecordString[7];
+                            drPayRequest["PaymentMode"] = lcSplitRecordString[4];
+                            drPayRequest["BankAccNumber"] = lcSplitRecordString[5];
+                            drPayRequest["NIntraDay"] = 0;
+                            drPayRequest["cIfsccode"] = lcSplitRecordString[8];
+                            drPayRequest["nSource"] = 2;
+                            dtPayRequest.Rows.Add(drPayRequest);
 
-                            // Remove nulls from dtChargesMaster
-                            dtChargesMaster = GetNullFilledDataTableForXML(dtChargesMaster);
+                            // Remove nulls from dtPayRequest
+                            dtPayRequest = GetNullFilledDataTableForXML(dtPayRequest);
 
                             // Create UniqueFileName
                             String lcPayrequnique = "PayReq" + GetRandomFileName();
                             String lcXmlFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download", lcPayrequnique + ".xml");
                             String lcDestPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Download") + "\\";
-                            dtChargesMaster.WriteXml(lcXmlFilePath, XmlWriteMode.WriteSchema);
+                            dtPayRequest.WriteXml(lcXmlFilePath, XmlWriteMode.WriteSchema);
 
                             lcTokenNoNew = OptionHistory(lcFirmNumber, lcSplitRecordString[2], "Query Data", "Save Payment Request Details", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
 
                             // Calling Payment Request Dal for Save
-                            llxmlconverted = false;
 
-                            llxmlconverted = newoConn.PaymentReq_Save(lcXmlFilePath, lcDestPath, 0, lcBranchId, oConn, lcSplitRecordString[2].ToString());
-                            if (llxmlconverted == false)
+                            lbSaved = newoConn.PaymentReq_Save(lcXmlFilePath, lcDestPath, 0, lcBranchId, oConn, lcSplitRecordString[2]);
+                            if (lbSaved == false)
                             {
                                 lcTokenNo = "01~Could not Save the Payment Request Entry";
                                 WriteMessageLog(lcTokenNo);
@@ -310,7 +302,7 @@ namespace TelteZa
                                 lcTokenNo = "99~Payment Request Entry Saved Successfully";
                             }
 
-                            dtChargesMaster = null;
+                            dtPayRequest = null;
 
                             Kill(oConn);
                         }
@@ -322,7 +314,7 @@ namespace TelteZa
                 catch (Exception ex)
                 {
                     oConnDisconnnect();
-                    WriteMessageLog("Payrequniq : " + Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace.ToString() + Environment.NewLine + "Query : " + lcQuery + Environment.NewLine + "Record String : " + lcRecordString);
+                    WriteMessageLog("Payrequniq : " + Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine + "Query : " + lcQuery + Environment.NewLine + "Record String : " + lcRecordString);
                     Kill(oConn);
                     return "01~" + ex.Message;
                 }
@@ -344,9 +336,7 @@ namespace TelteZa
             lcToken = "";
             lcErrormsg = "";
             lcRequestStatus = "";
-            ldRequestDate = default(DateTime);
             ldRequestDate = DateTime.ParseExact(lcRequestDate, "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
-            mytable = new DataTable();
             try
             {
                 lcToken = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
@@ -384,7 +374,7 @@ namespace TelteZa
             catch (Exception ex)
             {
                 oConnDisconnnect();
-                lcErrormsg = "01~Payrequniq : " + Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace.ToString() + Environment.NewLine + "Query : " + lcQuery + Environment.NewLine + "Record String : " + lcInParameterList;
+                lcErrormsg = "01~Payrequniq : " + Environment.NewLine + ex.Message + Environment.NewLine + ex.StackTrace + Environment.NewLine + "Query : " + lcQuery + Environment.NewLine + "Record String : " + lcInParameterList;
                 WriteMessageLog(lcErrormsg);
                 Kill(oConn);
                 return lcErrormsg;
@@ -433,7 +423,7 @@ namespace TelteZa
                     WriteMessageLog("Query : " + lcBuilder.ToString());
                     dt = oConn.Ld_Datatable(lcBuilder.ToString());
 
-                    if (Convert.ToBoolean(oConn.gcErrormessage.Substring(0, 2) == "99"))
+                    if (oConn.gcErrormessage.Substring(0, 2) == "99")
                     {
                         if (dt.Rows.Count == 0)
                         {
@@ -461,7 +451,7 @@ namespace TelteZa
             {
                 oConnDisconnnect();
 
-                lcToken1 = "01~Exception in method getDigitalContractlookup, ERROR  : " + ex.Message.ToString() + " Trace : " + ex.StackTrace.ToString();
+                lcToken1 = "01~Exception in method getDigitalContractlookup, ERROR  : " + ex.Message + " Trace : " + ex.StackTrace;
                 WriteMessageLog(lcToken1);
             }
             oConnDisconnnect();
@@ -480,14 +470,14 @@ namespace TelteZa
             if (lcToken.Substring(0, 2) == "99")
             {
                 DataTable dt;
-                string lcQuery = "";
+                string lcQuery;
                 lcQuery = "select clemaildetail.email ";
                 lcQuery += "from clemaildetail ";
                 lcQuery = lcQuery + "Where clemaildetail.firmnumber = '" + EscapeSqlValue(lcFirmNumber) + "' ";
                 lcQuery = lcQuery + "and trim(clemaildetail.oowncode) = '" + EscapeSqlValue(lcClientCode.Trim()) + "'";
                 dt = oConn.Ld_Datatable(lcQuery);
 
-                if (Convert.ToBoolean(oConn.gcErrormessage.Substring(0, 2) == "99"))
+                if (oConn.gcErrormessage.Substring(0, 2) == "99")
                 {
                     if (dt != null && dt.Rows.Count == 0)
                     {
