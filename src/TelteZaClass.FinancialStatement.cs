@@ -85,10 +85,6 @@ namespace TelteZa
             string gcSqlCommand = "";
             DbDataReader loDataReader = null;
             DataSet dsClientFin = null;
-            // Doubles every single quote so a value can sit inside a quoted SQL literal, for
-            // example O'Neil becomes O''Neil. A null input stays null and concatenates as an empty
-            // string, so the filter then matches an empty code.
-            Func<string, string> sqlValue = lcValue => lcValue == null ? null : lcValue.Replace("'", "''");
             try
             {
                 tcDLLError = "";
@@ -102,7 +98,7 @@ namespace TelteZa
 
                 // Filter fragment appended to the client print query. The leading " and " means it
                 // must follow an existing WHERE clause.
-                string lcOwnCode = " and Ldfibs.Oowncode = '" + sqlValue(tcClientcode) + "' ";
+                string lcOwnCode = " and Ldfibs.Oowncode = '" + EscapeSqlValue(tcClientcode) + "' ";
                 string lcCinNumber = string.Empty;
                 string lcSEBINumber = string.Empty;
 
@@ -124,8 +120,8 @@ namespace TelteZa
 
                     loStrB = new StringBuilder();
                     loStrB.Append(" Select tblExchangeparameters.cExchangecode as cExch, tblExchangeparameters.csebiregistrationnumber as cSEBINo ");
-                    loStrB.AppendFormat(" From tblExchangeparameters tblExchangeparameters, Exchange Exchange Where tblExchangeparameters.cFirmnumber = '{0}' ", sqlValue(lcFirmnumber));
-                    loStrB.AppendFormat(" and tblExchangeparameters.cOperation in ('B','N') and tblExchangeparameters.cFayear = '{0}' and tblExchangeparameters.cFirmnumber = Exchange.Firmnumber and tblExchangeparameters.cExchangecode = Exchange.Code ", sqlValue(lcFinancialYear));
+                    loStrB.AppendFormat(" From tblExchangeparameters tblExchangeparameters, Exchange Exchange Where tblExchangeparameters.cFirmnumber = '{0}' ", EscapeSqlValue(lcFirmnumber));
+                    loStrB.AppendFormat(" and tblExchangeparameters.cOperation in ('B','N') and tblExchangeparameters.cFayear = '{0}' and tblExchangeparameters.cFirmnumber = Exchange.Firmnumber and tblExchangeparameters.cExchangecode = Exchange.Code ", EscapeSqlValue(lcFinancialYear));
 
                     // The SEBI lookup joins exchange parameters to Exchange on both firm and
                     // exchange code. Only the B and N operations for the given financial year are
@@ -175,12 +171,12 @@ namespace TelteZa
                 loStrB.Append(" TBLFIRMCREATION.CCUSTTELNUMBER as CCUSTTELNUMBER, TBLFIRMCREATION.CCUSTEMAILID as CCUSTEMAILID, ");
                 loStrB.Append(" TBLFIRMCREATION.NCLIENTLEVEL as NCLIENTLEVEL, TBLFIRMCREATION.NIGNORETERMINALPICKUP  as NIGNORETERMINALPICKUP ");
                 loStrB.Append(" From TBLFIRMCREATION TBLFIRMCREATION ");
-                loStrB.AppendFormat(" Where TBLFIRMCREATION.CUSERFIRMCODE = '{0}' ", sqlValue(lcFirmnumber));
+                loStrB.AppendFormat(" Where TBLFIRMCREATION.CUSERFIRMCODE = '{0}' ", EscapeSqlValue(lcFirmnumber));
                 // The financial year is split by position. For a value shaped like "AAAA-BBBB",
                 // Substring(0, 4) gives "AAAA" as the start year and Substring(5) gives "BBBB" as
                 // the end year. A value shorter than five characters throws.
-                loStrB.AppendFormat(" and TBLFIRMCREATION.CSTARTFINANCIALYEAR = '{0}' ", sqlValue(lcFinancialYear.Substring(0, 4)));
-                loStrB.AppendFormat(" and TBLFIRMCREATION.CENDFINANCIALYEAR = '{0}' ", sqlValue(lcFinancialYear.Substring(5)));
+                loStrB.AppendFormat(" and TBLFIRMCREATION.CSTARTFINANCIALYEAR = '{0}' ", EscapeSqlValue(lcFinancialYear.Substring(0, 4)));
+                loStrB.AppendFormat(" and TBLFIRMCREATION.CENDFINANCIALYEAR = '{0}' ", EscapeSqlValue(lcFinancialYear.Substring(5)));
 
                 loBranchDetails = oConn.Ld_Datatable(loStrB.ToString());
                 lcMessage = oConn.gcErrormessage;
@@ -219,8 +215,8 @@ namespace TelteZa
                 {
                     gcSqlCommand = "Select t.Clifomarac ";
                     gcSqlCommand += "From Accountgensub t ";
-                    gcSqlCommand = gcSqlCommand + "Where t.firmnumber = '" + sqlValue(lcFirmnumber) + "' ";
-                    gcSqlCommand = gcSqlCommand + "and t.oOwncode = '" + sqlValue(tcClientcode) + "' ";
+                    gcSqlCommand = gcSqlCommand + "Where t.firmnumber = '" + EscapeSqlValue(lcFirmnumber) + "' ";
+                    gcSqlCommand = gcSqlCommand + "and t.oOwncode = '" + EscapeSqlValue(tcClientcode) + "' ";
 
                     // The margin lookup runs on its own connection built from the LD credentials,
                     // not on oConn. Its reader is opened only when ConnectToDatabase returns true.
@@ -274,11 +270,11 @@ namespace TelteZa
                         {
                             if (i == 0)
                             {
-                                lcBilledShow = " And (Ledger.Firmnumber='" + sqlValue(lcFirmnumber.Split(',')[i]) + "' ";
+                                lcBilledShow = " And (Ledger.Firmnumber='" + EscapeSqlValue(lcFirmnumber.Split(',')[i]) + "' ";
                             }
                             else
                             {
-                                lcBilledShow = lcBilledShow + " Or Ledger.Firmnumber='" + sqlValue(lcFirmnumber.Split(',')[i]) + "' ";
+                                lcBilledShow = lcBilledShow + " Or Ledger.Firmnumber='" + EscapeSqlValue(lcFirmnumber.Split(',')[i]) + "' ";
                             }
                         }
                         lcBilledShow = lcBilledShow + ")";
@@ -308,7 +304,7 @@ namespace TelteZa
                 }
                 //Gathering Data>>>>>>>>>>>>>>>>>>>>>>>
                 int cIncludeMargin = lcIncludeMargin == "Y" ? 13 : 3;
-                String lcFirmWhere = " and ( Accountgensub.Oowncode='" + sqlValue(tcClientcode) + "')";
+                String lcFirmWhere = " and ( Accountgensub.Oowncode='" + EscapeSqlValue(tcClientcode) + "')";
 
                 //Get Final Statement Details.
 
@@ -364,7 +360,7 @@ namespace TelteZa
                 int lnSegmentOption = 2;
                 // Filters the segment activation rows to this one client, which the second
                 // relation then links through the client code.
-                string lcFirmwhere1 = " and ( tblClientactivate.cClientcode = '" + sqlValue(tcClientcode) + "') ", lcQuote1 = "";
+                string lcFirmwhere1 = " and ( tblClientactivate.cClientcode = '" + EscapeSqlValue(tcClientcode) + "') ", lcQuote1 = "";
 
 
                 dt_ClientSegment = newoConn.getClientsegactivate(lnSegmentOption, 0, " ", lcFirmwhere1, "", "Oracle", oConn, ldStartDate, ldEndDate, 0, lcQuote1, 0, 0, 0);
@@ -433,7 +429,7 @@ namespace TelteZa
                 loStrB.Append(" CMARSTATEMENT2, CMARSTATEMENT3, CMARSTATEMENT4, CMARSTATEMENT5, COMGEOBROKERACRONYM, CSTPPATHFORDERFT, CSTPPATHFORDERNSDL, CSTPPATHFORDERNSEIT, ");
                 loStrB.Append(" CSTPPATHFOROMGEODER, CSTPPATHFOROMGEOCASH, COMGEOMACHINEID, CNSDLKRACOMPANYCODE, CDOTEXKRACOMPANYCODE, CPATHFORCAMS, ");
                 loStrB.Append(" CCINNUMBER, CDELREQUESTENDTIME, CCHEQUEPATH, CNEFTPATH, CTRANSFERPATH, CFICODE, CREGIONCODE, CBRANCHCODE, CIPVORGCODE, CEMPCODE, CDEMSTATEMENT4, ");
-                loStrB.AppendFormat(" NSEBIMTFNETWORTH From TBLSETUPPARAMETERS TBLSETUPPARAMETERS Where TBLSETUPPARAMETERS.cFirmnumber = '{0}' ", sqlValue(lcFirmnumber));
+                loStrB.AppendFormat(" NSEBIMTFNETWORTH From TBLSETUPPARAMETERS TBLSETUPPARAMETERS Where TBLSETUPPARAMETERS.cFirmnumber = '{0}' ", EscapeSqlValue(lcFirmnumber));
 
                 dtsetupparameters = oConn.Ld_Datatable(loStrB.ToString());
                 lcMessage = oConn.gcErrormessage;
@@ -446,7 +442,7 @@ namespace TelteZa
 
                     #region " Client Logo "
 
-                    string gcSqlCommand1 = " Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + sqlValue(lcFirmnumber) + "'";
+                    string gcSqlCommand1 = " Select pContractLogoImage as pContractLogoImage,  cSpecialMessage as SPECIALMSG from tblhtmlimage tblhtmlimage Where cFirmnumber='" + EscapeSqlValue(lcFirmnumber) + "'";
 
                     // Only the first tblhtmlimage row for the firm is used as the logo.
                     dt_logoHTMLImage = oConn.Ld_Datatable(gcSqlCommand1);
@@ -487,14 +483,14 @@ namespace TelteZa
                         loStrB.Append(" trim(tblSetupparameters.cMarStatement1)||'|'||trim(tblSetupparameters.cMarStatement2)||'|'||trim(tblSetupparameters.cMarStatement3)||'|'||trim(tblSetupparameters.cMarStatement4)||'|'||trim(tblSetupparameters.cMarStatement5)||'|'||");
                         loStrB.Append(" trim(tblsetupparameters.cCinnumber)||'|'||trim(tblsetupparameters.Cpangir)");
                         loStrB.Append(" from tblFirmcreation tblFirmcreation, tblSetupparameters tblSetupparameters,tblFirmoper tblFirmoper ");
-                        loStrB.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", sqlValue(lcFirmnumber));
+                        loStrB.AppendFormat(" Where tblFirmcreation.cUserFirmCode = '{0}'", EscapeSqlValue(lcFirmnumber));
                         loStrB.Append(" and tblFirmcreation.cUserFirmcode = tblSetupparameters.cFirmnumber ");
                         loStrB.Append(" and tblFirmoper.cFirmnumber=tblFirmcreation.cUserFirmcode ");
                         // The company detail query is limited to the LDBO operator for the given
                         // financial year. A firm without that tblFirmoper row gets the empty
                         // fallback.
-                        loStrB.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", sqlValue(lcFinancialYear));
-                        loStrB.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", sqlValue(lcFinancialYear));
+                        loStrB.AppendFormat(" and tblFirmoper.cOperator ='{0}' and tblFirmoper.cLdfy = '{1}'", "LDBO", EscapeSqlValue(lcFinancialYear));
+                        loStrB.AppendFormat(" and tblSetupparameters.cFayear = '{0}'", EscapeSqlValue(lcFinancialYear));
 
 
                         dt_CompanyDetail = oConn.Ld_Datatable(loStrB.ToString());
