@@ -29,7 +29,7 @@ namespace TelteZa
             int NoDaysAdd, NoAddDue;
             String lcPayRequestData = "";
             DateTime ldLoginMinDate, ldBulkContFrom;
-            int lnDayOfWeek;
+            DayOfWeek loDayOfWeek;
 
             lcInParameterList = lcFirmNumber + "," + lcFinancialYear + "," + lcBranchId + "," + lcClientcode + "," + lcLoginDate + "," + lcStartdate + "," + lcEnddate + "," + lcDataString;
             WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcInParameterList);
@@ -155,16 +155,16 @@ namespace TelteZa
 
                     NoDaysAdd = 1; NoAddDue = 2;
                     DateTime ldLoginDate = DateTime.ParseExact(lcLoginDate, "dd/MM/yyyy", new System.Globalization.CultureInfo("en-US"));
-                    lnDayOfWeek = Convert.ToInt32(ldLoginDate.DayOfWeek);
-                    if (lnDayOfWeek == 5) //Friday
+                    loDayOfWeek = ldLoginDate.DayOfWeek;
+                    if (loDayOfWeek == DayOfWeek.Friday)
                     {
                         NoDaysAdd = 1; NoAddDue = 4;
                     }
-                    else if (lnDayOfWeek == 6) //Saturday
+                    else if (loDayOfWeek == DayOfWeek.Saturday)
                     {
                         NoDaysAdd = 3; NoAddDue = 4;
                     }
-                    else if (lnDayOfWeek == 0) //Sunday
+                    else if (loDayOfWeek == DayOfWeek.Sunday)
                     {
                         NoDaysAdd = 2; NoAddDue = 3;
                     }
