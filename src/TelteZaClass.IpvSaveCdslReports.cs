@@ -31,7 +31,7 @@ namespace TelteZa
                 string lcInitConn = OptionHistory(lcFirmnumber, tcClientcode, "Daytoday", "Inperson Verification Saved", "0", "5", "", lcDataString, lcFinancialYear, lcBranchId);
                 // OptionHistory must answer with a "99" prefix before anything is written; any
                 // other answer is handed back unchanged. A result shorter than two characters
-                // throws here, outside the try, so it reaches the caller as an exception.
+                // throws here, inside the try, so it is answered "01~" by the catch below.
                 if (lcInitConn.Substring(0, 2) != "99") return lcInitConn;
                 if (!string.IsNullOrWhiteSpace(pVedioclip) && !string.IsNullOrWhiteSpace(pVedioclipFileName))
                 {
