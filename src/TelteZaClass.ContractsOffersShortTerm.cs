@@ -36,7 +36,7 @@ namespace TelteZa
             string lcDigitalConnectionString = ConfigurationManager.AppSettings["DigitalConnectionString"];
             string[] tempConStr = lcDigitalConnectionString.Split('|');
             string lcReturn = "", lcContractPath = System.IO.Path.Combine(@AppDomain.CurrentDomain.BaseDirectory, "Contract");
-            string lcOraConnStr = "", lcFilePath = "", lcFileName = "", lcPdfName = "", lcHtmName = "", lcErrorMsg = "", lcParam = "", lcTempConName = "";
+            string lcOraConnStr = "", lcFilePath = "", lcFileName = "", lcPdfName = "", lcHtmName = "", lcParam = "", lcTempConName = "";
             DataTable ldt = null;
             string[] lcAngle = lcSelctedList.Split('|');
             string[] lcTmp;
@@ -392,7 +392,6 @@ namespace TelteZa
             string lcReturn = "";
             DateTime ldPOADate = DateTime.ParseExact(lcPoaDate, "dd/MM/yyyy", new CultureInfo("en-US"));
             DataTable ldt = null;
-            DataSet ldData = null;
             bool lbReturn = false;
             string lcFileName = AppDomain.CurrentDomain.BaseDirectory + "OfferForBuy" + GetRandomFileName() + ".xml";
             string lcKey = "cClientcode~cScripcode~cDpcode~cDpid~cIsincode~cScripname~cBranchcode~nStkavailable~nRequestedQty~nStkpickup~cStatus";
@@ -467,10 +466,6 @@ namespace TelteZa
             DateTime ldEndtdate1 = new DateTime();
             DateTime ldEnddateorg = new DateTime();
 
-            String lcReporttype = "Actdbf";
-            String lcDbtype = "Oracle";
-            int lnReportnumber = 1;
-            int lnReportingbyint = 0;
 
             int lnIsIncludeChages = (lcIncludeCharges == "Y") ? 0 : 1;
 

@@ -57,24 +57,17 @@ namespace TelteZa
             int lnUsedp = 0;
             int lnBillType = 3;
             int lnReportType = 1;
-            string lcBackOffice = "Oracle", lcBackOfficeFolder = "Actdbf";
+            string lcBackOffice = "Oracle";
             string lcMarginAccount = "";
             int lnNoOptions = 0;
             int lnPirTypeOptn = 0;
             int lnExchangeOptn2 = 0;
-            string lcExchangeOption2 = "";
-            int lnSegmentAction = 0;
-            string lcMusgroup1 = "";
-            string lcMusgroup2 = "";
             string lcMessage = "99~";
             DateTime ldStartDate;
             DateTime ldEndDate;
             string lcShortName = "";
-            string lcClientLevelSearch = "";
             string lcBilledShow = "";
-            string lcAdditionalCondition = "";
 
-            StreamWriter writer = null;
 
             // Both dates must be exactly dd/MM/yyyy. Any other shape throws FormatException here,
             // before the try block, so it reaches the caller rather than the "01~" error path
@@ -131,7 +124,6 @@ namespace TelteZa
                     tcDLLError = oConn.gcErrormessage;
                     if (oConn.gcErrormessage.Substring(0, 2) == "99")
                     {
-                        int lnexc_cnt = 0;
                         foreach (DataRow ldr_lodt in lodt.Rows)
                         {
                             // Only the first exchange row with a non-blank SEBI number is used,

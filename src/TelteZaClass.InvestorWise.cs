@@ -75,7 +75,6 @@ namespace TelteZa
                 }
 
                 lcErrorMsg = Initconnection(lcFirmNumber, lcFinancialYear, lcBranchId, lcDataString);
-                Int32 lnDecimalFactor = 1;
                 oTradesDatatable = newoConn.cashplusfotransaction(lnAngleSelection, lcClientcode, "", "", "", "", "", lcPayRecTypes, lcTranTypes, this.oConn, 0, "", lcOrderType);
                 lcMessages = oConn.gcErrormessage;
 
@@ -199,7 +198,6 @@ namespace TelteZa
                     WriteMessageLog(lcParameters);
 
 
-                    int nRetvalue = 20;
                     string lcClientCode = lcClientcode + "," + lcBranchId;
 
 
@@ -374,7 +372,6 @@ namespace TelteZa
             string lcErrorMsg = "";
             string lcFirmNumber = "";
             string lcFinancialyear = "";
-            string lcConnstr = "";
             string lcDataString = "";
             DateTime ldeffDate;
             string lcPrevDate = "";

@@ -196,7 +196,6 @@ namespace TelteZa
         {
             Model.Authentication.UserSC objUser = new Model.Authentication.UserSC();
             String lcResult = "";
-            string lcHoldingValuationDate = "";
             string lcHoldingDate = "";
             string lcJSON = "";
             String lcParam = p_LoginName + "," + "*****" + "," + p_nfirmnumber + "," + p_cHoldingdate + "," + p_bShowValue + "," + p_cClientCode + "," + p_cFinancialyear;
@@ -320,7 +319,6 @@ namespace TelteZa
         {
             Model.Authentication.UserSC objUser = new Model.Authentication.UserSC();
             String lcResult = "";
-            string lcHoldingValuationDate = "";
             string lcHoldingDate = "";
             string lcJSON = "";
             // Stays 1 when the connection fails or no company row matches, so the report then runs

@@ -29,7 +29,6 @@ namespace TelteZa
             string lcLoginCheck = "";
             string lcAshorePrefix = "";
             string[] lcLoginParts = p_SQL.Split('|');
-            string lcCompanyCode = "";
             string lcFolder = "";
             System.Data.Common.DbDataReader loReader = null;
 

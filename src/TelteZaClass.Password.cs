@@ -403,7 +403,7 @@ namespace TelteZa
                     return "01~Could not Connect to Database";
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 WriteMessageLog("Method : " + MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Parameters : " + lcInputParms + Environment.NewLine + Environment.NewLine + "Error : " + lcReason);
                 return "01~ExceptionMethod : " + MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Parameters : " + lcInputParms + Environment.NewLine + Environment.NewLine + "Error : " + lcReason;
@@ -487,7 +487,7 @@ namespace TelteZa
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 WriteMessageLog("Error : " + "01~Exception : Method : " + MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Parameters : " + lcInputParms);
                 return "01~Exception : Method : " + MethodBase.GetCurrentMethod().Name + Environment.NewLine + "Parameters : " + lcInputParms;

@@ -213,7 +213,6 @@ namespace TelteZa
             WriteMessageLog(MethodBase.GetCurrentMethod().Name + "~" + Environment.NewLine + "Parameters : " + lcInParameters);
 
             bool lbSaved = true;
-            string msg = "";
             if (string.IsNullOrEmpty(lcRecordString))
             {
                 lcTokenNo = "01~Record String is Empty";
