@@ -489,7 +489,6 @@ namespace TelteZa
                 string lcNsdlOut = "";
                 int lnClientFirmNumber = 1;
                 System.Data.DataTable dtNsdlFirm = new System.Data.DataTable();
-                System.Data.DataTable lcTb3 = new System.Data.DataTable();
                 //Checking LDNSDL Connect String If not found return Message
                 try
                 {
